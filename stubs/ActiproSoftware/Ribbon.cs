@@ -1,0 +1,386 @@
+// Stands in for the Actipro WPF ribbon window, ribbon and their services
+// (ActiproSoftware.Windows.Controls.Ribbon and .Ribbon.UI). Only what src/ uses; the visuals are
+// plain, the quick-access toolbar keeps its items and round-trips them through a string.
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Xml;
+using System.Xml.Linq;
+using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives;
+using ActiproSoftware.Windows.Controls.Ribbon.Input;
+using ActiproSoftware.Windows.Controls.Ribbon.UI;
+
+namespace ActiproSoftware.Windows.Controls.Ribbon
+{
+	/// <summary>Where the quick-access toolbar sits.</summary>
+	public enum QuickAccessToolBarLocation
+	{
+		/// <summary>Above the ribbon.</summary>
+		Top,
+		/// <summary>Below the ribbon.</summary>
+		Bottom,
+		/// <summary>Below the ribbon (same place as <see cref="Bottom"/>).</summary>
+		BelowRibbon = Bottom,
+	}
+
+	/// <summary>Resource keys of the ribbon's styles.</summary>
+	public static class RibbonStyles
+	{
+		/// <summary>Key of the scroll bar style; the stand-in uses the theme's scroll bar style.</summary>
+		public static readonly object ScrollBarKey = typeof(ScrollBar);
+	}
+
+	/// <summary>A window that hosts a ribbon and shows the document name in its title.</summary>
+	public class RibbonWindow : Window
+	{
+		/// <summary>The name of the open document, shown as the title.</summary>
+		public string DocumentName
+		{
+			get { return Title; }
+			set { Title = value; }
+		}
+	}
+
+	/// <summary>The ribbon: application menu, tabs and quick-access toolbar.</summary>
+	public class Ribbon : Control
+	{
+		/// <summary>Identifies <see cref="SelectedTab"/>.</summary>
+		public static readonly DependencyProperty SelectedTabProperty = DependencyProperty.Register("SelectedTab", typeof(Tab), typeof(Ribbon),
+			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+		/// <summary>Identifies <see cref="ApplicationMenu"/>.</summary>
+		public static readonly DependencyProperty ApplicationMenuProperty = DependencyProperty.Register("ApplicationMenu", typeof(ApplicationMenu), typeof(Ribbon),
+			new FrameworkPropertyMetadata(null, (d, e) => ((Ribbon)d).mMenuButton.PopupContent = e.NewValue));
+
+		/// <summary>Identifies <see cref="IsMinimized"/>.</summary>
+		public static readonly DependencyProperty IsMinimizedProperty = DependencyProperty.Register("IsMinimized", typeof(bool), typeof(Ribbon),
+			new FrameworkPropertyMetadata(false, (d, e) => ((Ribbon)d).mTabControl.Height = (bool)e.NewValue ? 24 : double.NaN));
+
+		/// <summary>Identifies <see cref="QuickAccessToolBarLocation"/>.</summary>
+		public static readonly DependencyProperty QuickAccessToolBarLocationProperty = DependencyProperty.Register("QuickAccessToolBarLocation", typeof(QuickAccessToolBarLocation), typeof(Ribbon),
+			new FrameworkPropertyMetadata(QuickAccessToolBarLocation.Top, (d, e) => DockPanel.SetDock(((Ribbon)d).mQat, (QuickAccessToolBarLocation)e.NewValue == QuickAccessToolBarLocation.Top ? Dock.Top : Dock.Bottom)));
+
+		private readonly ObservableCollection<Tab> mTabs = new ObservableCollection<Tab>();
+		private readonly ObservableCollection<ContextualTabGroup> mContextualTabGroups = new ObservableCollection<ContextualTabGroup>();
+		private readonly ObservableCollection<UIElement> mQatCommonItems = new ObservableCollection<UIElement>();
+		private readonly ObservableCollection<UIElement> mQatItems = new ObservableCollection<UIElement>();
+		private readonly DockPanel mRoot = new DockPanel();
+		private readonly PopupButton mMenuButton = new PopupButton { Label = "File" };
+		private readonly QuickAccessToolBar mQat = new QuickAccessToolBar();
+		private readonly TabControl mTabControl = new TabControl();
+
+		static Ribbon()
+		{
+			TemplateProperty.OverrideMetadata(typeof(Ribbon), new FrameworkPropertyMetadata(StandInTemplates.Presenter(typeof(Ribbon), "Root")));
+		}
+
+		/// <summary>Creates an empty ribbon.</summary>
+		public Ribbon()
+		{
+			mQat.ItemsSource = mQatItems;
+			DockPanel.SetDock(mQat, Dock.Top);
+			DockPanel.SetDock(mMenuButton, Dock.Left);
+			mRoot.Children.Add(mQat);
+			mRoot.Children.Add(mMenuButton);
+			mRoot.Children.Add(mTabControl);
+			AddLogicalChild(mRoot);
+			mTabs.CollectionChanged += onTabsChanged;
+			mQatItems.CollectionChanged += onQatItemsChanged;
+			mTabControl.SelectionChanged += (s, e) =>
+			{
+				if (e.OriginalSource == mTabControl) SelectedTab = (mTabControl.SelectedItem as TabItem)?.Content as Tab;
+			};
+			CommandBindings.Add(new CommandBinding(RibbonCommands.ToggleMinimization, (s, e) => IsMinimized = !IsMinimized));
+			CommandBindings.Add(new CommandBinding(RibbonCommands.ToggleQuickAccessToolBarLocation,
+				(s, e) => QuickAccessToolBarLocation = QuickAccessToolBarLocation == QuickAccessToolBarLocation.Top ? QuickAccessToolBarLocation.Bottom : QuickAccessToolBarLocation.Top));
+			CommandBindings.Add(new CommandBinding(RibbonCommands.AddToQuickAccessToolBar, (s, e) =>
+			{
+				UIElement clone = CloneService.CreateClone(e.Parameter) as UIElement;
+				if (clone != null) mQatItems.Add(clone);
+			}));
+			CommandBindings.Add(new CommandBinding(RibbonCommands.RemoveFromQuickAccessToolBar, (s, e) => mQatItems.Remove(e.Parameter as UIElement)));
+		}
+
+		/// <summary>The element tree shown by the template.</summary>
+		public object Root { get { return mRoot; } }
+
+		/// <inheritdoc/>
+		protected override IEnumerator LogicalChildren
+		{
+			get { return new object[] { mRoot }.GetEnumerator(); }
+		}
+
+		/// <summary>The contextual tab groups.</summary>
+		public IList ContextualTabGroups { get { return mContextualTabGroups; } }
+
+		/// <summary>The application menu.</summary>
+		public ApplicationMenu ApplicationMenu
+		{
+			get { return (ApplicationMenu)GetValue(ApplicationMenuProperty); }
+			set { SetValue(ApplicationMenuProperty, value); }
+		}
+
+		/// <summary>The tabs.</summary>
+		public Collection<Tab> Tabs { get { return mTabs; } }
+
+		/// <summary>Whether only the tab headers are shown.</summary>
+		public bool IsMinimized
+		{
+			get { return (bool)GetValue(IsMinimizedProperty); }
+			set { SetValue(IsMinimizedProperty, value); }
+		}
+
+		/// <summary>Items that may be put on the quick-access toolbar, matched by <see cref="ControlBase.Id"/>.</summary>
+		public IList QuickAccessToolBarCommonItems { get { return mQatCommonItems; } }
+
+		/// <summary>The items on the quick-access toolbar.</summary>
+		public IList QuickAccessToolBarItems { get { return mQatItems; } }
+
+		/// <summary>Where the quick-access toolbar sits.</summary>
+		public QuickAccessToolBarLocation QuickAccessToolBarLocation
+		{
+			get { return (QuickAccessToolBarLocation)GetValue(QuickAccessToolBarLocationProperty); }
+			set { SetValue(QuickAccessToolBarLocationProperty, value); }
+		}
+
+		/// <summary>The selected tab.</summary>
+		public Tab SelectedTab
+		{
+			get { return (Tab)GetValue(SelectedTabProperty); }
+			set { SetValue(SelectedTabProperty, value); }
+		}
+
+		/// <summary>The element keyboard routing continues to.</summary>
+		public object TargetContentContainer { get; set; }
+
+		/// <inheritdoc/>
+		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged(e);
+			if (e.Property == SelectedTabProperty)
+			{
+				mTabControl.SelectedItem = mTabControl.Items.OfType<TabItem>().FirstOrDefault(i => i.Content == e.NewValue);
+			}
+		}
+
+		/// <summary>Writes the ids of the quick-access toolbar items to a string.</summary>
+		public string SerializeQuickAccessToolBarItems()
+		{
+			XElement root = new XElement("QuickAccessToolBarItems",
+				mQatItems.Select(i => new XElement("Item", new XAttribute("Id", itemId(i) ?? string.Empty))));
+			return root.ToString(SaveOptions.DisableFormatting);
+		}
+
+		/// <summary>
+		/// Replaces the quick-access toolbar items with clones of the common items (or, failing that,
+		/// of the tab items) whose ids the string names. A string that is not a saved list throws a
+		/// <see cref="XamlParseException"/>.
+		/// </summary>
+		public void DeserializeQuickAccessToolBarItems(string s)
+		{
+			XElement root;
+			try
+			{
+				root = XElement.Parse(s);
+			}
+			catch (XmlException ex)
+			{
+				throw new XamlParseException(ex.Message, ex);
+			}
+			if (root.Name != "QuickAccessToolBarItems") throw new XamlParseException("Not a quick-access toolbar list.");
+			mQatItems.Clear();
+			foreach (XElement e in root.Elements("Item"))
+			{
+				string id = (string)e.Attribute("Id");
+				UIElement source = mQatCommonItems.FirstOrDefault(i => itemId(i) == id) ?? findInTabs(id);
+				if (source != null)
+				{
+					UIElement clone = CloneService.CreateClone(source) as UIElement;
+					if (clone != null) mQatItems.Add(clone);
+				}
+			}
+		}
+
+		private static string itemId(object item)
+		{
+			ControlBase control = item as ControlBase;
+			if (control != null) return control.Id;
+			FrameworkElement element = item as FrameworkElement;
+			return element == null || string.IsNullOrEmpty(element.Name) ? null : element.Name;
+		}
+
+		private UIElement findInTabs(string id)
+		{
+			foreach (Tab tab in mTabs)
+			{
+				UIElement found = findIn(tab, id);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		private static UIElement findIn(DependencyObject parent, string id)
+		{
+			foreach (object child in LogicalTreeHelper.GetChildren(parent))
+			{
+				DependencyObject d = child as DependencyObject;
+				if (d == null) continue;
+				if (d is UIElement && itemId(d) == id) return (UIElement)d;
+				UIElement found = findIn(d, id);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		private void onTabsChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			mTabControl.Items.Clear();
+			foreach (Tab tab in mTabs)
+			{
+				mTabControl.Items.Add(new TabItem { Header = tab.Label, Content = tab });
+			}
+			if (SelectedTab == null || !mTabs.Contains(SelectedTab)) SelectedTab = mTabs.FirstOrDefault();
+		}
+
+		private void onQatItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			if (e.OldItems == null) return;
+			foreach (UIElement clone in e.OldItems.OfType<UIElement>())
+			{
+				CloneService.NotifyCloneDisposed(clone);
+			}
+		}
+	}
+
+	/// <summary>Control templates of the stand-in, built in code.</summary>
+	internal static class StandInTemplates
+	{
+		/// <summary>A template that shows the element tree held by the control's <paramref name="property"/>.</summary>
+		public static ControlTemplate Presenter(Type owner, string property)
+		{
+			FrameworkElementFactory presenter = new FrameworkElementFactory(typeof(ContentPresenter));
+			presenter.SetBinding(ContentPresenter.ContentProperty, new System.Windows.Data.Binding(property) { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent });
+			ControlTemplate template = new ControlTemplate(owner) { VisualTree = presenter };
+			template.Seal();
+			return template;
+		}
+
+		/// <summary>A template that shows the control's Label followed by <paramref name="suffix"/>.</summary>
+		public static ControlTemplate Label(Type owner, string suffix)
+		{
+			FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
+			border.SetValue(Border.PaddingProperty, new Thickness(4, 2, 4, 2));
+			border.SetValue(Border.BackgroundProperty, System.Windows.Media.Brushes.Transparent);
+			FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
+			text.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Label") { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent, StringFormat = "{0}" + suffix });
+			border.AppendChild(text);
+			ControlTemplate template = new ControlTemplate(owner) { VisualTree = border };
+			template.Seal();
+			return template;
+		}
+	}
+}
+
+namespace ActiproSoftware.Windows.Controls.Ribbon.UI
+{
+	/// <summary>Makes copies of ribbon controls (for the quick-access toolbar) and reports them.</summary>
+	public static class CloneService
+	{
+		/// <summary>Raised on the original when a clone of it has been made; the item is the clone.</summary>
+		public static readonly RoutedEvent CloneCreatedEvent = EventManager.RegisterRoutedEvent("CloneCreated", RoutingStrategy.Bubble,
+			typeof(EventHandler<DependencyObjectItemRoutedEventArgs>), typeof(CloneService));
+
+		/// <summary>Raised on the original when a clone of it is dropped; the item is the clone.</summary>
+		public static readonly RoutedEvent CloneDisposedEvent = EventManager.RegisterRoutedEvent("CloneDisposed", RoutingStrategy.Bubble,
+			typeof(EventHandler<DependencyObjectItemRoutedEventArgs>), typeof(CloneService));
+
+		private static readonly DependencyProperty CloneSourceProperty = DependencyProperty.RegisterAttached("CloneSource", typeof(UIElement), typeof(CloneService));
+
+		/// <summary>
+		/// Copies <paramref name="source"/>: through <see cref="ICloneable"/> when it has it, otherwise a
+		/// new instance of its type with its id, label, tag and command settings. Raises
+		/// <see cref="CloneCreatedEvent"/> on the source.
+		/// </summary>
+		public static object CreateClone(object source)
+		{
+			if (source == null) return null;
+			object clone;
+			ICloneable cloneable = source as ICloneable;
+			if (cloneable != null)
+			{
+				clone = cloneable.Clone();
+			}
+			else
+			{
+				clone = Activator.CreateInstance(source.GetType());
+				FrameworkElement from = source as FrameworkElement, to = clone as FrameworkElement;
+				if (from != null && to != null)
+				{
+					to.Tag = from.Tag;
+					to.Width = from.Width;
+					to.SetValue(RibbonControlService.CommandProperty, from.GetValue(RibbonControlService.CommandProperty));
+					to.SetValue(RibbonControlService.CommandParameterProperty, from.GetValue(RibbonControlService.CommandParameterProperty));
+				}
+				ControlBase fromControl = source as ControlBase, toControl = clone as ControlBase;
+				if (fromControl != null && toControl != null)
+				{
+					toControl.Id = fromControl.Id;
+					toControl.Label = fromControl.Label;
+				}
+			}
+			UIElement element = source as UIElement;
+			DependencyObject cloneObject = clone as DependencyObject;
+			if (element != null && cloneObject != null)
+			{
+				cloneObject.SetValue(CloneSourceProperty, element);
+				element.RaiseEvent(new DependencyObjectItemRoutedEventArgs(CloneCreatedEvent, cloneObject));
+			}
+			return clone;
+		}
+
+		/// <summary>Whether <paramref name="obj"/> was made by <see cref="CreateClone"/>.</summary>
+		public static bool IsAClone(DependencyObject obj)
+		{
+			return obj != null && obj.GetValue(CloneSourceProperty) != null;
+		}
+
+		/// <summary>Raises <see cref="CloneDisposedEvent"/> on the original of <paramref name="clone"/>.</summary>
+		internal static void NotifyCloneDisposed(UIElement clone)
+		{
+			UIElement source = (UIElement)clone.GetValue(CloneSourceProperty);
+			if (source != null) source.RaiseEvent(new DependencyObjectItemRoutedEventArgs(CloneDisposedEvent, clone));
+		}
+	}
+
+	/// <summary>The command settings ribbon controls share.</summary>
+	public static class RibbonControlService
+	{
+		/// <summary>The command a control executes.</summary>
+		public static readonly DependencyProperty CommandProperty = DependencyProperty.RegisterAttached("Command", typeof(ICommand), typeof(RibbonControlService),
+			new FrameworkPropertyMetadata(null));
+
+		/// <summary>The parameter a control passes to its command.</summary>
+		public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.RegisterAttached("CommandParameter", typeof(object), typeof(RibbonControlService),
+			new FrameworkPropertyMetadata(null));
+
+		/// <summary>The command of <paramref name="obj"/>.</summary>
+		public static ICommand GetCommand(DependencyObject obj)
+		{
+			return (ICommand)obj.GetValue(CommandProperty);
+		}
+
+		/// <summary>The command parameter of <paramref name="obj"/>.</summary>
+		public static object GetCommandParameter(DependencyObject obj)
+		{
+			return obj.GetValue(CommandParameterProperty);
+		}
+	}
+}

@@ -1,0 +1,559 @@
+// Stands in for the Actipro WPF ribbon controls (ActiproSoftware.Windows.Controls.Ribbon.Controls
+// and .Controls.Primitives). Only what src/ uses: buttons raise Click and execute their command,
+// popup and split buttons open their popup content, galleries show their items and execute their
+// command with the chosen one. The visuals are plain.
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Markup;
+using ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives;
+using ActiproSoftware.Windows.Controls.Ribbon.Input;
+using ActiproSoftware.Windows.Controls.Ribbon.UI;
+using ActiproSoftware.Windows.DocumentManagement;
+
+namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
+{
+	/// <summary>Base of the ribbon's command controls: an id and a label.</summary>
+	public class ControlBase : Control
+	{
+		/// <summary>Identifies <see cref="Label"/>.</summary>
+		public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("Label", typeof(string), typeof(ControlBase), new FrameworkPropertyMetadata(null));
+
+		/// <summary>The id that identifies the control on the quick-access toolbar.</summary>
+		public string Id { get; set; }
+
+		/// <summary>The text shown on the control.</summary>
+		public string Label
+		{
+			get { return (string)GetValue(LabelProperty); }
+			set { SetValue(LabelProperty, value); }
+		}
+
+		/// <summary>Executes <paramref name="command"/> with <paramref name="parameter"/> on <paramref name="target"/> if it can run.</summary>
+		internal static void ExecuteCommand(ICommand command, object parameter, IInputElement target)
+		{
+			RoutedCommand routed = command as RoutedCommand;
+			if (routed != null)
+			{
+				if (routed.CanExecute(parameter, target)) routed.Execute(parameter, target);
+			}
+			else if (command != null && command.CanExecute(parameter))
+			{
+				command.Execute(parameter);
+			}
+		}
+	}
+
+	/// <summary>Base of the galleries: a list of items; choosing one executes the command with it.</summary>
+	public class GalleryBase : ItemsControl
+	{
+		/// <summary>Identifies whether hovering previews an item.</summary>
+		public static readonly DependencyProperty IsPreviewEnabledProperty = DependencyProperty.Register("IsPreviewEnabled", typeof(bool), typeof(GalleryBase), new FrameworkPropertyMetadata(true));
+
+		/// <summary>Identifies <see cref="Command"/>.</summary>
+		public static readonly DependencyProperty CommandProperty = RibbonControlService.CommandProperty.AddOwner(typeof(GalleryBase));
+
+		/// <summary>Identifies <see cref="CommandParameter"/>.</summary>
+		public static readonly DependencyProperty CommandParameterProperty = RibbonControlService.CommandParameterProperty.AddOwner(typeof(GalleryBase));
+
+		static GalleryBase()
+		{
+			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(WrapPanel));
+			ItemsPanelProperty.OverrideMetadata(typeof(GalleryBase), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+		}
+
+		/// <summary>The command executed when an item is chosen.</summary>
+		public ICommand Command
+		{
+			get { return (ICommand)GetValue(CommandProperty); }
+			set { SetValue(CommandProperty, value); }
+		}
+
+		/// <summary>
+		/// The parameter passed to <see cref="Command"/>; a <see cref="ValueCommandParameter{T}"/> gets the
+		/// chosen item as its value. Without a parameter the item itself is passed.
+		/// </summary>
+		public object CommandParameter
+		{
+			get { return GetValue(CommandParameterProperty); }
+			set { SetValue(CommandParameterProperty, value); }
+		}
+
+		/// <summary>Executes <see cref="Command"/> with <paramref name="item"/>.</summary>
+		public void ExecuteItem(object item)
+		{
+			object parameter = CommandParameter;
+			IValueCommandParameter valueParameter = parameter as IValueCommandParameter;
+			if (valueParameter != null) valueParameter.SetChosenValue(item, ValueCommandParameterAction.Execute);
+			ControlBase.ExecuteCommand(Command, parameter ?? item, this);
+		}
+
+		/// <summary>Chooses the item under the mouse.</summary>
+		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonUp(e);
+			DependencyObject container = ContainerFromElement(e.OriginalSource as DependencyObject);
+			if (container == null) return;
+			object item = ItemContainerGenerator.ItemFromContainer(container);
+			if (item == DependencyProperty.UnsetValue) item = container;
+			ExecuteItem(item);
+			e.Handled = true;
+			PopupButton owner = findPopupButton(this);
+			if (owner != null) owner.IsPopupOpen = false;
+		}
+
+		private static PopupButton findPopupButton(DependencyObject d)
+		{
+			while (d != null && !(d is PopupButton)) d = LogicalTreeHelper.GetParent(d);
+			return (PopupButton)d;
+		}
+	}
+
+	/// <summary>The quick-access toolbar: a row of items.</summary>
+	public class QuickAccessToolBar : ItemsControl
+	{
+		static QuickAccessToolBar()
+		{
+			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+			ItemsPanelProperty.OverrideMetadata(typeof(QuickAccessToolBar), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+		}
+	}
+}
+
+namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
+{
+	/// <summary>Data of a button's <see cref="Button.Click"/>.</summary>
+	public class ExecuteRoutedEventArgs : RoutedEventArgs
+	{
+		/// <summary>Creates the data for <paramref name="source"/>.</summary>
+		public ExecuteRoutedEventArgs(object source) : base(null, source) { }
+	}
+
+	/// <summary>A button that raises <see cref="Click"/> and then executes its command.</summary>
+	public class Button : ControlBase
+	{
+		/// <summary>Identifies <see cref="Command"/>.</summary>
+		public static readonly DependencyProperty CommandProperty = RibbonControlService.CommandProperty.AddOwner(typeof(Button),
+			new FrameworkPropertyMetadata(null, (d, e) => ((Button)d).onCommandChanged((ICommand)e.OldValue, (ICommand)e.NewValue)));
+
+		/// <summary>Identifies <see cref="CommandParameter"/>.</summary>
+		public static readonly DependencyProperty CommandParameterProperty = RibbonControlService.CommandParameterProperty.AddOwner(typeof(Button));
+
+		/// <summary>Kept so the weakly held handler lives as long as the button.</summary>
+		private readonly EventHandler mCanExecuteChanged;
+		private bool mCanExecute = true;
+
+		static Button()
+		{
+			TemplateProperty.OverrideMetadata(typeof(Button), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.Label(typeof(Button), string.Empty)));
+			FocusableProperty.OverrideMetadata(typeof(Button), new FrameworkPropertyMetadata(true));
+		}
+
+		/// <summary>Creates a button without a command.</summary>
+		public Button()
+		{
+			mCanExecuteChanged = (s, e) => updateCanExecute();
+		}
+
+		/// <summary>Creates a button that executes <paramref name="command"/>.</summary>
+		public Button(ICommand command) : this()
+		{
+			Command = command;
+		}
+
+		/// <summary>Raised when the button is clicked, before its command runs.</summary>
+		public event EventHandler<ExecuteRoutedEventArgs> Click;
+
+		/// <summary>The command executed on click.</summary>
+		public ICommand Command
+		{
+			get { return (ICommand)GetValue(CommandProperty); }
+			set { SetValue(CommandProperty, value); }
+		}
+
+		/// <summary>The parameter passed to <see cref="Command"/>.</summary>
+		public object CommandParameter
+		{
+			get { return GetValue(CommandParameterProperty); }
+			set { SetValue(CommandParameterProperty, value); }
+		}
+
+		/// <summary>The element a routed command is executed on; the button when null.</summary>
+		public IInputElement CommandTarget { get; set; }
+
+		/// <summary>Raises <see cref="Click"/>, then executes <see cref="Command"/> with <see cref="CommandParameter"/>.</summary>
+		public void PerformClick()
+		{
+			EventHandler<ExecuteRoutedEventArgs> handler = Click;
+			if (handler != null) handler(this, new ExecuteRoutedEventArgs(this));
+			ExecuteCommand(Command, CommandParameter, CommandTarget ?? this);
+		}
+
+		/// <inheritdoc/>
+		protected override bool IsEnabledCore
+		{
+			get { return base.IsEnabledCore && mCanExecute; }
+		}
+
+		/// <inheritdoc/>
+		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonDown(e);
+			CaptureMouse();
+			e.Handled = true;
+		}
+
+		/// <inheritdoc/>
+		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonUp(e);
+			if (IsMouseCaptured)
+			{
+				ReleaseMouseCapture();
+				if (IsMouseOver) PerformClick();
+				e.Handled = true;
+			}
+		}
+
+		/// <inheritdoc/>
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			base.OnKeyDown(e);
+			if (e.Key == Key.Enter || e.Key == Key.Space)
+			{
+				PerformClick();
+				e.Handled = true;
+			}
+		}
+
+		private void onCommandChanged(ICommand oldCommand, ICommand newCommand)
+		{
+			if (oldCommand != null) oldCommand.CanExecuteChanged -= mCanExecuteChanged;
+			if (newCommand != null) newCommand.CanExecuteChanged += mCanExecuteChanged;
+			updateCanExecute();
+		}
+
+		private void updateCanExecute()
+		{
+			ICommand command = Command;
+			RoutedCommand routed = command as RoutedCommand;
+			mCanExecute = command == null || (routed != null ? routed.CanExecute(CommandParameter, CommandTarget ?? this) : command.CanExecute(CommandParameter));
+			CoerceValue(IsEnabledProperty);
+		}
+	}
+
+	/// <summary>A button that opens <see cref="PopupContent"/> in a popup.</summary>
+	public class PopupButton : ControlBase
+	{
+		/// <summary>Identifies <see cref="Command"/>.</summary>
+		public static readonly DependencyProperty CommandProperty = RibbonControlService.CommandProperty.AddOwner(typeof(PopupButton));
+
+		/// <summary>Identifies <see cref="PopupContent"/>.</summary>
+		public static readonly DependencyProperty PopupContentProperty = DependencyProperty.Register("PopupContent", typeof(object), typeof(PopupButton),
+			new FrameworkPropertyMetadata(null, (d, e) => ((PopupButton)d).onPopupContentChanged(e.NewValue)));
+
+		/// <summary>Identifies <see cref="IsPopupOpen"/>.</summary>
+		public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(PopupButton),
+			new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PopupButton)d).onIsPopupOpenChanged((bool)e.NewValue)));
+
+		/// <summary>Identifies <see cref="PopupOpening"/>.</summary>
+		public static readonly RoutedEvent PopupOpeningEvent = EventManager.RegisterRoutedEvent("PopupOpening", RoutingStrategy.Bubble, typeof(EventHandler<CancelRoutedEventArgs>), typeof(PopupButton));
+
+		/// <summary>Identifies <see cref="PopupClosed"/>.</summary>
+		public static readonly RoutedEvent PopupClosedEvent = EventManager.RegisterRoutedEvent("PopupClosed", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PopupButton));
+
+		private readonly Popup mPopup = new Popup();
+
+		static PopupButton()
+		{
+			TemplateProperty.OverrideMetadata(typeof(PopupButton), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.Label(typeof(PopupButton), " \u25BE")));
+		}
+
+		/// <summary>Creates a popup button.</summary>
+		public PopupButton()
+		{
+			mPopup.PlacementTarget = this;
+			mPopup.Placement = PlacementMode.Bottom;
+			mPopup.StaysOpen = false;
+			mPopup.Closed += (s, e) => IsPopupOpen = false;
+			AddLogicalChild(mPopup);
+		}
+
+		/// <summary>Raised before the popup opens.</summary>
+		public event EventHandler<CancelRoutedEventArgs> PopupOpening
+		{
+			add { AddHandler(PopupOpeningEvent, value); }
+			remove { RemoveHandler(PopupOpeningEvent, value); }
+		}
+
+		/// <summary>Raised after the popup has closed.</summary>
+		public event RoutedEventHandler PopupClosed
+		{
+			add { AddHandler(PopupClosedEvent, value); }
+			remove { RemoveHandler(PopupClosedEvent, value); }
+		}
+
+		/// <summary>The command of the button.</summary>
+		public ICommand Command
+		{
+			get { return (ICommand)GetValue(CommandProperty); }
+			set { SetValue(CommandProperty, value); }
+		}
+
+		/// <summary>What the popup shows.</summary>
+		public object PopupContent
+		{
+			get { return GetValue(PopupContentProperty); }
+			set { SetValue(PopupContentProperty, value); }
+		}
+
+		/// <summary>Whether the popup is open.</summary>
+		public bool IsPopupOpen
+		{
+			get { return (bool)GetValue(IsPopupOpenProperty); }
+			set { SetValue(IsPopupOpenProperty, value); }
+		}
+
+		/// <inheritdoc/>
+		protected override IEnumerator LogicalChildren
+		{
+			get { return new object[] { mPopup }.GetEnumerator(); }
+		}
+
+		/// <summary>Opens or closes the popup.</summary>
+		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonUp(e);
+			IsPopupOpen = !IsPopupOpen;
+			e.Handled = true;
+		}
+
+		private void onPopupContentChanged(object content)
+		{
+			UIElement element = content as UIElement;
+			mPopup.Child = element ?? (content == null ? null : new ContentPresenter { Content = content });
+		}
+
+		private void onIsPopupOpenChanged(bool open)
+		{
+			if (open)
+			{
+				RaiseEvent(new CancelRoutedEventArgs(PopupOpeningEvent));
+				mPopup.IsOpen = true;
+			}
+			else
+			{
+				mPopup.IsOpen = false;
+				RaiseEvent(new RoutedEventArgs(PopupClosedEvent, this));
+			}
+		}
+	}
+
+	/// <summary>A popup button whose main part executes its command; the arrow part opens the popup.</summary>
+	public class SplitButton : PopupButton
+	{
+		/// <summary>Width of the arrow part at the right edge.</summary>
+		private const double ArrowWidth = 14;
+
+		/// <summary>Opens the popup from the arrow part, otherwise executes the command.</summary>
+		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			if (e.GetPosition(this).X >= ActualWidth - ArrowWidth)
+			{
+				base.OnMouseLeftButtonUp(e);
+				return;
+			}
+			ExecuteCommand(Command, GetValue(RibbonControlService.CommandParameterProperty), this);
+			e.Handled = true;
+		}
+	}
+
+	/// <summary>A labelled group of controls on a tab.</summary>
+	public class Group : ItemsControl
+	{
+		/// <summary>Identifies <see cref="Label"/>.</summary>
+		public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("Label", typeof(string), typeof(Group), new FrameworkPropertyMetadata(null));
+
+		static Group()
+		{
+			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+			ItemsPanelProperty.OverrideMetadata(typeof(Group), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+		}
+
+		/// <summary>The group's caption.</summary>
+		public string Label
+		{
+			get { return (string)GetValue(LabelProperty); }
+			set { SetValue(LabelProperty, value); }
+		}
+	}
+
+	/// <summary>A ribbon tab holding groups.</summary>
+	public class Tab : ItemsControl
+	{
+		/// <summary>Identifies <see cref="Label"/>.</summary>
+		public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("Label", typeof(string), typeof(Tab), new FrameworkPropertyMetadata(null));
+
+		static Tab()
+		{
+			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+			ItemsPanelProperty.OverrideMetadata(typeof(Tab), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+		}
+
+		/// <summary>The tab's header text.</summary>
+		public string Label
+		{
+			get { return (string)GetValue(LabelProperty); }
+			set { SetValue(LabelProperty, value); }
+		}
+
+		/// <summary>The contextual group the tab belongs to, if any.</summary>
+		internal ContextualTabGroup ContextualTabGroup { get; set; }
+
+		/// <summary>Whether the tab belongs to a contextual tab group.</summary>
+		public bool IsContextualTab { get { return ContextualTabGroup != null; } }
+	}
+
+	/// <summary>Tabs that are shown only while the group is active.</summary>
+	public class ContextualTabGroup : Control
+	{
+		/// <summary>Identifies <see cref="IsActive"/>.</summary>
+		public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(ContextualTabGroup), new FrameworkPropertyMetadata(false));
+
+		private readonly ObservableCollection<Tab> mItems = new ObservableCollection<Tab>();
+
+		/// <summary>Creates an empty group.</summary>
+		public ContextualTabGroup()
+		{
+			mItems.CollectionChanged += (s, e) =>
+			{
+				if (e.OldItems != null) foreach (Tab tab in e.OldItems) tab.ContextualTabGroup = null;
+				if (e.NewItems != null) foreach (Tab tab in e.NewItems) tab.ContextualTabGroup = this;
+			};
+		}
+
+		/// <summary>Whether the group's tabs are shown.</summary>
+		public bool IsActive
+		{
+			get { return (bool)GetValue(IsActiveProperty); }
+			set { SetValue(IsActiveProperty, value); }
+		}
+
+		/// <summary>The group's tabs.</summary>
+		public IList Items { get { return mItems; } }
+	}
+
+	/// <summary>A ribbon text box.</summary>
+	public class TextBox : System.Windows.Controls.TextBox { }
+
+	/// <summary>A ribbon combo box.</summary>
+	public class ComboBox : System.Windows.Controls.ComboBox { }
+
+	/// <summary>A ribbon context menu.</summary>
+	public class ContextMenu : System.Windows.Controls.ContextMenu { }
+
+	/// <summary>A vertical list of ribbon menu items.</summary>
+	public class Menu : ItemsControl { }
+
+	/// <summary>A divider between menu items.</summary>
+	public class Separator : Control
+	{
+		static Separator()
+		{
+			FrameworkElementFactory line = new FrameworkElementFactory(typeof(Border));
+			line.SetValue(Border.HeightProperty, 1.0);
+			line.SetValue(Border.MarginProperty, new Thickness(2));
+			line.SetValue(Border.BackgroundProperty, System.Windows.SystemColors.ControlDarkBrush);
+			TemplateProperty.OverrideMetadata(typeof(Separator), new FrameworkPropertyMetadata(new ControlTemplate(typeof(Separator)) { VisualTree = line }));
+		}
+	}
+
+	/// <summary>A gallery shown in a popup; its items may come from <see cref="CategorizedItemsSource"/>.</summary>
+	public class PopupGallery : GalleryBase
+	{
+		/// <summary>Identifies <see cref="CategorizedItemsSource"/>; the gallery shows its items.</summary>
+		public static readonly DependencyProperty CategorizedItemsSourceProperty = DependencyProperty.Register("CategorizedItemsSource", typeof(IEnumerable), typeof(PopupGallery),
+			new FrameworkPropertyMetadata(null, (d, e) => ((PopupGallery)d).ItemsSource = (IEnumerable)e.NewValue));
+
+		/// <summary>Identifies the number of columns first shown.</summary>
+		public static readonly DependencyProperty InitialColumnCountProperty = DependencyProperty.Register("InitialColumnCount", typeof(int), typeof(PopupGallery), new FrameworkPropertyMetadata(5));
+
+		/// <summary>Identifies the attached category of an item.</summary>
+		public static readonly DependencyProperty CategoryProperty = DependencyProperty.RegisterAttached("Category", typeof(string), typeof(PopupGallery), new FrameworkPropertyMetadata(null));
+
+		/// <summary>The source of the gallery's items.</summary>
+		public IEnumerable CategorizedItemsSource
+		{
+			get { return (IEnumerable)GetValue(CategorizedItemsSourceProperty); }
+			set { SetValue(CategorizedItemsSourceProperty, value); }
+		}
+
+		/// <summary>Sets the category of <paramref name="obj"/>.</summary>
+		public static void SetCategory(DependencyObject obj, string value)
+		{
+			obj.SetValue(CategoryProperty, value);
+		}
+	}
+
+	/// <summary>A gallery of colours.</summary>
+	public class ColorPickerGallery : PopupGallery { }
+
+	/// <summary>The application menu: command items plus additional content.</summary>
+	public class ApplicationMenu : ItemsControl
+	{
+		/// <summary>Identifies <see cref="AdditionalContent"/>.</summary>
+		public static readonly DependencyProperty AdditionalContentProperty = DependencyProperty.Register("AdditionalContent", typeof(object), typeof(ApplicationMenu),
+			new FrameworkPropertyMetadata(null, (d, e) => ((ApplicationMenu)d).onAdditionalContentChanged(e.OldValue, e.NewValue)));
+
+		/// <summary>Content shown beside the items, such as the recent documents.</summary>
+		public object AdditionalContent
+		{
+			get { return GetValue(AdditionalContentProperty); }
+			set { SetValue(AdditionalContentProperty, value); }
+		}
+
+		private void onAdditionalContentChanged(object oldValue, object newValue)
+		{
+			// Shown as the last item so it stays in the menu's logical and visual tree.
+			if (oldValue != null) Items.Remove(oldValue);
+			if (newValue != null) Items.Add(newValue);
+		}
+	}
+
+	/// <summary>The list of recent documents; choosing one executes Open with its reference.</summary>
+	public class RecentDocumentMenu : ItemsControl
+	{
+		private readonly RecentDocumentManager mManager = new RecentDocumentManager();
+
+		/// <summary>Creates the menu showing its manager's documents.</summary>
+		public RecentDocumentMenu()
+		{
+			ItemsSource = mManager.Documents;
+			DisplayMemberPath = "Location";
+		}
+
+		/// <summary>Keeps the documents shown.</summary>
+		public RecentDocumentManager Manager { get { return mManager; } }
+
+		/// <summary>Executes <see cref="ApplicationCommands.Open"/> with the chosen document.</summary>
+		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonUp(e);
+			DependencyObject container = ContainerFromElement(e.OriginalSource as DependencyObject);
+			IDocumentReference document = container == null ? null : ItemContainerGenerator.ItemFromContainer(container) as IDocumentReference;
+			if (document != null)
+			{
+				ControlBase.ExecuteCommand(ApplicationCommands.Open, document, this);
+				e.Handled = true;
+			}
+		}
+	}
+}
