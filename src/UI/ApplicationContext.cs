@@ -1188,6 +1188,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                     {
                         partialName = "~";
                     }
+                    result = partialName;
                 }
             }
             return Path.Combine(folder, result);

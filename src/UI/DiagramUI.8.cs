@@ -612,7 +612,7 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 			if (ImageLibrary.Dispatcher.Thread != Thread.CurrentThread) {
 				// Re-enters on the image library's dispatcher thread and blocks until the bitmap
 				// is returned, because the WPF elements built below must belong to that thread.
-				return (BitmapSource)ImageLibrary.Dispatcher.Invoke(new GetDiagramImageCallback(GetDiagramImage), new object[] { diagram, width, height, dpi, skipUnlicensedGraphic });
+				return (BitmapSource)ImageLibrary.Dispatcher.Invoke(new GetDiagramImageCallback(GetDiagramImage), new object[] { diagram, width, height, dpi, skipUnlicensedGraphic, noMargins });
 			}
 			// get the scale intended for the image, and the corresponding bounds rectangle
 			Rect extent;

@@ -354,7 +354,7 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 			}
 		}
 
-		private delegate BitmapSource GetDiagramImageCallback(DiagramInfo diagram, double width, double height, double dpi, bool skipUnlicensedGraphic);
+		private delegate BitmapSource GetDiagramImageCallback(DiagramInfo diagram, double width, double height, double dpi, bool skipUnlicensedGraphic, bool noMargins);
 		private delegate int? OrderIndexCallback(int oldIndex, int partCount);
 	}
 }
