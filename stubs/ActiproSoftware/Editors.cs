@@ -85,6 +85,38 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 			remove { RemoveHandler(ValueChangedEvent, value); }
 		}
 
+		/// <summary>The text box the stand-in edits the value in.</summary>
+		private readonly System.Windows.Controls.TextBox mText = new System.Windows.Controls.TextBox { MinWidth = 40 };
+
+		static TypeSpecificEditBoxBase()
+		{
+			TemplateProperty.OverrideMetadata(typeof(TypeSpecificEditBoxBase<T>), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.Presenter(typeof(TypeSpecificEditBoxBase<T>), "Editor")));
+		}
+
+		/// <summary>Creates an edit box without a value.</summary>
+		public TypeSpecificEditBoxBase()
+		{
+			AddLogicalChild(mText);
+			mText.LostKeyboardFocus += (s, e) => commitText();
+			mText.KeyDown += (s, e) => { if (e.Key == System.Windows.Input.Key.Enter) commitText(); };
+			Loaded += (s, e) => mText.Text = ConvertToString(Value);
+		}
+
+		/// <summary>The element shown by the template.</summary>
+		public object Editor { get { return mText; } }
+
+		/// <inheritdoc/>
+		protected override System.Collections.IEnumerator LogicalChildren
+		{
+			get { return new object[] { mText }.GetEnumerator(); }
+		}
+
+		private void commitText()
+		{
+			Value = ConvertFromString(mText.Text);
+			mText.Text = ConvertToString(Value);
+		}
+
 		/// <summary>The value.</summary>
 		public T Value
 		{
@@ -121,7 +153,9 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 
 		private static void onValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			((TypeSpecificEditBoxBase<T>)d).OnValueChanged(new PropertyChangedRoutedEventArgs<T>(ValueChangedEvent, (T)e.OldValue, (T)e.NewValue));
+			TypeSpecificEditBoxBase<T> box = (TypeSpecificEditBoxBase<T>)d;
+			if (box.IsLoaded) box.mText.Text = box.ConvertToString((T)e.NewValue);
+			box.OnValueChanged(new PropertyChangedRoutedEventArgs<T>(ValueChangedEvent, (T)e.OldValue, (T)e.NewValue));
 		}
 
 		/// <summary>Called when <see cref="Value"/> changes; raises <see cref="ValueChanged"/>.</summary>

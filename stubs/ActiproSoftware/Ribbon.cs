@@ -242,6 +242,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 
 		private void onTabsChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			// Old headers let go of their tabs first, so a tab can move to a new header.
+			foreach (TabItem item in mTabControl.Items) item.Content = null;
 			mTabControl.Items.Clear();
 			foreach (Tab tab in mTabs)
 			{

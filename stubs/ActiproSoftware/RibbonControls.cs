@@ -97,7 +97,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
 		{
 			base.OnMouseLeftButtonUp(e);
-			DependencyObject container = ContainerFromElement(e.OriginalSource as DependencyObject);
+			DependencyObject source = e.OriginalSource as DependencyObject;
+			DependencyObject container = source == null ? null : ContainerFromElement(source);
 			if (container == null) return;
 			object item = ItemContainerGenerator.ItemFromContainer(container);
 			if (item == DependencyProperty.UnsetValue) item = container;
@@ -547,7 +548,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
 		{
 			base.OnMouseLeftButtonUp(e);
-			DependencyObject container = ContainerFromElement(e.OriginalSource as DependencyObject);
+			DependencyObject source = e.OriginalSource as DependencyObject;
+			DependencyObject container = source == null ? null : ContainerFromElement(source);
 			IDocumentReference document = container == null ? null : ItemContainerGenerator.ItemFromContainer(container) as IDocumentReference;
 			if (document != null)
 			{
