@@ -85,7 +85,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 		}
 
 		/// <summary>Executes <see cref="Command"/> with <paramref name="item"/>.</summary>
-		public void ExecuteItem(object item)
+		private void executeItem(object item)
 		{
 			object parameter = CommandParameter;
 			IValueCommandParameter valueParameter = parameter as IValueCommandParameter;
@@ -102,7 +102,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 			if (container == null) return;
 			object item = ItemContainerGenerator.ItemFromContainer(container);
 			if (item == DependencyProperty.UnsetValue) item = container;
-			ExecuteItem(item);
+			executeItem(item);
 			e.Handled = true;
 			PopupButton owner = findPopupButton(this);
 			if (owner != null) owner.IsPopupOpen = false;
@@ -189,7 +189,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		public IInputElement CommandTarget { get; set; }
 
 		/// <summary>Raises <see cref="Click"/>, then executes <see cref="Command"/> with <see cref="CommandParameter"/>.</summary>
-		public void PerformClick()
+		private void performClick()
 		{
 			EventHandler<ExecuteRoutedEventArgs> handler = Click;
 			if (handler != null) handler(this, new ExecuteRoutedEventArgs(this));
@@ -217,7 +217,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 			if (IsMouseCaptured)
 			{
 				ReleaseMouseCapture();
-				if (IsMouseOver) PerformClick();
+				if (IsMouseOver) performClick();
 				e.Handled = true;
 			}
 		}
@@ -228,7 +228,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 			base.OnKeyDown(e);
 			if (e.Key == Key.Enter || e.Key == Key.Space)
 			{
-				PerformClick();
+				performClick();
 				e.Handled = true;
 			}
 		}

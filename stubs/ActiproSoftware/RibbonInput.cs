@@ -5,14 +5,12 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 
 namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 {
 	/// <summary>A routed UI command with ribbon images and a screen tip.</summary>
 	public class RibbonCommand : RoutedUICommand, INotifyPropertyChanged
 	{
-		private readonly string mImageSourceSmallLocation;
 		private ImageSource mImageSourceSmall;
 
 		/// <summary>Creates the command <paramref name="name"/> of <paramref name="ownerType"/> labelled <paramref name="label"/>.</summary>
@@ -28,23 +26,15 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 		public RibbonCommand(string name, Type ownerType, string label, string imageSourceLarge, string imageSourceSmall, string screenTipDescription, InputGestureCollection inputGestures)
 			: base(label, name, ownerType, inputGestures)
 		{
-			mImageSourceSmallLocation = imageSourceSmall;
 		}
 
 		/// <summary>Raised when a property of the command changes.</summary>
 		public event PropertyChangedEventHandler PropertyChanged;
 
-		/// <summary>The small image; loaded from the location given to the constructor until set.</summary>
+		/// <summary>The small image.</summary>
 		public ImageSource ImageSourceSmall
 		{
-			get
-			{
-				if (mImageSourceSmall == null && !string.IsNullOrEmpty(mImageSourceSmallLocation))
-				{
-					mImageSourceSmall = new BitmapImage(new Uri(mImageSourceSmallLocation, UriKind.RelativeOrAbsolute));
-				}
-				return mImageSourceSmall;
-			}
+			get { return mImageSourceSmall; }
 			set
 			{
 				mImageSourceSmall = value;
@@ -107,19 +97,6 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 
 		/// <summary>Extra data of the control that raised the command.</summary>
 		object Tag { get; set; }
-	}
-
-	/// <summary>A checkable command parameter.</summary>
-	public class CheckableCommandParameter : ICheckableCommandParameter
-	{
-		/// <inheritdoc/>
-		public bool? IsChecked { get; set; }
-
-		/// <inheritdoc/>
-		public bool Handled { get; set; }
-
-		/// <inheritdoc/>
-		public object Tag { get; set; }
 	}
 
 	/// <summary>
