@@ -5,12 +5,10 @@
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Markup;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives;
 using ActiproSoftware.Windows.Controls.Ribbon.Input;
 using ActiproSoftware.Windows.Controls.Ribbon.UI;
