@@ -7,6 +7,7 @@ using System.Xml;
 
 using Ralbevio.LannoRex.Sketch.RalbevioWeb;
 using Ralbevio.LannoRex.Sketch.Properties;
+using Ralbevio.LannoRex.Sketch.UI;
 
  
 namespace Ralbevio.LannoRex.Sketch;

@@ -112,6 +112,10 @@ namespace Ralbevio.LannoRex.Sketch.RalbevioWeb {
 
     /// <remarks/>
     [GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void ActivateCompletedEventHandler(object sender, ActivateCompletedEventArgs e);
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
     [DebuggerStepThroughAttribute()]
     [DesignerCategoryAttribute("code")]
     public class ActivateCompletedEventArgs : AsyncCompletedEventArgs {

@@ -11,6 +11,7 @@ using System.IO;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
+using Infralution.Licensing;
 
 namespace Ralbevio.LannoRex.Sketch.UI
 {

@@ -52,7 +52,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
 			switch (LicenseUtility.TrySetLicenseKey(this.txtNewLicenseKey.Text))
 			{
-				case LicenseValidity.Invalid:
+				case LicenseType.None:
 					// if they cleared it, we'll just display a blank message
 					if (string.IsNullOrEmpty(this.txtNewLicenseKey.Text))
 						this.lblCurrentLicenseKey.Text = "";
