@@ -32,7 +32,6 @@ namespace Ralbevio.LannoRex.Update.Controller
 		private volatile bool mBusy;
 		private volatile bool mCancelled;
 		private UpdateInformation mCurrentUpdate;
-		private string mDownloadedFile;
 		private bool mApplied;
 
 		/// <summary>Id of the application being updated.</summary>
@@ -94,6 +93,9 @@ namespace Ralbevio.LannoRex.Update.Controller
 		{
 			get { return mCurrentUpdate; }
 		}
+
+		/// <summary>Temporary file holding the downloaded installer, or null.</summary>
+		internal string DownloadedFile { get; private set; }
 
 		/// <summary>The running version that updates are compared against.</summary>
 		public Version Version
@@ -184,7 +186,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 		/// </summary>
 		public void ApplyUpdate(ApplyUpdateOptions options)
 		{
-			if (mDownloadedFile == null)
+			if (DownloadedFile == null)
 				throw new UpdateException("No update has been downloaded.");
 
 			Process current = Process.GetCurrentProcess();
@@ -197,7 +199,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 			if (args.Response == UpdateStartingResponse.CancelUpdate)
 				return;
 
-			ProcessStartInfo start = new ProcessStartInfo(mDownloadedFile) { UseShellExecute = true };
+			ProcessStartInfo start = new ProcessStartInfo(DownloadedFile) { UseShellExecute = true };
 			if (ElevationType == UpdateElevationType.UAC)
 				start.Verb = "runas";
 			try
@@ -218,10 +220,10 @@ namespace Ralbevio.LannoRex.Update.Controller
 		public void Dispose()
 		{
 			CancelAsync();
-			if (mDownloadedFile != null && !mApplied)
+			if (DownloadedFile != null && !mApplied)
 			{
-				Directory.Delete(Path.GetDirectoryName(mDownloadedFile), true);
-				mDownloadedFile = null;
+				Directory.Delete(Path.GetDirectoryName(DownloadedFile), true);
+				DownloadedFile = null;
 			}
 		}
 
@@ -322,9 +324,9 @@ namespace Ralbevio.LannoRex.Update.Controller
 		private void finishDownload(string file, Exception error)
 		{
 			mBusy = false;
-			if (mDownloadedFile != null && !mApplied)
-				Directory.Delete(Path.GetDirectoryName(mDownloadedFile), true);
-			mDownloadedFile = file;
+			if (DownloadedFile != null && !mApplied)
+				Directory.Delete(Path.GetDirectoryName(DownloadedFile), true);
+			DownloadedFile = file;
 			mApplied = false;
 			if (DownloadUpdateCompleted != null)
 				DownloadUpdateCompleted(this, new AsyncCompletedEventArgs(error, error == null && file == null, null));
