@@ -30,7 +30,8 @@ namespace Ralbevio.LannoRex.Update.Controller
 	public class UpdateController : IDisposable
 	{
 		private volatile bool mBusy;
-		private volatile bool mCancelled;
+		/// <summary>Number of the running operation; CancelAsync moves it on so the operation stops.</summary>
+		private volatile int mOperation;
 		private UpdateInformation mCurrentUpdate;
 		private bool mApplied;
 
@@ -129,6 +130,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 		public void CheckForUpdateAsync()
 		{
 			AsyncOperation operation = startOperation();
+			int id = mOperation;
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				List<UpdateInformation> updates = null;
@@ -141,7 +143,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 				{
 					error = ex;
 				}
-				operation.PostOperationCompleted(delegate { finishCheck(updates, error); }, null);
+				operation.PostOperationCompleted(delegate { finishCheck(id, updates, error); }, null);
 			});
 		}
 
@@ -154,19 +156,20 @@ namespace Ralbevio.LannoRex.Update.Controller
 			if (update == null)
 				throw new InvalidOperationException("No update has been chosen to download.");
 			AsyncOperation operation = startOperation();
+			int id = mOperation;
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				string file = null;
 				Exception error = null;
 				try
 				{
-					file = download(update, operation);
+					file = download(id, update, operation);
 				}
 				catch (Exception ex)
 				{
 					error = ex;
 				}
-				operation.PostOperationCompleted(delegate { finishDownload(file, error); }, null);
+				operation.PostOperationCompleted(delegate { finishDownload(id, file, error); }, null);
 			});
 		}
 
@@ -176,7 +179,11 @@ namespace Ralbevio.LannoRex.Update.Controller
 		/// </summary>
 		public void CancelAsync()
 		{
-			mCancelled = true;
+			if (mBusy)
+			{
+				mOperation++;
+				mBusy = false;
+			}
 		}
 
 		/// <summary>
@@ -232,7 +239,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 			if (mBusy)
 				throw new InvalidOperationException("A check or download is already running.");
 			mBusy = true;
-			mCancelled = false;
+			mOperation++;
 			return AsyncOperationManager.CreateOperation(null);
 		}
 
@@ -265,11 +272,11 @@ namespace Ralbevio.LannoRex.Update.Controller
 			return updates;
 		}
 
-		private void finishCheck(List<UpdateInformation> updates, Exception error)
+		private void finishCheck(int id, List<UpdateInformation> updates, Exception error)
 		{
-			mBusy = false;
-			if (mCancelled)
+			if (id != mOperation)
 				return;
+			mBusy = false;
 
 			UpdateInformation chosen = null;
 			if (error == null && updates.Count > 0)
@@ -284,7 +291,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 				CheckForUpdateCompleted(this, new CheckForUpdateCompletedEventArgs(chosen != null, error, false, null));
 		}
 
-		private string download(UpdateInformation update, AsyncOperation operation)
+		private string download(int id, UpdateInformation update, AsyncOperation operation)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			string file = Path.Combine(folder, Path.GetFileName(update.FileUri.LocalPath));
@@ -302,7 +309,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 					int read;
 					while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						if (mCancelled)
+						if (id != mOperation)
 							break;
 						target.Write(buffer, 0, read);
 						done += read;
@@ -311,7 +318,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 						operation.Post(delegate { DownloadUpdateProgressChanged?.Invoke(this, args); }, null);
 					}
 				}
-				complete = !mCancelled;
+				complete = id == mOperation;
 			}
 			finally
 			{
@@ -321,15 +328,24 @@ namespace Ralbevio.LannoRex.Update.Controller
 			return complete ? file : null;
 		}
 
-		private void finishDownload(string file, Exception error)
+		private void finishDownload(int id, string file, Exception error)
 		{
-			mBusy = false;
-			if (DownloadedFile != null && !mApplied)
-				Directory.Delete(Path.GetDirectoryName(DownloadedFile), true);
-			DownloadedFile = file;
-			mApplied = false;
+			bool cancelled = id != mOperation;
+			if (cancelled)
+			{
+				if (file != null)
+					Directory.Delete(Path.GetDirectoryName(file), true);
+			}
+			else
+			{
+				mBusy = false;
+				if (DownloadedFile != null && !mApplied)
+					Directory.Delete(Path.GetDirectoryName(DownloadedFile), true);
+				DownloadedFile = file;
+				mApplied = false;
+			}
 			if (DownloadUpdateCompleted != null)
-				DownloadUpdateCompleted(this, new AsyncCompletedEventArgs(error, error == null && file == null, null));
+				DownloadUpdateCompleted(this, new AsyncCompletedEventArgs(cancelled ? null : error, cancelled, null));
 		}
 
 		private WebRequest createRequest(Uri uri)
