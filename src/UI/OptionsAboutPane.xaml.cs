@@ -4,7 +4,6 @@
  */
 using System;
 using System.Windows;
-using Ralbevio.LannoRex.Sketch.DataAccess;
 using System.Windows.Controls;
 
 namespace Ralbevio.LannoRex.Sketch.UI
