@@ -19,7 +19,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
 using Ralbevio.LannoRex.Sketch.Properties;
-using Ralbevio.Shared.Utilities;
 using Northwoods.GoXam;
 
 namespace Ralbevio.LannoRex.Sketch.UI

@@ -9,7 +9,7 @@ using System;
 using System.Windows;
 namespace Ralbevio.LannoRex.Sketch.UI
 {
-    internal class ApplyListBoxEditEventArgs : EventArgs
+    internal class ApplyListBoxEditEventArgs : System.ComponentModel.CancelEventArgs
 	{
 		object mItem;
 		string mText;
@@ -31,6 +31,21 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			{
 				return mText;
 			}
+			set
+			{
+				mText = value;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The same data for the BeforeEdit and AfterEdit events of an editable list box: a handler
+	/// may replace the text or cancel the edit.
+	/// </summary>
+	internal class ListBoxApplyEditEventArgs : ApplyListBoxEditEventArgs
+	{
+		public ListBoxApplyEditEventArgs(object item, string text) : base(item, text)
+		{
 		}
 	}
 }

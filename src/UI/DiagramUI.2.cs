@@ -21,14 +21,12 @@ using ActiproSoftware.Windows.Controls.Ribbon.Input;
 using Northwoods.GoXam.Model;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
 using Ralbevio.LannoRex.Sketch.Properties;
-using Ralbevio.LannoRex.Sketch.UI.Diagram;
 using System.Xml;
 using System.Windows.Media.Imaging;
 using System.IO;
 using Ralbevio.LannoRex.Sketch.ObjectModel.MockupElements;
 using System.Threading;
 using System.ComponentModel;
-using Ralbevio.LannoRex.Sketch.ObjectModel.Shapes;
 
 namespace Ralbevio.LannoRex.Sketch.UI {
 	/// <summary>

@@ -20,9 +20,7 @@ using Microsoft.Win32;
 using Northwoods.GoXam;
 using Northwoods.GoXam.Model;
 using Northwoods.GoXam.Tool;
-using Ralbevio.LannoRex.Sketch.Commands;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
-using Ralbevio.LannoRex.Sketch.Serialization;
 using FontStyles = Ralbevio.LannoRex.Sketch.ObjectModel.FontStyles;
 
 

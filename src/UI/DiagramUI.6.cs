@@ -23,7 +23,6 @@ using Northwoods.GoXam.Model;
 
 using Ralbevio.LannoRex.Sketch.ObjectModel;
 using Ralbevio.LannoRex.Sketch.ObjectModel.MockupElements;
-using Ralbevio.LannoRex.Sketch.ObjectModel.WireframeElements;
 
 namespace Ralbevio.LannoRex.Sketch.UI {
     /// <summary>

@@ -25,14 +25,11 @@ using ActiproSoftware.Windows.Extensions;
 using ICSharpCode.SharpZipLib.Zip;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
 using Ralbevio.LannoRex.Sketch.Properties;
-using Ralbevio.LannoRex.Sketch.Printing;
-using Ralbevio.LannoRex.Sketch.UI.Dialogs;
 using Northwoods.GoXam;
 using Northwoods.GoXam.Layout;
 using Northwoods.GoXam.Model;
 using Northwoods.GoXam.Tool;
 using ResourcesCore = Ralbevio.LannoRex.Sketch.Properties.Resources;
-using ResourcesShared = Ralbevio.LannoRex.Sketch.UI.Shared.Properties.Resources;
 
 using IOPath = System.IO.Path;
 

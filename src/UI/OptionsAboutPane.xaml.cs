@@ -5,7 +5,6 @@
 using System;
 using System.Windows;
 using Ralbevio.LannoRex.Sketch.DataAccess;
-using Ralbevio.LannoRex.Updater;
 using System.Windows.Controls;
 
 namespace Ralbevio.LannoRex.Sketch.UI

@@ -9,7 +9,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using Ralbevio.LannoRex.Updater;
 
 namespace Ralbevio.LannoRex.Sketch.UI
 {

@@ -72,7 +72,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			// Looks up a public parameterless constructor on the runtime type, so a derived
 			// control clones as the derived type rather than as this base class.
 			ConstructorInfo ctor = this.GetType().GetConstructor(Type.EmptyTypes);
-			if (ctor == null) throw new InvalidOperationException(Resources.InvalidOperationException_EmptyCtorRequired);
+			if (ctor == null) throw new InvalidOperationException(Properties.Resources.InvalidOperationException_EmptyCtorRequired);
 
 			ParameterDoubleEditBox cloned = (ParameterDoubleEditBox)ctor.Invoke(null);
 			// The new control keeps its constructor defaults, including a fresh command parameter,

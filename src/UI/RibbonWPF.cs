@@ -109,6 +109,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
         /// An <see cref="T:ReadOnlyObservableCollection" /> of <see cref="T:System.Windows.Media.SolidColorBrush" /> objects.
         /// </summary>
         ReadOnlyObservableCollection<SolidColorBrush> mReadOnlyRecentBrushes;
+        ObservableCollection<SolidColorBrush> mRecentBrushes;
         int mMaxItems;
 
 		/// <summary>
@@ -221,7 +222,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
     /// </remarks>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
     [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Usage", "CA2216:DisposableTypesShouldDeclareFinalizer"), System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1812:AvoidUninstantiatedInternalClasses")]
-    internal class ButtonImage : Shape, System.Windows.Markup.IComponentConnector
+    internal class ButtonImage : System.Windows.Shapes.Shape, System.Windows.Markup.IComponentConnector
     {
         public static DependencyProperty ShowEnabledProperty = DependencyProperty.Register("ShowEnabled", typeof(Boolean), typeof(ButtonImage), new FrameworkPropertyMetadata(true, OnShowEnabledChanged));
         public static DependencyProperty ShowPressedProperty = DependencyProperty.Register("ShowPressed", typeof(Boolean), typeof(ButtonImage), new FrameworkPropertyMetadata(false, OnShowPressedChanged));
@@ -314,6 +315,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
     /// </summary>
     internal partial class ColorGallery : ColorPickerGallery
     {
+        ColorCollection mCollection;
         #region Static .ctor
         /// <summary>
         /// Identifies the <see cref="P:ListCommand"/> dependency property.

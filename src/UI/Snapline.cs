@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Northwoods.GoXam;
 using Ralbevio.LannoRex.Sketch.UI.Converters;
-using Ralbevio.LannoRex.Sketch.SketchModel;
 using System.Xml;
 using System.Globalization;
 
