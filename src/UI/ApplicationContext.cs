@@ -1187,6 +1187,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                     {
                         partialName = "~";
                     }
+                    result = partialName;
                 }
             }
             return Path.Combine(folder, result);
