@@ -5,7 +5,7 @@
  */
 using System;
 using System.Reflection;
-using Northwoods.GoXam.PartManager;
+using static Northwoods.GoXam.PartManager;
 
 namespace Ralbevio.LannoRex.Sketch.UI {
 	internal static class PartBindingHelper {

@@ -9,7 +9,7 @@
 using System.Windows;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
 using Northwoods.GoXam;
-using Northwoods.GoXam.PartManager;
+using static Northwoods.GoXam.PartManager;
 
 namespace Ralbevio.LannoRex.Sketch.UI
 {

@@ -13,7 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using Northwoods.GoXam.PartManager;
+using static Northwoods.GoXam.PartManager;
 using Northwoods.GoXam.Model;
 
 namespace Ralbevio.LannoRex.Sketch.UI

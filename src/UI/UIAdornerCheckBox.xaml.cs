@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using Northwoods.GoXam.PartManager;
+using static Northwoods.GoXam.PartManager;
 using Northwoods.GoXam.Model;
 
 namespace Ralbevio.LannoRex.Sketch.UI

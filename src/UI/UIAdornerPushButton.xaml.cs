@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using Northwoods.GoXam.PartManager;
+using static Northwoods.GoXam.PartManager;
 
 namespace Ralbevio.LannoRex.Sketch.UI
 {

@@ -1,0 +1,409 @@
+// Stands in for Northwoods GoXam (Northwoods.GoXam.Tool): plain mouse tools. The virtuals do the
+// plain thing (select, move, resize, rotate, link) and group their edits in undo transactions.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Northwoods.GoXam.Model;
+
+namespace Northwoods.GoXam.Tool
+{
+	/// <summary>A tool the diagram can run.</summary>
+	public interface IDiagramTool
+	{
+	}
+
+	/// <summary>Base of the tools: start/stop, activation, mouse and key hooks, transactions.</summary>
+	public class DiagramTool : FrameworkElement, IDiagramTool
+	{
+		public Diagram Diagram { get; set; }
+
+		/// <summary>True between DoActivate and DoDeactivate.</summary>
+		public bool Active { get; private set; }
+
+		/// <summary>Name the running transaction is committed under; null rolls it back.</summary>
+		public string TransactionResult { get; set; }
+
+		/// <summary>Whether the tool reacts to the mouse.</summary>
+		public bool MouseEnabled { get { return IsEnabled; } }
+
+		public virtual bool CanStart() { return Diagram != null && MouseEnabled; }
+		public virtual void DoStart() { }
+		public virtual void DoStop() { }
+		public virtual void DoActivate() { Active = true; }
+		public virtual void DoDeactivate() { Active = false; }
+		public virtual void DoCancel() { TransactionResult = null; StopTool(); }
+		public virtual void DoMouseMove() { }
+		public virtual void DoMouseUp() { StopTool(); }
+		public virtual void DoKeyDown(KeyEventArgs e) { if (e != null && e.Key == Key.Escape) DoCancel(); }
+		public virtual void DoKeyUp(KeyEventArgs e) { }
+		public virtual void DoDragEnter(DragEventArgs e) { }
+		public virtual void DoDragLeave(DragEventArgs e) { }
+		public virtual void DoDrop(DragEventArgs e) { }
+		public virtual void UpdateAdornments(Part part) { }
+
+		/// <summary>Starts an undo transaction on the diagram's model.</summary>
+		protected virtual bool StartTransaction(string tname)
+		{
+			TransactionResult = null;
+			UndoManager um = undoManager();
+			return um != null && um.StartTransaction(tname);
+		}
+
+		/// <summary>Commits the transaction under TransactionResult, or rolls it back when that is null.</summary>
+		protected virtual bool StopTransaction()
+		{
+			UndoManager um = undoManager();
+			if (um == null) return false;
+			return TransactionResult != null ? um.CommitTransaction(TransactionResult) : um.RollbackTransaction();
+		}
+
+		private UndoManager undoManager()
+		{
+			return (Diagram != null && Diagram.Model != null) ? Diagram.Model.UndoManager : null;
+		}
+
+		/// <summary>Deactivates the tool and makes the default tool current again.</summary>
+		public void StopTool()
+		{
+			if (Active) DoDeactivate();
+			if (Diagram != null && Diagram.CurrentTool == this) Diagram.CurrentTool = null;
+		}
+
+		protected bool IsBeyondDragSize()
+		{
+			if (Diagram == null) return false;
+			Vector d = Diagram.LastMousePointInModel - Diagram.FirstMousePointInModel;
+			double scale = Diagram.Panel.Scale;
+			return Math.Abs(d.X * scale) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(d.Y * scale) > SystemParameters.MinimumVerticalDragDistance;
+		}
+
+		protected bool IsLeftButtonDown() { return Mouse.LeftButton == MouseButtonState.Pressed; }
+		protected bool IsShiftKeyDown() { return (Keyboard.Modifiers & ModifierKeys.Shift) != 0; }
+		protected bool IsControlKeyDown() { return (Keyboard.Modifiers & ModifierKeys.Control) != 0; }
+
+		/// <summary>The topmost node or link at p (only selectable ones when asked).</summary>
+		protected virtual Part FindPartAt(Point p, bool selectable)
+		{
+			if (Diagram == null) return null;
+			return Diagram.Panel.FindPartAt<Part>(p, part => !selectable || part.CanSelect(), SearchLayers.Parts);
+		}
+
+		/// <summary>The adornment of the given category at p, or null.</summary>
+		protected FrameworkElement FindToolHandleAt(Point p, string category)
+		{
+			if (Diagram == null) return null;
+			return Diagram.Panel.FindPartAt<Adornment>(p, ad => ad.Category == category, SearchLayers.Temporary);
+		}
+
+		/// <summary>The element adorned by the adornment containing elt.</summary>
+		protected FrameworkElement FindAdornedElement(FrameworkElement elt)
+		{
+			Adornment ad = elt as Adornment ?? (elt != null ? Part.FindAncestor<Adornment>(elt) : null);
+			return ad != null ? ad.AdornedElement : null;
+		}
+
+		internal Point snapToGrid(Point p)
+		{
+			if (Diagram == null || !(bool)Diagram.GetValue(Diagram.GridSnapEnabledProperty)) return p;
+			Size cell = Diagram.GridSnapCellSize;
+			if (cell.Width > 0) p.X = Math.Round(p.X / cell.Width) * cell.Width;
+			if (cell.Height > 0) p.Y = Math.Round(p.Y / cell.Height) * cell.Height;
+			return p;
+		}
+	}
+
+	/// <summary>The tool current when no other runs; it starts the mouse tools.</summary>
+	internal class DefaultTool : DiagramTool
+	{
+	}
+
+	/// <summary>Moves (or copies) the selected parts.</summary>
+	public class DraggingTool : DiagramTool
+	{
+		public bool DropOntoEnabled { get; set; }
+		public bool DraggableLinks { get; set; }
+
+		/// <summary>Per-part drag state (original location).</summary>
+		public class Info
+		{
+			internal Point Location;
+		}
+
+		/// <summary>Copies being dragged, or null.</summary>
+		public Dictionary<Part, Info> CopiedParts { get; private set; }
+
+		/// <summary>Originals being dragged, or null.</summary>
+		public Dictionary<Part, Info> DraggedParts { get; private set; }
+
+		public override bool CanStart()
+		{
+			if (!base.CanStart() || Diagram.IsReadOnly || !IsLeftButtonDown() || !IsBeyondDragSize()) return false;
+			Part part = FindPartAt(Diagram.FirstMousePointInModel, true);
+			return part != null && (part is Node || DraggableLinks);
+		}
+
+		public override void DoActivate()
+		{
+			Part part = FindPartAt(Diagram.FirstMousePointInModel, true);
+			if (part != null && !part.IsSelected) Diagram.SelectedPart = part;
+			DraggedParts = new Dictionary<Part, Info>();
+			foreach (Part p in Diagram.SelectedParts)
+			{
+				Node n = p as Node;
+				if (n != null) DraggedParts[n] = new Info { Location = n.Location };
+			}
+			StartTransaction("Drag");
+			base.DoActivate();
+		}
+
+		public override void DoMouseMove()
+		{
+			if (!Active || DraggedParts == null) return;
+			Vector d = Diagram.LastMousePointInModel - Diagram.FirstMousePointInModel;
+			foreach (KeyValuePair<Part, Info> pair in DraggedParts)
+			{
+				Node n = pair.Key as Node;
+				if (n != null) n.Location = SnapTo(n, pair.Value.Location + d, null, DraggedParts);
+			}
+		}
+
+		public override void DoMouseUp()
+		{
+			if (Active)
+			{
+				DoMouseMove();
+				if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel);
+				TransactionResult = "Move";
+			}
+			StopTool();
+		}
+
+		public override void DoDeactivate()
+		{
+			StopTransaction();
+			DraggedParts = null;
+			CopiedParts = null;
+			base.DoDeactivate();
+		}
+
+		/// <summary>True when the drag data carries this diagram's model format.</summary>
+		protected bool MayCopyExternal(DragEventArgs e)
+		{
+			return e != null && e.Data != null && Diagram != null && Diagram.Model != null && e.Data.GetDataPresent(Diagram.Model.DataFormat);
+		}
+
+		/// <summary>Called when the dragged parts are dropped at pt.</summary>
+		protected virtual void DropOnto(Point pt) { }
+
+		/// <summary>The point a moving node goes to: pt snapped to the grid when grid snapping is on.</summary>
+		protected virtual Point SnapTo(Node moving, Point pt, Node snapper, Dictionary<Part, Info> draggedparts)
+		{
+			return snapToGrid(pt);
+		}
+	}
+
+	/// <summary>Creates a node on click (the stand-in creates none).</summary>
+	public class ClickCreatingTool : DiagramTool
+	{
+		public override bool CanStart() { return false; }
+	}
+
+	/// <summary>Selects the part clicked on.</summary>
+	public class ClickSelectingTool : DiagramTool
+	{
+		public override bool CanStart() { return base.CanStart() && !IsBeyondDragSize(); }
+
+		public override void DoMouseUp()
+		{
+			Part part = FindPartAt(Diagram.LastMousePointInModel, true);
+			if (part == null) Diagram.SelectedParts.Clear();
+			else if (IsControlKeyDown()) part.IsSelected = !part.IsSelected;
+			else if (IsShiftKeyDown()) part.IsSelected = true;
+			else Diagram.SelectedPart = part;
+			StopTool();
+		}
+	}
+
+	/// <summary>Selects the parts inside a dragged rectangle.</summary>
+	public class DragSelectingTool : DiagramTool
+	{
+		public DataTemplate BoxTemplate { get; set; }
+
+		public override bool CanStart()
+		{
+			return base.CanStart() && IsLeftButtonDown() && IsBeyondDragSize() && FindPartAt(Diagram.FirstMousePointInModel, true) == null;
+		}
+
+		public override void DoMouseUp()
+		{
+			if (Active) SelectInRect(new Rect(Diagram.FirstMousePointInModel, Diagram.LastMousePointInModel));
+			StopTool();
+		}
+
+		/// <summary>Selects the selectable parts lying inside r (added to the selection with Ctrl/Shift).</summary>
+		public virtual void SelectInRect(Rect r)
+		{
+			List<Part> parts = Diagram.Nodes.Cast<Part>().Concat(Diagram.Links).Where(p => p.CanSelect() && r.Contains(p.Bounds)).ToList();
+			if (!IsControlKeyDown() && !IsShiftKeyDown()) Diagram.SelectedParts.Clear();
+			foreach (Part p in parts) p.IsSelected = true;
+		}
+	}
+
+	/// <summary>Moves the points of a selected link's route.</summary>
+	public class LinkReshapingTool : DiagramTool
+	{
+		public override bool CanStart() { return false; }
+	}
+
+	/// <summary>Shared state of the linking and relinking tools.</summary>
+	public class LinkingBaseTool : DiagramTool
+	{
+		public DataTemplate TemporaryNodeTemplate { get; set; }
+		public DataTemplate TemporaryLinkTemplate { get; set; }
+		public double PortGravity { get; set; } = 100;
+		public FrameworkElement OriginalFromPort { get; internal set; }
+		public FrameworkElement OriginalToPort { get; internal set; }
+		public FrameworkElement TargetPort { get; internal set; }
+		public Link OriginalLink { get; internal set; }
+		public Link TemporaryLink { get; internal set; }
+
+		/// <summary>The port element (an element with a PortId) at the first mouse point, or null.</summary>
+		protected FrameworkElement FindLinkablePort()
+		{
+			if (Diagram == null) return null;
+			Point p = Diagram.FirstMousePointInModel;
+			Node node = Diagram.Panel.FindPartAt<Node>(p, n => true, SearchLayers.Nodes);
+			if (node == null) return null;
+			return node.FindDescendant(e => e.GetValue(Node.PortIdProperty) != null && node.GetElementBounds(e).Contains(p));
+		}
+	}
+
+	/// <summary>Draws a new link from a port.</summary>
+	public class LinkingTool : LinkingBaseTool
+	{
+		public override bool CanStart() { return base.CanStart() && !Diagram.IsReadOnly && FindLinkablePort() != null; }
+
+		public override void DoActivate()
+		{
+			OriginalFromPort = FindLinkablePort();
+			base.DoActivate();
+		}
+
+		public override void DoDeactivate()
+		{
+			OriginalFromPort = null;
+			TargetPort = null;
+			base.DoDeactivate();
+		}
+	}
+
+	/// <summary>Reconnects an end of an existing link.</summary>
+	public class RelinkingTool : LinkingBaseTool
+	{
+		public override bool CanStart() { return false; }
+	}
+
+	/// <summary>Resizes the adorned node.</summary>
+	public class ResizingTool : DiagramTool
+	{
+		public Node AdornedNode { get; internal set; }
+		public Rect OriginalBounds { get; internal set; }
+
+		public override bool CanStart() { return base.CanStart() && FindToolHandleAt(Diagram.FirstMousePointInModel, "Resize") != null; }
+
+		public override void DoActivate()
+		{
+			FrameworkElement elt = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, "Resize"));
+			AdornedNode = elt != null ? Part.FindAncestor<Node>(elt) ?? elt as Node : null;
+			OriginalBounds = AdornedNode != null ? AdornedNode.Bounds : Rect.Empty;
+			base.DoActivate();
+		}
+
+		public override void DoDeactivate()
+		{
+			AdornedNode = null;
+			base.DoDeactivate();
+		}
+
+		/// <summary>OriginalBounds with the side(s) at spot moved to newPoint, kept within min and max
+		/// (reshape false keeps the aspect ratio).</summary>
+		protected virtual Rect ComputeResize(Point newPoint, Spot spot, Size min, Size max, bool reshape)
+		{
+			Rect r = OriginalBounds;
+			if (r.IsEmpty) return r;
+			double left = r.Left, top = r.Top, right = r.Right, bottom = r.Bottom;
+			if (spot.X == 0) left = Math.Min(newPoint.X, right);
+			else if (spot.X == 1) right = Math.Max(newPoint.X, left);
+			if (spot.Y == 0) top = Math.Min(newPoint.Y, bottom);
+			else if (spot.Y == 1) bottom = Math.Max(newPoint.Y, top);
+			double w = Math.Max(min.Width, Math.Min(max.Width, right - left));
+			double h = Math.Max(min.Height, Math.Min(max.Height, bottom - top));
+			if (!reshape && r.Width > 0 && r.Height > 0)
+			{
+				double f = Math.Max(w / r.Width, h / r.Height);
+				w = r.Width * f;
+				h = r.Height * f;
+			}
+			double x = spot.X == 0 ? r.Right - w : r.Left;
+			double y = spot.Y == 0 ? r.Bottom - h : r.Top;
+			return new Rect(x, y, w, h);
+		}
+	}
+
+	/// <summary>Rotates the adorned element around its centre.</summary>
+	public class RotatingTool : DiagramTool
+	{
+		public FrameworkElement AdornedElement { get; internal set; }
+		public double OriginalAngle { get; internal set; }
+		public double SnapAngleMultiple { get; set; } = 45;
+		public double SnapAngleEpsilon { get; set; } = 2;
+
+		public override bool CanStart() { return base.CanStart() && FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate") != null; }
+
+		public override void DoActivate()
+		{
+			AdornedElement = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate"));
+			RotateTransform rt = AdornedElement != null ? AdornedElement.RenderTransform as RotateTransform : null;
+			OriginalAngle = rt != null ? rt.Angle : 0;
+			base.DoActivate();
+		}
+
+		/// <summary>Angle (degrees, 0..360) from the element's centre to newPoint, snapped to
+		/// SnapAngleMultiple when within SnapAngleEpsilon.</summary>
+		protected virtual double ComputeRotate(Point newPoint)
+		{
+			Part part = AdornedElement != null ? Part.FindAncestor<Part>(AdornedElement) ?? AdornedElement as Part : null;
+			Point c = part != null ? part.GetElementPoint(AdornedElement, Spot.Center) : new Point();
+			double a = Math.Atan2(newPoint.Y - c.Y, newPoint.X - c.X) * 180 / Math.PI;
+			if (a < 0) a += 360;
+			if (SnapAngleMultiple > 0 && SnapAngleEpsilon > 0)
+			{
+				double snapped = Math.Round(a / SnapAngleMultiple) * SnapAngleMultiple;
+				if (Math.Abs(a - snapped) < SnapAngleEpsilon) a = snapped;
+			}
+			return a >= 360 ? a - 360 : a;
+		}
+
+		/// <summary>Turns the adorned element to newangle.</summary>
+		protected virtual void DoRotate(double newangle)
+		{
+			if (AdornedElement == null) return;
+			AdornedElement.RenderTransformOrigin = new Point(0.5, 0.5);
+			AdornedElement.RenderTransform = new RotateTransform(newangle);
+		}
+	}
+
+	/// <summary>Edits a TextBlock of a part in place.</summary>
+	public class TextEditingTool : DiagramTool
+	{
+		public TextBlock TextBlock { get; internal set; }
+		public Adornment EditorAdornment { get; internal set; }
+		public Part AdornedPart { get; internal set; }
+
+		public override bool CanStart() { return false; }
+	}
+}

@@ -1,0 +1,258 @@
+// Stands in for Northwoods GoXam (Northwoods.GoXam.Model undo support): a plain undo manager that
+// groups model changes into compound edits per transaction and replays them on undo/redo.
+using System.Collections.Generic;
+
+namespace Northwoods.GoXam.Model
+{
+	/// <summary>An edit that can be undone and redone.</summary>
+	public interface IUndoableEdit
+	{
+		bool CanUndo();
+		bool CanRedo();
+		void Undo();
+		void Redo();
+	}
+
+	/// <summary>Records model changes in transactions and undoes/redoes whole transactions.</summary>
+	public class UndoManager
+	{
+		private readonly List<IUndoableEdit> mCompoundEdits = new List<IUndoableEdit>();
+		private int mTransactionLevel;
+		private bool mIsUndoingRedoing;
+
+		/// <summary>Creates an empty manager.</summary>
+		public UndoManager()
+		{
+			UndoEditIndex = -1;
+		}
+
+		/// <summary>Name of the outermost open transaction, or null.</summary>
+		public string CurrentTransactionName
+		{
+			get { return (mTransactionLevel > 0 && CurrentEdit != null) ? CurrentEdit.Name : null; }
+		}
+
+		/// <summary>True while Undo or Redo (or a rollback) is replaying edits.</summary>
+		public bool IsUndoingRedoing { get { return mIsUndoingRedoing; } }
+
+		/// <summary>The compound edit collecting the changes of the open transaction.</summary>
+		public CompoundEdit CurrentEdit { get; set; }
+
+		/// <summary>All finished compound edits, oldest first.</summary>
+		public IList<IUndoableEdit> CompoundEdits { get { return mCompoundEdits; } }
+
+		/// <summary>Index in CompoundEdits of the edit Undo would undo; -1 when there is none.</summary>
+		public int UndoEditIndex { get; protected set; }
+
+		/// <summary>Nesting depth of open transactions.</summary>
+		public int TransactionLevel { get { return mTransactionLevel; } }
+
+		/// <summary>The edit Undo would undo, or null.</summary>
+		public IUndoableEdit EditToUndo
+		{
+			get { return (UndoEditIndex >= 0 && UndoEditIndex < mCompoundEdits.Count) ? mCompoundEdits[UndoEditIndex] : null; }
+		}
+
+		/// <summary>The edit Redo would redo, or null.</summary>
+		public IUndoableEdit EditToRedo
+		{
+			get { return (UndoEditIndex + 1 >= 0 && UndoEditIndex + 1 < mCompoundEdits.Count) ? mCompoundEdits[UndoEditIndex + 1] : null; }
+		}
+
+		/// <summary>Opens a (possibly nested) transaction; the outermost one names the edit.</summary>
+		public bool StartTransaction(string tname)
+		{
+			if (mTransactionLevel == 0)
+			{
+				if (CurrentEdit == null)
+				{
+					CurrentEdit = new CompoundEdit();
+				}
+				CurrentEdit.Name = tname;
+			}
+			mTransactionLevel++;
+			return true;
+		}
+
+		/// <summary>Closes a transaction; closing the outermost one stores its edit for undo.</summary>
+		public bool CommitTransaction(string tname)
+		{
+			if (mTransactionLevel <= 0)
+			{
+				return false;
+			}
+			mTransactionLevel--;
+			if (mTransactionLevel > 0)
+			{
+				return true;
+			}
+			CompoundEdit edit = CurrentEdit;
+			CurrentEdit = null;
+			if (edit == null || edit.Edits.Count == 0)
+			{
+				return false;
+			}
+			if (tname != null)
+			{
+				edit.Name = tname;
+			}
+			edit.IsComplete = true;
+			// A new edit drops the edits that were undone and not redone.
+			while (mCompoundEdits.Count > UndoEditIndex + 1)
+			{
+				mCompoundEdits.RemoveAt(mCompoundEdits.Count - 1);
+			}
+			mCompoundEdits.Add(edit);
+			UndoEditIndex = mCompoundEdits.Count - 1;
+			return true;
+		}
+
+		/// <summary>Closes a transaction; closing the outermost one undoes and drops its changes.</summary>
+		public bool RollbackTransaction()
+		{
+			if (mTransactionLevel <= 0)
+			{
+				return false;
+			}
+			mTransactionLevel--;
+			if (mTransactionLevel > 0)
+			{
+				return true;
+			}
+			CompoundEdit edit = CurrentEdit;
+			CurrentEdit = null;
+			if (edit != null)
+			{
+				replay(edit, true);
+			}
+			return true;
+		}
+
+		/// <summary>True when there is a finished edit to undo and no transaction is open.</summary>
+		public bool CanUndo()
+		{
+			IUndoableEdit edit = EditToUndo;
+			return mTransactionLevel == 0 && !mIsUndoingRedoing && edit != null && edit.CanUndo();
+		}
+
+		/// <summary>Undoes EditToUndo and moves UndoEditIndex back.</summary>
+		public void Undo()
+		{
+			if (!CanUndo())
+			{
+				return;
+			}
+			IUndoableEdit edit = EditToUndo;
+			UndoEditIndex--;
+			replay(edit, true);
+		}
+
+		/// <summary>True when there is an undone edit to redo and no transaction is open.</summary>
+		public bool CanRedo()
+		{
+			IUndoableEdit edit = EditToRedo;
+			return mTransactionLevel == 0 && !mIsUndoingRedoing && edit != null && edit.CanRedo();
+		}
+
+		/// <summary>Redoes EditToRedo and moves UndoEditIndex forward.</summary>
+		public void Redo()
+		{
+			if (!CanRedo())
+			{
+				return;
+			}
+			IUndoableEdit edit = EditToRedo;
+			UndoEditIndex++;
+			replay(edit, false);
+		}
+
+		/// <summary>Forgets all edits and open transactions.</summary>
+		public void Clear()
+		{
+			mCompoundEdits.Clear();
+			UndoEditIndex = -1;
+			CurrentEdit = null;
+			mTransactionLevel = 0;
+		}
+
+		/// <summary>Records a model change in the current compound edit (not while replaying).</summary>
+		internal void HandleModelChanged(ModelChangedEventArgs e)
+		{
+			if (mIsUndoingRedoing || e == null)
+			{
+				return;
+			}
+			if (CurrentEdit == null)
+			{
+				CurrentEdit = new CompoundEdit();
+			}
+			CurrentEdit.Edits.Add(e);
+		}
+
+		private void replay(IUndoableEdit edit, bool undo)
+		{
+			bool old = mIsUndoingRedoing;
+			mIsUndoingRedoing = true;
+			try
+			{
+				if (undo)
+				{
+					edit.Undo();
+				}
+				else
+				{
+					edit.Redo();
+				}
+			}
+			finally
+			{
+				mIsUndoingRedoing = old;
+			}
+		}
+
+		/// <summary>The edits of one transaction, undone in reverse and redone in order.</summary>
+		public class CompoundEdit : IUndoableEdit
+		{
+			private readonly List<IUndoableEdit> mEdits = new List<IUndoableEdit>();
+
+			/// <summary>Transaction name shown in undo lists.</summary>
+			public string Name { get; set; }
+
+			/// <summary>True once the transaction was committed.</summary>
+			public bool IsComplete { get; set; }
+
+			/// <summary>The recorded edits, oldest first.</summary>
+			public IList<IUndoableEdit> Edits { get { return mEdits; } }
+
+			public bool CanUndo()
+			{
+				if (!IsComplete) return false;
+				foreach (IUndoableEdit e in mEdits) if (e != null && !e.CanUndo()) return false;
+				return true;
+			}
+
+			public bool CanRedo()
+			{
+				if (!IsComplete) return false;
+				foreach (IUndoableEdit e in mEdits) if (e != null && !e.CanRedo()) return false;
+				return true;
+			}
+
+			public void Undo()
+			{
+				for (int i = mEdits.Count - 1; i >= 0; i--)
+				{
+					if (mEdits[i] != null) mEdits[i].Undo();
+				}
+			}
+
+			public void Redo()
+			{
+				foreach (IUndoableEdit e in mEdits)
+				{
+					if (e != null) e.Redo();
+				}
+			}
+		}
+	}
+}
