@@ -295,7 +295,8 @@ namespace Northwoods.GoXam
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();
-			DiagramPanel found = findPanel(this);
+			DependencyObject root = base.VisualChildrenCount > 0 ? base.GetVisualChild(0) : null;
+			DiagramPanel found = root as DiagramPanel ?? (root != null ? findPanel(root) : null);
 			if (found != null && found != mPanel)
 			{
 				if (mOwnPanel != null)
@@ -307,12 +308,21 @@ namespace Northwoods.GoXam
 			}
 		}
 
+		// The panel may sit in the content of a ScrollViewer whose own template is not applied
+		// yet, so logical children are searched as well as visual ones.
 		private static DiagramPanel findPanel(DependencyObject root)
 		{
+			List<DependencyObject> children = new List<DependencyObject>();
 			int n = VisualTreeHelper.GetChildrenCount(root);
-			for (int i = 0; i < n; i++)
+			for (int i = 0; i < n; i++) children.Add(VisualTreeHelper.GetChild(root, i));
+			foreach (object o in LogicalTreeHelper.GetChildren(root))
 			{
-				DependencyObject child = VisualTreeHelper.GetChild(root, i);
+				DependencyObject d = o as DependencyObject;
+				if (d != null && !children.Contains(d)) children.Add(d);
+			}
+			foreach (DependencyObject child in children)
+			{
+				if (child is Part) continue;
 				DiagramPanel p = child as DiagramPanel ?? findPanel(child);
 				if (p != null) return p;
 			}
