@@ -34,7 +34,7 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 		{
 			StringBuilder sb = new StringBuilder();
 			using (XmlWriter writer = XmlWriter.Create(sb))
-				new DnaXmlSerializer(writer, Guid.Empty).WriteItem("Probe", new Probe { Text = null, Number = 0.1 + 0.2, Id = 7 });
+				new DnaXmlSerializer(writer, Guid.Empty).WriteItem("Probe", new Probe { Text = null, Lines = "a\r\n\tb ", Number = 0.1 + 0.2, Id = 7 });
 
 			Probe probe = new Probe();
 			using (XmlReader reader = XmlReader.Create(new StringReader(sb.ToString())))
@@ -45,6 +45,7 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			}
 
 			Assert.Null(probe.Text);
+			Assert.Equal("a\r\n\tb ", probe.Lines);
 			Assert.False(probe.HadMissing);
 			Assert.Equal(0.1 + 0.2, probe.Number);
 			Assert.Equal("Known", probe.ChildRead);
@@ -52,12 +53,13 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 		}
 
 		/// <summary>
-		/// Writes a null string, a double, an id and two child items; reads them back, reading only
+		/// Writes a null string, a multi-line string, a double, an id and two child items; reads them back, reading only
 		/// the child named Known and mapping the id through MappingId.
 		/// </summary>
 		private class Probe : IDnaSerializable
 		{
 			public string Text = "not read";
+			public string Lines;
 			public double Number;
 			public long Id;
 			public bool HadMissing = true;
@@ -66,6 +68,7 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			public void Save(IDnaSerializationContext context)
 			{
 				context.WriteData("Text", Text);
+				context.WriteData("Lines", Lines);
 				context.WriteData("Number", Number);
 				context.WriteData("Id", new IdPair("DGI", Id));
 				context.WriteItem("Unknown", new Child { Name = "Unknown" });
@@ -75,6 +78,7 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			public void Load(IDnaDeserializationContext context)
 			{
 				Text = context.ReadString("Text");
+				Lines = context.ReadString("Lines");
 				Number = context.ReadDouble("Number");
 				HadMissing = context.HasData("Missing");
 				context.MappingId += (s, e) => { e.NewId = e.OriginalIdPair.Value + 1000; e.Handled = true; };
