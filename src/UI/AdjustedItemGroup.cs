@@ -24,6 +24,12 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 		public AdjustedItemGroup(DiagramItem item) : this(item, new Thickness()) {
 		}
 
+		/// <summary>
+		/// Tracks one item, widened by <paramref name="offset"/>.
+		/// </summary>
+		public AdjustedItemGroup(DiagramItem item, Thickness offset) : this(new DiagramItem[] { item }, new Thickness[] { offset }) {
+		}
+
 		public AdjustedItemGroup(IList<DiagramItem> items) : this(items, null) {
 		}
 

@@ -27,6 +27,12 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 	internal partial class DiagramUI : NotifyPropertyChanged, IInterfaceScope, IWeakEventListener
 	{
 		/// <summary>
+		/// Handlers of DiagramStateChanged (cp), SpecialContextsChanged (cq) and
+		/// SpecialContextIdChanged (cr).
+		/// </summary>
+		private EventHandler cp, cq, cr;
+
+		/// <summary>
 		/// Raised on every model change of the diagram control, with no filtering by change kind.
 		/// </summary>
 		public event EventHandler DiagramStateChanged {
