@@ -6,7 +6,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Shapes;
 using Northwoods.GoXam;
 using Northwoods.GoXam.Tool;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
@@ -62,7 +61,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				for (int i = panel.Children.Count - 1; i >= 0; i--)
 				{
 					FrameworkElement element = panel.Children[i] as FrameworkElement;
-					if (element == null || element is Shape || !Part.IsVisibleElement(element))
+					if (element == null || element is System.Windows.Shapes.Shape || !Part.IsVisibleElement(element))
 						continue;
 					if (link.GetElementBounds(element).Contains(p))
 						return element;

@@ -8,11 +8,12 @@ using Northwoods.GoXam.Model;
 namespace Ralbevio.LannoRex.Sketch.UI
 {
 	/// <summary>
-	/// A named model transaction that is rolled back unless committed.
+	/// A named model transaction that is rolled back unless committed. It runs on the model's
+	/// undo manager; a model without one records nothing.
 	/// </summary>
 	internal class ModelTransaction : IDisposable
 	{
-		private IDiagramModel mModel;
+		private UndoManager mUndoManager;
 		private string mName;
 		private bool mFinished;
 
@@ -23,20 +24,22 @@ namespace Ralbevio.LannoRex.Sketch.UI
 		{
 			if (model == null)
 				throw new ArgumentNullException("model");
-			mModel = model;
 			mName = name;
-			mModel.StartTransaction(name);
+			mUndoManager = model.UndoManager;
+			if (mUndoManager != null)
+				mUndoManager.StartTransaction(name);
 		}
 
 		/// <summary>
-		/// Commits the transaction, making it one undo step.
+		/// Commits the transaction, making it one undo step; later calls do nothing.
 		/// </summary>
 		public void Commit()
 		{
 			if (mFinished)
-				throw new InvalidOperationException("The transaction has already ended.");
+				return;
 			mFinished = true;
-			mModel.CommitTransaction(mName);
+			if (mUndoManager != null)
+				mUndoManager.CommitTransaction(mName);
 		}
 
 		/// <summary>
@@ -47,7 +50,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			if (!mFinished)
 			{
 				mFinished = true;
-				mModel.RollbackTransaction();
+				if (mUndoManager != null)
+					mUndoManager.RollbackTransaction();
 			}
 		}
 	}
