@@ -197,6 +197,19 @@ namespace Ralbevio.LannoRex.Sketch.UI
         }
 
         /// <summary>
+        /// Makes the open set count as unchanged, so closing it does not ask to save.
+        /// </summary>
+        public void DiscardChanges()
+        {
+            mForceIsDirty = false;
+            foreach (DiagramInfo diagram in new List<DiagramInfo>(mIsDirtyTable.Keys))
+            {
+                mIsDirtyTable[diagram] = false;
+            }
+            mWindow.diagram.Model.IsModified = false;
+        }
+
+        /// <summary>
         /// 要求更新圖表資訊。
         /// </summary>
         public void RequestDiagramUpdate()

@@ -247,6 +247,30 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 			return false;
 		}
 
+		private bool canDelete(ICommand command, object parameter) {
+			return Enabled && mDiagramControl.SelectedParts.Count > 0;
+		}
+
+		private bool executeDelete(ICommand command, object parameter) {
+			if (Enabled) {
+				mDiagramControl.CommandHandler.Delete();
+				return true;
+			}
+			return false;
+		}
+
+		private bool canSelectAll(ICommand command, object parameter) {
+			return Enabled;
+		}
+
+		private bool executeSelectAll(ICommand command, object parameter) {
+			if (Enabled) {
+				mDiagramControl.CommandHandler.SelectAll();
+				return true;
+			}
+			return false;
+		}
+
 		/// <summary>
 		/// Paste is enabled when the clipboard holds either the diagram fragment format or an
 		/// image.

@@ -164,6 +164,10 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			mCommandTable.AddCommand( DiagramCommands.SetPageOrientationLandscape, canSetPageOrientationLandscape, executeSetPageOrientationLandscape );
 			mCommandTable.AddCommand( DiagramCommands.SetPaperSize, canSetPaperSize, executeSetPaperSize );
 			mCommandTable.AddCommand( DiagramCommands.ShowPaperSizeDialog, canShowPaperSizeDialog, executeShowPaperSizeDialog );
+			mCommandTable.AddCommand( ApplicationCommands.Delete, canDelete, executeDelete );
+			mCommandTable.AddCommand( ApplicationCommands.SelectAll, canSelectAll, executeSelectAll );
+			mCommandTable.AddCommand( DiagramCommands.DiagramOptions, canApplicationProperties, executeApplicationProperties );
+			mCommandTable.AddCommand( DiagramCommands.CloseWithoutSave, canClose, executeCloseWithoutSave );
 		}
 
 		/// <summary>
@@ -412,6 +416,12 @@ namespace Ralbevio.LannoRex.Sketch.UI
 		{
 			// Passes on CloseMockupSet's result, so a close that does not complete reports the
 			// command as not handled.
+			return mContext.CloseMockupSet();
+		}
+		private bool executeCloseWithoutSave( ICommand command, object parameter )
+		{
+			// The changes are dropped first, so closing does not ask to save them.
+			mContext.DiscardChanges();
 			return mContext.CloseMockupSet();
 		}
 

@@ -68,6 +68,10 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		public static readonly DependencyProperty QuickAccessToolBarLocationProperty = DependencyProperty.Register("QuickAccessToolBarLocation", typeof(QuickAccessToolBarLocation), typeof(Ribbon),
 			new FrameworkPropertyMetadata(QuickAccessToolBarLocation.Top, (d, e) => DockPanel.SetDock(((Ribbon)d).mQat, (QuickAccessToolBarLocation)e.NewValue == QuickAccessToolBarLocation.Top ? Dock.Top : Dock.Bottom)));
 
+		/// <summary>Identifies <see cref="SelectedTabChanged"/>.</summary>
+		public static readonly RoutedEvent SelectedTabChangedEvent = EventManager.RegisterRoutedEvent("SelectedTabChanged", RoutingStrategy.Bubble,
+			typeof(EventHandler<PropertyChangedRoutedEventArgs<Tab>>), typeof(Ribbon));
+
 		private readonly ObservableCollection<Tab> mTabs = new ObservableCollection<Tab>();
 		private readonly ObservableCollection<ContextualTabGroup> mContextualTabGroups = new ObservableCollection<ContextualTabGroup>();
 		private readonly ObservableCollection<UIElement> mQatCommonItems = new ObservableCollection<UIElement>();
@@ -116,6 +120,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		protected override IEnumerator LogicalChildren
 		{
 			get { return new object[] { mRoot }.GetEnumerator(); }
+		}
+
+		/// <summary>Raised when another tab is selected.</summary>
+		public event EventHandler<PropertyChangedRoutedEventArgs<Tab>> SelectedTabChanged
+		{
+			add { AddHandler(SelectedTabChangedEvent, value); }
+			remove { RemoveHandler(SelectedTabChangedEvent, value); }
 		}
 
 		/// <summary>The contextual tab groups.</summary>
@@ -168,6 +179,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			if (e.Property == SelectedTabProperty)
 			{
 				mTabControl.SelectedItem = mTabControl.Items.OfType<TabItem>().FirstOrDefault(i => i.Content == e.NewValue);
+				RaiseEvent(new PropertyChangedRoutedEventArgs<Tab>(SelectedTabChangedEvent, (Tab)e.OldValue, (Tab)e.NewValue));
 			}
 		}
 

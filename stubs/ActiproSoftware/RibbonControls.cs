@@ -453,8 +453,39 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 	/// <summary>A ribbon text box.</summary>
 	public class TextBox : System.Windows.Controls.TextBox { }
 
-	/// <summary>A ribbon combo box.</summary>
-	public class ComboBox : System.Windows.Controls.ComboBox { }
+	/// <summary>A ribbon combo box; choosing an item executes its command with the item as the value to set.</summary>
+	public class ComboBox : System.Windows.Controls.ComboBox
+	{
+		/// <summary>Identifies <see cref="Command"/>.</summary>
+		public static readonly DependencyProperty CommandProperty = RibbonControlService.CommandProperty.AddOwner(typeof(ComboBox));
+
+		/// <summary>Identifies <see cref="CommandParameter"/>.</summary>
+		public static readonly DependencyProperty CommandParameterProperty = RibbonControlService.CommandParameterProperty.AddOwner(typeof(ComboBox));
+
+		/// <summary>The command executed when an item is chosen.</summary>
+		public ICommand Command
+		{
+			get { return (ICommand)GetValue(CommandProperty); }
+			set { SetValue(CommandProperty, value); }
+		}
+
+		/// <summary>The parameter passed to <see cref="Command"/>; a value parameter gets the chosen item to set.</summary>
+		public object CommandParameter
+		{
+			get { return GetValue(CommandParameterProperty); }
+			set { SetValue(CommandParameterProperty, value); }
+		}
+
+		/// <summary>Executes <see cref="Command"/> with the chosen item.</summary>
+		protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+		{
+			base.OnSelectionChanged(e);
+			if (SelectedItem == null) return;
+			IValueCommandParameter parameter = CommandParameter as IValueCommandParameter;
+			if (parameter != null) parameter.SetChosenValue(SelectedItem, ValueCommandParameterAction.SetValue);
+			ControlBase.ExecuteCommand(Command, CommandParameter ?? SelectedItem, this);
+		}
+	}
 
 	/// <summary>A ribbon context menu.</summary>
 	public class ContextMenu : System.Windows.Controls.ContextMenu { }

@@ -99,6 +99,19 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 		object Tag { get; set; }
 	}
 
+	/// <summary>A checkable command parameter: the control passes its tag, the handler fills in the checked state.</summary>
+	public class CheckableCommandParameter : ICheckableCommandParameter
+	{
+		/// <summary>The checked state the handler reports.</summary>
+		public bool? IsChecked { get; set; }
+
+		/// <summary>Set by the handler when it has filled in the parameter.</summary>
+		public bool Handled { get; set; }
+
+		/// <summary>Extra data of the control that raised the command.</summary>
+		public object Tag { get; set; }
+	}
+
 	/// <summary>
 	/// Carries a value between a control and a command handler: the control sets <see cref="Value"/>
 	/// and <see cref="Action"/>, the handler may answer with <see cref="UpdatedValue"/> and
