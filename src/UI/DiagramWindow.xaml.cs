@@ -227,7 +227,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
             // The context menu is looked up by key in the window's resources. FindResource throws
             // if the key is missing, so that resource must exist.
             diagram.ContextMenu = (System.Windows.Controls.ContextMenu)FindResource("MockupContextMenu");
-            palette.Background = (Brush)FindResource("PaletteMockupBackground");
+            palette.Background = (Brush)FindResource("MockupPaletteBackground");
 
           
             // The mockup image and options groups are declared collapsed in XAML and shown here.
@@ -1920,6 +1920,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
             SplitButton button = (SplitButton)sender;
             button.AddHandler(CloneService.CloneCreatedEvent, new EventHandler<DependencyObjectItemRoutedEventArgs>(btnUndoRedo_CloneCreated));
             button.AddHandler(CloneService.CloneDisposedEvent, new EventHandler<DependencyObjectItemRoutedEventArgs>(btnUndoRedo_CloneDisposed));
+            // The original gets its drop-down list and popup-opening handler the same way.
+            btnUndoRedo_CloneCreated(button, new DependencyObjectItemRoutedEventArgs(CloneService.CloneCreatedEvent, button));
         }
                 
         private void btnUndoRedo_CloneCreated(object sender, ItemRoutedEventArgs<DependencyObject> e)
@@ -2048,6 +2050,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
         private void cboFontName_Initialized(object sender, EventArgs e)
         {
+            ((UIElement)sender).AddHandler(CloneService.CloneCreatedEvent, new EventHandler<DependencyObjectItemRoutedEventArgs>(cboFontName_CloneCreated));
+            ((UIElement)sender).AddHandler(CloneService.CloneDisposedEvent, new EventHandler<DependencyObjectItemRoutedEventArgs>(cboFontName_CloneDisposed));
         }
 
         private void cboFontName_CloneCreated(object sender, DependencyObjectItemRoutedEventArgs e)

@@ -186,12 +186,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		/// <summary>The element a routed command is executed on; the button when null.</summary>
 		public IInputElement CommandTarget { get; set; }
 
-		/// <summary>Raises <see cref="Click"/>, then executes <see cref="Command"/> with <see cref="CommandParameter"/>.</summary>
+		/// <summary>Raises <see cref="Click"/>, then, unless a handler marked it handled, executes <see cref="Command"/> with <see cref="CommandParameter"/>.</summary>
 		private void performClick()
 		{
 			EventHandler<ExecuteRoutedEventArgs> handler = Click;
-			if (handler != null) handler(this, new ExecuteRoutedEventArgs(this));
-			ExecuteCommand(Command, CommandParameter, CommandTarget ?? this);
+			ExecuteRoutedEventArgs args = new ExecuteRoutedEventArgs(this);
+			if (handler != null) handler(this, args);
+			if (!args.Handled) ExecuteCommand(Command, CommandParameter, CommandTarget ?? this);
 		}
 
 		/// <inheritdoc/>
