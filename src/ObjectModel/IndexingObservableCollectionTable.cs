@@ -2,8 +2,9 @@
  * The observable list behind a diagram's item and line tables. Besides the list it keeps an index
  * from Id to element, updated on every insert, remove, replace and clear. With item monitoring on,
  * it also listens to its elements: a changed Id re-indexes the element, and every property change
- * is passed on as ItemPropertyChanged so that undo can record it. Clearing is raised before the
- * elements are removed.
+ * is passed on as ItemPropertyChanged so that undo can record it. An Id changed without notice
+ * (undo writes it directly) is caught on lookup and the index is rebuilt. Clearing is raised before
+ * the elements are removed.
  */
 using System;
 using System.Collections;
@@ -64,7 +65,10 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 		/// </summary>
 		public T GetById(long id)
 		{
-			return mIndex[id];
+			T item;
+			if (!TryGetById(id, out item))
+				throw new KeyNotFoundException();
+			return item;
 		}
 
 		/// <summary>
@@ -72,7 +76,17 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 		/// </summary>
 		public bool TryGetById(long id, out T item)
 		{
-			return mIndex.TryGetValue(id, out item);
+			if (mIndex.TryGetValue(id, out item) && item.Id != id)
+			{
+				// An element's Id was changed without notice (undo writes it directly); the index
+				// is rebuilt from the list.
+				mIndex.Clear();
+				foreach (T element in this)
+					if (element != null)
+						mIndex[element.Id] = element;
+				mIndex.TryGetValue(id, out item);
+			}
+			return item != null;
 		}
 
 		/// <summary>
@@ -80,7 +94,8 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 		/// </summary>
 		public bool ContainsId(long id)
 		{
-			return mIndex.ContainsKey(id);
+			T item;
+			return TryGetById(id, out item);
 		}
 
 		protected override void InsertItem(int index, T item)
@@ -128,11 +143,30 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 		{
 			if (item == null)
 				return;
-			T indexed;
-			if (mIndex.TryGetValue(item.Id, out indexed) && indexed == item)
-				mIndex.Remove(item.Id);
+			removeFromIndex(item);
 			if (mMonitorItems)
 				item.PropertyChanged -= item_PropertyChanged;
+		}
+
+		/// <summary>
+		/// Removes the index entry of the element, found by its Id or else by search.
+		/// </summary>
+		private void removeFromIndex(T item)
+		{
+			T indexed;
+			if (mIndex.TryGetValue(item.Id, out indexed) && indexed == item)
+			{
+				mIndex.Remove(item.Id);
+				return;
+			}
+			foreach (KeyValuePair<long, T> pair in mIndex)
+			{
+				if (pair.Value == item)
+				{
+					mIndex.Remove(pair.Key);
+					return;
+				}
+			}
 		}
 
 		private void item_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -140,14 +174,7 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 			T item = sender as T;
 			if (item != null && e.PropertyName == "Id")
 			{
-				foreach (KeyValuePair<long, T> pair in mIndex)
-				{
-					if (pair.Value == item)
-					{
-						mIndex.Remove(pair.Key);
-						break;
-					}
-				}
+				removeFromIndex(item);
 				mIndex[item.Id] = item;
 			}
 			PropertyChangedEventHandler handler = ItemPropertyChanged;
