@@ -423,6 +423,13 @@ namespace Northwoods.GoXam
 			return false;
 		}
 
+		/// <summary>Selects every real (non-temporary) node and link not yet selected.</summary>
+		public void SelectAll()
+		{
+			foreach (Part p in mDiagram.Nodes.Cast<Part>().Concat(mDiagram.Links))
+				if (!p.IsSelected && (p.Layer == null || !p.Layer.IsTemporary)) mDiagram.SelectedParts.Add(p);
+		}
+
 		/// <summary>Deletes the selected parts in one "Delete" transaction.</summary>
 		public void Delete()
 		{
