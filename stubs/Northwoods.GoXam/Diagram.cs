@@ -446,13 +446,6 @@ namespace Northwoods.GoXam
 				if (um != null) um.CommitTransaction("Delete");
 			}
 		}
-
-		/// <summary>Selects every node and link that is not in a temporary layer.</summary>
-		public void SelectAll()
-		{
-			mDiagram.SelectedParts.Clear();
-			foreach (Part p in mDiagram.Nodes.Cast<Part>().Concat(mDiagram.Links)) if (p.Layer == null || !p.Layer.IsTemporary) mDiagram.SelectedParts.Add(p);
-		}
 	}
 
 	/// <summary>Event data of diagram events.</summary>
