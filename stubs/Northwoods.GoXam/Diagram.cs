@@ -246,6 +246,89 @@ namespace Northwoods.GoXam
 			}));
 		}
 
+		// ---- running the tools from mouse, key and drag input ----
+
+		private Point toModel(System.Windows.Input.MouseEventArgs e)
+		{
+			DiagramPanel panel = Panel;
+			Point p = e.GetPosition(panel);
+			return new Point(panel.Position.X + p.X / panel.Scale, panel.Position.Y + p.Y / panel.Scale);
+		}
+
+		private bool startFirst(IEnumerable<IDiagramTool> tools)
+		{
+			foreach (DiagramTool tool in tools.OfType<DiagramTool>().ToList())
+			{
+				if (tool.CanStart())
+				{
+					CurrentTool = tool;
+					tool.DoActivate();
+					return true;
+				}
+			}
+			return false;
+		}
+
+		protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonDown(e);
+			FirstMousePointInModel = LastMousePointInModel = toModel(e);
+			Focus();
+			CaptureMouse();
+			if (mCurrentTool == DefaultTool) startFirst(mMouseDownTools);
+		}
+
+		protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+		{
+			base.OnMouseMove(e);
+			LastMousePointInModel = toModel(e);
+			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) startFirst(mMouseMoveTools);
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null && tool != DefaultTool) tool.DoMouseMove();
+		}
+
+		protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonUp(e);
+			LastMousePointInModel = toModel(e);
+			ReleaseMouseCapture();
+			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null) tool.DoMouseUp();
+		}
+
+		protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
+		{
+			base.OnKeyDown(e);
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null) tool.DoKeyDown(e);
+		}
+
+		protected override void OnKeyUp(System.Windows.Input.KeyEventArgs e)
+		{
+			base.OnKeyUp(e);
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null) tool.DoKeyUp(e);
+		}
+
+		protected override void OnDragEnter(DragEventArgs e)
+		{
+			base.OnDragEnter(e);
+			if (mDraggingTool != null) mDraggingTool.DoDragEnter(e);
+		}
+
+		protected override void OnDragLeave(DragEventArgs e)
+		{
+			base.OnDragLeave(e);
+			if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
+		}
+
+		protected override void OnDrop(DragEventArgs e)
+		{
+			base.OnDrop(e);
+			if (mDraggingTool != null) mDraggingTool.DoDrop(e);
+		}
+
 		private void replaceTool<T>(ref T field, T value, List<IDiagramTool> list) where T : DiagramTool
 		{
 			T old = field;
@@ -570,12 +653,14 @@ namespace Northwoods.GoXam
 			double units = 96.0 / dpi;
 			Rect area = new Rect(viewportPosition, new Size(w * units / scale, h * units / scale));
 			DrawingVisual dv = new DrawingVisual();
+			List<Layer> layers = Children.OfType<Layer>().Where(l => !l.IsTemporary && l.Children.Count > 0).ToList();
+			List<Transform> transforms = layers.Select(l => l.RenderTransform).ToList();
+			// the brushes look at the layers in their own (model) coordinates
+			foreach (Layer layer in layers) layer.RenderTransform = Transform.Identity;
 			using (DrawingContext dc = dv.RenderOpen())
 			{
-				foreach (object child in Children)
+				foreach (Layer layer in layers)
 				{
-					Layer layer = child as Layer;
-					if (layer == null || layer.IsTemporary || layer.Children.Count == 0) continue;
 					VisualBrush brush = new VisualBrush(layer)
 					{
 						Stretch = Stretch.Fill,
@@ -589,6 +674,7 @@ namespace Northwoods.GoXam
 			}
 			RenderTargetBitmap bmp = new RenderTargetBitmap(w, h, dpi, dpi, PixelFormats.Pbgra32);
 			bmp.Render(dv);
+			for (int i = 0; i < layers.Count; i++) layers[i].RenderTransform = transforms[i];
 			bmp.Freeze();
 			return bmp;
 		}

@@ -367,6 +367,8 @@ namespace Northwoods.GoXam.Model
 
 		private void nodesSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			// a move only reorders the data; the parts stay
+			if (e.Action == NotifyCollectionChangedAction.Move) return;
 			if (e.Action == NotifyCollectionChangedAction.Reset) { resyncNodes(); return; }
 			if (e.OldItems != null) foreach (object o in e.OldItems) nodeRemoved(o, e.OldStartingIndex);
 			if (e.NewItems != null) { int i = e.NewStartingIndex; foreach (object o in e.NewItems) nodeAdded(o, i < 0 ? i : i++); }
@@ -374,6 +376,8 @@ namespace Northwoods.GoXam.Model
 
 		private void linksSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			// a move only reorders the data; the parts stay
+			if (e.Action == NotifyCollectionChangedAction.Move) return;
 			if (e.Action == NotifyCollectionChangedAction.Reset) { resyncLinks(); return; }
 			if (e.OldItems != null) foreach (object o in e.OldItems) linkRemoved(o, e.OldStartingIndex);
 			if (e.NewItems != null) { int i = e.NewStartingIndex; foreach (object o in e.NewItems) linkAdded(o, i < 0 ? i : i++); }
