@@ -506,6 +506,13 @@ namespace Northwoods.GoXam
 			return false;
 		}
 
+		/// <summary>Selects every selectable node and link.</summary>
+		public void SelectAll()
+		{
+			List<Part> parts = mDiagram.Nodes.Cast<Part>().Concat(mDiagram.Links).Where(p => p.CanSelect()).ToList();
+			foreach (Part p in parts) if (!mDiagram.SelectedParts.Contains(p)) mDiagram.SelectedParts.Add(p);
+		}
+
 		/// <summary>Deletes the selected parts in one "Delete" transaction.</summary>
 		public void Delete()
 		{
@@ -543,7 +550,7 @@ namespace Northwoods.GoXam
 
 	/// <summary>Which layers FindPartAt searches.</summary>
 	[Flags]
-	public enum SearchLayers { None = 0, Nodes = 1, Links = 2, Temporary = 4, Parts = Nodes | Links, All = Nodes | Links | Temporary }
+	public enum SearchLayers { Nodes = 1, Links = 2, Temporary = 4 }
 
 	/// <summary>Holds the layers, scrolls (Position) and zooms (Scale) them, renders bitmaps.</summary>
 	public class DiagramPanel : System.Windows.Controls.Panel

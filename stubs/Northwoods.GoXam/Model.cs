@@ -10,10 +10,10 @@ using System.ComponentModel;
 namespace Northwoods.GoXam.Model
 {
 	/// <summary>Whether links may lack a node at either end.</summary>
-	public enum ValidUnconnectedLinks { None, Allowed }
+	public enum ValidUnconnectedLinks { Allowed }
 
 	/// <summary>Which cycles of links are allowed.</summary>
-	public enum ValidCycle { All, NotDirected, NotUndirected }
+	public enum ValidCycle { All }
 
 	/// <summary>Kind of a model change.</summary>
 	public enum ModelChange { None, Property, AddedNode, RemovedNode, AddedLink, RemovedLink }

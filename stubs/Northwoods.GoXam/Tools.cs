@@ -89,7 +89,7 @@ namespace Northwoods.GoXam.Tool
 		protected virtual Part FindPartAt(Point p, bool selectable)
 		{
 			if (Diagram == null) return null;
-			return Diagram.Panel.FindPartAt<Part>(p, part => !selectable || part.CanSelect(), SearchLayers.Parts);
+			return Diagram.Panel.FindPartAt<Part>(p, part => !selectable || part.CanSelect(), SearchLayers.Nodes | SearchLayers.Links);
 		}
 
 		/// <summary>The adornment of the given category at p, or null.</summary>
