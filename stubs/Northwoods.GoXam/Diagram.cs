@@ -470,18 +470,43 @@ namespace Northwoods.GoXam
 				if (mBox != null && Observed != null && Observed.Panel != null)
 				{
 					Rect vp = Observed.Panel.ViewportBounds;
+					FrameworkElement box = mBox.VisualElement;
 					mBox.Location = vp.TopLeft;
-					mBox.Width = vp.Width;
-					mBox.Height = vp.Height;
+					box.Width = vp.Width;
+					box.Height = vp.Height;
 				}
 				return mBox;
 			}
+		}
+
+		/// <summary>Zooms so the observed diagram fits, then places the viewport box.</summary>
+		protected override Size ArrangeOverride(Size arrangeBounds)
+		{
+			Diagram observed = Observed;
+			if (observed != null && observed.Panel != null)
+			{
+				Rect b = observed.Panel.DiagramBounds;
+				if (b.Width > 0 && b.Height > 0 && arrangeBounds.Width > 0 && arrangeBounds.Height > 0)
+				{
+					Panel.Scale = Math.Min(arrangeBounds.Width / b.Width, arrangeBounds.Height / b.Height);
+					Panel.Position = b.TopLeft;
+				}
+				_ = Box;
+			}
+			return base.ArrangeOverride(arrangeBounds);
 		}
 
 		private static void onObservedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			Overview o = (Overview)d;
 			Diagram observed = e.NewValue as Diagram;
+			if (observed != null)
+			{
+				// the overview draws the observed parts with the observed diagram's templates
+				o.NodeTemplateDictionary = o.NodeTemplateDictionary ?? observed.NodeTemplateDictionary;
+				o.GroupTemplateDictionary = o.GroupTemplateDictionary ?? observed.GroupTemplateDictionary;
+				o.LinkTemplate = o.LinkTemplate ?? observed.LinkTemplate;
+			}
 			o.Model = observed != null ? observed.Model : null;
 		}
 	}
@@ -732,8 +757,8 @@ namespace Northwoods.GoXam
 			ensureLayers();
 			foreach (UIElement child in InternalChildren) child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 			Rect b = DiagramBounds;
-			double w = double.IsInfinity(availableSize.Width) ? b.Width * mScale : availableSize.Width;
-			double h = double.IsInfinity(availableSize.Height) ? b.Height * mScale : availableSize.Height;
+			double w = double.IsInfinity(availableSize.Width) ? Math.Max(0, b.Right - mPosition.X) * mScale : availableSize.Width;
+			double h = double.IsInfinity(availableSize.Height) ? Math.Max(0, b.Bottom - mPosition.Y) * mScale : availableSize.Height;
 			return new Size(w, h);
 		}
 
