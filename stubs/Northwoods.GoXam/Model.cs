@@ -80,8 +80,9 @@ namespace Northwoods.GoXam.Model
 		/// <summary>The old value when undoing, the new value otherwise.</summary>
 		public object GetValue(bool undo) { return undo ? OldValue : NewValue; }
 
-		/// <summary>The old parameter when undoing, the new parameter otherwise.</summary>
-		public object GetParam(bool undo) { return undo ? OldParam : NewParam; }
+		/// <summary>The old parameter when undoing, the new parameter otherwise; a change that
+		/// carries only an old parameter (e.g. a collection edit) gives it both ways.</summary>
+		public object GetParam(bool undo) { return undo ? OldParam : (NewParam ?? OldParam); }
 
 		public bool CanUndo() { return canApply(); }
 		public bool CanRedo() { return canApply(); }

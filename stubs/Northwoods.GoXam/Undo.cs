@@ -64,11 +64,7 @@ namespace Northwoods.GoXam.Model
 		{
 			if (mTransactionLevel == 0)
 			{
-				if (CurrentEdit == null)
-				{
-					CurrentEdit = new CompoundEdit();
-				}
-				CurrentEdit.Name = tname;
+				CurrentEdit = new CompoundEdit { Name = tname };
 			}
 			mTransactionLevel++;
 			return true;
@@ -175,16 +171,13 @@ namespace Northwoods.GoXam.Model
 			mTransactionLevel = 0;
 		}
 
-		/// <summary>Records a model change in the current compound edit (not while replaying).</summary>
+		/// <summary>Records a model change in the current compound edit; changes outside a
+		/// transaction or made by undo/redo are not recorded.</summary>
 		internal void HandleModelChanged(ModelChangedEventArgs e)
 		{
-			if (mIsUndoingRedoing || e == null)
+			if (mIsUndoingRedoing || e == null || mTransactionLevel == 0 || CurrentEdit == null)
 			{
 				return;
-			}
-			if (CurrentEdit == null)
-			{
-				CurrentEdit = new CompoundEdit();
 			}
 			CurrentEdit.Edits.Add(e);
 		}
