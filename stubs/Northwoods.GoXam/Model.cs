@@ -203,6 +203,7 @@ namespace Northwoods.GoXam.Model
 		internal abstract object FromNodeOfLink(object linkdata);
 		internal abstract object ToNodeOfLink(object linkdata);
 		internal abstract object PortOfLink(object linkdata, bool from);
+		internal abstract object InsertLinkBetween(object fromdata, string fromport, object todata, string toport);
 		internal abstract ICopyDictionary CopyData(IEnumerable<object> nodes, IEnumerable<object> links, IDiagramModel destmodel);
 	}
 
@@ -562,6 +563,18 @@ namespace Northwoods.GoXam.Model
 		{
 			if (!(linkdata is LinkType)) return null;
 			return from ? (object)FindFromParameterForLink((LinkType)linkdata) : FindToParameterForLink((LinkType)linkdata);
+		}
+
+		internal override object InsertLinkBetween(object fromdata, string fromport, object todata, string toport)
+		{
+			if (!(fromdata is NodeType) || !(todata is NodeType)) return null;
+			return InsertLink((NodeType)fromdata, toPortKey(fromport), (NodeType)todata, toPortKey(toport));
+		}
+
+		private static PortKey toPortKey(string port)
+		{
+			object o = port;
+			return o is PortKey ? (PortKey)o : default(PortKey);
 		}
 
 		/// <summary>Clones the data (ICloneable), reconnects copied links to copied nodes and adds

@@ -271,6 +271,32 @@ namespace Northwoods.GoXam.Tool
 		public Link OriginalLink { get; internal set; }
 		public Link TemporaryLink { get; internal set; }
 
+		internal static string portId(FrameworkElement port)
+		{
+			return port != null ? (string)port.GetValue(Node.PortIdProperty) : null;
+		}
+
+		/// <summary>The port (of a node other than except) whose centre is nearest p within PortGravity.</summary>
+		internal FrameworkElement findPortNear(Point p, Node except)
+		{
+			FrameworkElement best = null;
+			double bestDist = PortGravity;
+			foreach (Node node in Diagram.Nodes)
+			{
+				if (node == except) continue;
+				node.FindDescendant(e =>
+				{
+					if (e.GetValue(Node.PortIdProperty) == null) return false;
+					double d = (node.GetElementPoint(e, Spot.Center) - p).Length;
+					if (d > bestDist) return false;
+					bestDist = d;
+					best = e;
+					return false;
+				});
+			}
+			return best;
+		}
+
 		/// <summary>The port element (an element with a PortId) at the first mouse point, or null.</summary>
 		protected FrameworkElement FindLinkablePort()
 		{
@@ -282,21 +308,62 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Draws a new link from a port.</summary>
+	/// <summary>Draws a new link from a port to a port of another node; the model's InsertLink
+	/// makes the link data.</summary>
 	public class LinkingTool : LinkingBaseTool
 	{
-		public override bool CanStart() { return base.CanStart() && !Diagram.IsReadOnly && FindLinkablePort() != null; }
+		private Node mFromNode;
+
+		public override bool CanStart() { return base.CanStart() && !Diagram.IsReadOnly && IsLeftButtonDown() && FindLinkablePort() != null; }
 
 		public override void DoActivate()
 		{
 			OriginalFromPort = FindLinkablePort();
+			mFromNode = OriginalFromPort != null ? Part.FindAncestor<Node>(OriginalFromPort) : null;
+			StartTransaction("Link");
+			TemporaryLink = new Link { ContentTemplate = TemporaryLinkTemplate };
+			TemporaryLink.mDiagram = Diagram;
+			LinkLayer layer = Diagram.Panel.FindLayer<LinkLayer>("Tool");
+			if (layer != null) layer.Add(TemporaryLink);
 			base.DoActivate();
+		}
+
+		/// <summary>Follows the mouse with the temporary link and finds the target port.</summary>
+		public override void DoMouseMove()
+		{
+			if (!Active || TemporaryLink == null) return;
+			Point p = Diagram.LastMousePointInModel;
+			TargetPort = findPortNear(p, mFromNode);
+			Point start = mFromNode != null ? mFromNode.GetElementPoint(OriginalFromPort, Spot.Center) : Diagram.FirstMousePointInModel;
+			Node toNode = TargetPort != null ? Part.FindAncestor<Node>(TargetPort) : null;
+			TemporaryLink.Route.Points = new[] { start, toNode != null ? toNode.GetElementPoint(TargetPort, Spot.Center) : p };
+		}
+
+		/// <summary>Links the two ports through the model when a target port was found.</summary>
+		public override void DoMouseUp()
+		{
+			if (Active && mFromNode != null && TargetPort != null)
+			{
+				Node toNode = Part.FindAncestor<Node>(TargetPort);
+				DiagramModel model = Diagram.Model as DiagramModel;
+				if (model != null && toNode != null &&
+					model.InsertLinkBetween(mFromNode.Data, portId(OriginalFromPort), toNode.Data, portId(TargetPort)) != null)
+				{
+					TransactionResult = "Link";
+				}
+			}
+			StopTool();
 		}
 
 		public override void DoDeactivate()
 		{
+			LinkLayer layer = TemporaryLink != null ? TemporaryLink.Layer as LinkLayer : null;
+			if (layer != null) layer.Remove(TemporaryLink);
+			TemporaryLink = null;
+			StopTransaction();
 			OriginalFromPort = null;
 			TargetPort = null;
+			mFromNode = null;
 			base.DoDeactivate();
 		}
 	}
