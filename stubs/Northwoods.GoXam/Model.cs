@@ -10,10 +10,10 @@ using System.ComponentModel;
 namespace Northwoods.GoXam.Model
 {
 	/// <summary>Whether links may lack a node at either end.</summary>
-	public enum ValidUnconnectedLinks { None, Allowed }
+	public enum ValidUnconnectedLinks { Allowed }
 
 	/// <summary>Which cycles of links are allowed.</summary>
-	public enum ValidCycle { All, NotDirected, NotUndirected }
+	public enum ValidCycle { All }
 
 	/// <summary>Kind of a model change.</summary>
 	public enum ModelChange { None, Property, AddedNode, RemovedNode, AddedLink, RemovedLink }
@@ -80,8 +80,9 @@ namespace Northwoods.GoXam.Model
 		/// <summary>The old value when undoing, the new value otherwise.</summary>
 		public object GetValue(bool undo) { return undo ? OldValue : NewValue; }
 
-		/// <summary>The old parameter when undoing, the new parameter otherwise.</summary>
-		public object GetParam(bool undo) { return undo ? OldParam : NewParam; }
+		/// <summary>The old parameter when undoing, the new parameter otherwise; a change that
+		/// carries only an old parameter (e.g. a collection edit) gives it both ways.</summary>
+		public object GetParam(bool undo) { return undo ? OldParam : (NewParam ?? OldParam); }
 
 		public bool CanUndo() { return canApply(); }
 		public bool CanRedo() { return canApply(); }
@@ -202,6 +203,7 @@ namespace Northwoods.GoXam.Model
 		internal abstract object FromNodeOfLink(object linkdata);
 		internal abstract object ToNodeOfLink(object linkdata);
 		internal abstract object PortOfLink(object linkdata, bool from);
+		internal abstract object InsertLinkBetween(object fromdata, string fromport, object todata, string toport);
 		internal abstract ICopyDictionary CopyData(IEnumerable<object> nodes, IEnumerable<object> links, IDiagramModel destmodel);
 	}
 
@@ -367,6 +369,8 @@ namespace Northwoods.GoXam.Model
 
 		private void nodesSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			// a move only reorders the data; the parts stay
+			if (e.Action == NotifyCollectionChangedAction.Move) return;
 			if (e.Action == NotifyCollectionChangedAction.Reset) { resyncNodes(); return; }
 			if (e.OldItems != null) foreach (object o in e.OldItems) nodeRemoved(o, e.OldStartingIndex);
 			if (e.NewItems != null) { int i = e.NewStartingIndex; foreach (object o in e.NewItems) nodeAdded(o, i < 0 ? i : i++); }
@@ -374,6 +378,8 @@ namespace Northwoods.GoXam.Model
 
 		private void linksSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			// a move only reorders the data; the parts stay
+			if (e.Action == NotifyCollectionChangedAction.Move) return;
 			if (e.Action == NotifyCollectionChangedAction.Reset) { resyncLinks(); return; }
 			if (e.OldItems != null) foreach (object o in e.OldItems) linkRemoved(o, e.OldStartingIndex);
 			if (e.NewItems != null) { int i = e.NewStartingIndex; foreach (object o in e.NewItems) linkAdded(o, i < 0 ? i : i++); }
@@ -557,6 +563,18 @@ namespace Northwoods.GoXam.Model
 		{
 			if (!(linkdata is LinkType)) return null;
 			return from ? (object)FindFromParameterForLink((LinkType)linkdata) : FindToParameterForLink((LinkType)linkdata);
+		}
+
+		internal override object InsertLinkBetween(object fromdata, string fromport, object todata, string toport)
+		{
+			if (!(fromdata is NodeType) || !(todata is NodeType)) return null;
+			return InsertLink((NodeType)fromdata, toPortKey(fromport), (NodeType)todata, toPortKey(toport));
+		}
+
+		private static PortKey toPortKey(string port)
+		{
+			object o = port;
+			return o is PortKey ? (PortKey)o : default(PortKey);
 		}
 
 		/// <summary>Clones the data (ICloneable), reconnects copied links to copied nodes and adds
