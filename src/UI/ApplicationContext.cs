@@ -805,6 +805,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 if (origMockupSet != null)
                 {
                     mMockupSet.Diagrams.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(mMockupSet_Diagrams_CollectionChanged);
+                    // The closed set's pages no longer count toward IsMockupSetChanged.
+                    mIsDirtyTable.Clear();
                 }
                 mMockupSet = mockupSet;
                 if (mMockupSet != null)
@@ -1066,11 +1068,12 @@ namespace Ralbevio.LannoRex.Sketch.UI
                     this.mAutoSaveFileName = autoSaveFileName;
                     if (!isNewDiagram)
                     {
-                        // The read-only bit is cleared first because File.Copy fails to overwrite
-                        // a read-only target; the copy then starts the autosave as an exact copy
-                        // of the saved file.
-                        File.SetAttributes(autoSaveFileName, File.GetAttributes(autoSaveFileName) & ~(FileAttributes.ReadOnly));
+                        // The read-only and hidden bits are cleared first because File.Copy fails
+                        // to overwrite a read-only or hidden target; the copy then starts the
+                        // autosave as an exact copy of the saved file, hidden again after it.
+                        File.SetAttributes(autoSaveFileName, File.GetAttributes(autoSaveFileName) & ~(FileAttributes.ReadOnly | FileAttributes.Hidden));
                         File.Copy(mFileName, mAutoSaveFileName, true);
+                        File.SetAttributes(autoSaveFileName, File.GetAttributes(autoSaveFileName) | FileAttributes.Hidden);
                     }
                     // The stream stays open until resetAutoSave. While it is open, CanOpenFile's
                     // exclusive open fails on this file, so recovery checks skip it.
