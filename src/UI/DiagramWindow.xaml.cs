@@ -385,7 +385,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
             // Moves the selected page down one place unless it is already last. The list is bound
             // to the same collection, so it shows the new order.
-            if (lstMockups.SelectedIndex < lstMockups.Items.Count - 1)
+            if (lstMockups.SelectedIndex >= 0 && lstMockups.SelectedIndex < lstMockups.Items.Count - 1)
             {
                 mContext.MockupSet.Diagrams.Move(lstMockups.SelectedIndex, lstMockups.SelectedIndex + 1);
             }
@@ -529,6 +529,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
             // The page list binds directly to the open set's diagram collection, so inserts, moves
             // and removals appear without more code.
             lstMockups.ItemsSource = mContext.MockupSet.Diagrams;
+            // The selection set on the ActiveDiagram change came before the list had its items.
+            lstMockups.SelectedItem = mContext.ActiveDiagram;
         }
 
         private void mContext_MockupSetClosing(object sender, System.ComponentModel.CancelEventArgs e)
