@@ -862,6 +862,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
                         mUnlinkedUndoHistories.Remove(oldDiagram);
                         mPreviewCache.Remove(oldDiagram);
                     }
+                    // A removed page leaves no entry to mark, so the set itself counts as changed.
+                    mForceIsDirty = true;
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
                     foreach (DiagramInfo oldDiagram in e.OldItems)
