@@ -1,7 +1,7 @@
 /*
- * Event data naming a command that was executed and its parameter.
+ * Event data naming a command that was executed and its parameter: CommandUtility's name for the
+ * existing CustomCommandEventArgs.
  */
-using System;
 using System.Windows.Input;
 
 namespace Ralbevio.LannoRex.Sketch.UI
@@ -9,21 +9,11 @@ namespace Ralbevio.LannoRex.Sketch.UI
 	/// <summary>
 	/// Names an executed command and its parameter.
 	/// </summary>
-	internal class CommandEventArgs : EventArgs
+	internal class CommandEventArgs : CustomCommandEventArgs
 	{
-		private ICommand mCommand;
-		private object mParameter;
-
 		public CommandEventArgs(ICommand command, object parameter)
+			: base(command, parameter)
 		{
-			mCommand = command;
-			mParameter = parameter;
 		}
-
-		/// <summary>The executed command.</summary>
-		public ICommand Command { get { return mCommand; } }
-
-		/// <summary>The parameter it was executed with.</summary>
-		public object Parameter { get { return mParameter; } }
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,7 +12,8 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 	/// <summary>
 	/// The licence check stays in force: the licence server stand-in (stubs/LicenseServer, started
 	/// before the tests) refuses, no made-up key or signature passes, and a new install gets 30
-	/// evaluation days. Local application data lives in a temp folder of each test.
+	/// evaluation days. After a licence is entered, seven grace days are counted from the stamp in
+	/// the activation file. Local application data lives in a temp folder of each test.
 	/// </summary>
 	[Collection( "LocalApplicationData" )]
 	public class LicensingTests : IDisposable
@@ -25,6 +27,7 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			Directory.CreateDirectory( mFolder );
 			Environment.SetEnvironmentVariable( "XDG_DATA_HOME", mFolder );
 			ProductActivator.Clear();
+			Directory.CreateDirectory( Path.GetDirectoryName( ProductActivator.activationFilePath ) );
 		}
 
 		public void Dispose()
@@ -48,7 +51,6 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			Assert.Equal( LicenseType.None, LicenseUtility.TrySetLicenseKey( "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY" ) );
 			Assert.Equal( "", LicenseUtility.LicenseKey );
 
-			Directory.CreateDirectory( Path.GetDirectoryName( ProductActivator.activationFilePath ) );
 			Assert.False( ProductActivator.ManualActivate( "2026-12-01", Convert.ToBase64String( new byte[256] ) ) );
 		}
 
@@ -71,6 +73,45 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			Assert.Equal( 0, LicenseUtility.RemainingEvaluationDays );
 			Assert.False( LicenseUtility.CanOperate );
 			monitor.SetValue( null, null );
+		}
+
+		private static void writeStamp( DateTimeOffset licensed, DateTimeOffset lastStartup )
+		{
+			string stamp = string.Format( CultureInfo.InvariantCulture, "{0}|{1}", licensed, lastStartup );
+			File.WriteAllText( ProductActivator.activationFilePath,
+				new SymmetricEncryption( "GRACE_KEY_PLACEHOLDER" ).Encrypt( stamp ) + Environment.NewLine );
+		}
+
+		[Fact]
+		public void WithoutActivationFileNothingIsAllowed()
+		{
+			Assert.Equal( 0, ProductActivator.GraceDays );
+			Assert.False( ProductActivator.IsActivated );
+			Assert.False( ProductActivator.AllowOperation );
+			Assert.False( LicenseUtility.IsLicensed );
+		}
+
+		[Fact]
+		public void GraceDaysCountDownFromTheLicenceDateAndTheStampIsRenewed()
+		{
+			writeStamp( DateTimeOffset.Now.AddDays( -2 ), DateTimeOffset.Now.AddHours( -1 ) );
+			string before = File.ReadAllText( ProductActivator.activationFilePath );
+
+			Assert.Equal( 5, ProductActivator.GraceDays );
+			Assert.True( ProductActivator.AllowOperation );
+			Assert.NotEqual( before, File.ReadAllText( ProductActivator.activationFilePath ) );
+			Assert.Single( File.ReadAllLines( ProductActivator.activationFilePath ) );
+		}
+
+		[Fact]
+		public void ExpiredOrClockTurnedBackGivesNoGrace()
+		{
+			writeStamp( DateTimeOffset.Now.AddDays( -8 ), DateTimeOffset.Now.AddHours( -1 ) );
+			Assert.Equal( 0, ProductActivator.GraceDays );
+
+			ProductActivator.Clear();
+			writeStamp( DateTimeOffset.Now.AddDays( -1 ), DateTimeOffset.Now.AddDays( 1 ) );
+			Assert.Equal( 0, ProductActivator.GraceDays );
 		}
 	}
 }
