@@ -363,6 +363,11 @@ namespace Northwoods.GoXam
 			}
 			foreach (Part p in removed) if (!mSelectedParts.Contains(p)) p.IsSelected = false;
 			foreach (Part p in added) p.IsSelected = true;
+			foreach (Part p in removed.Concat(added).Cast<Part>().ToList())
+			{
+				if (mResizingTool != null) mResizingTool.UpdateAdornments(p);
+				if (mRotatingTool != null) mRotatingTool.UpdateAdornments(p);
+			}
 			RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removed, added));
 		}
 

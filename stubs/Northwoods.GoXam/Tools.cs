@@ -374,24 +374,74 @@ namespace Northwoods.GoXam.Tool
 		public override bool CanStart() { return false; }
 	}
 
-	/// <summary>Resizes the adorned node.</summary>
+	/// <summary>Resizes a selected node by its "Resize" handle at the bottom-right corner.</summary>
 	public class ResizingTool : DiagramTool
 	{
+		private const string HandleCategory = "Resize";
+
 		public Node AdornedNode { get; internal set; }
 		public Rect OriginalBounds { get; internal set; }
 
-		public override bool CanStart() { return base.CanStart() && FindToolHandleAt(Diagram.FirstMousePointInModel, "Resize") != null; }
+		public override bool CanStart() { return base.CanStart() && !Diagram.IsReadOnly && IsLeftButtonDown() && FindToolHandleAt(Diagram.FirstMousePointInModel, HandleCategory) != null; }
+
+		/// <summary>Gives the selected node a resize handle and takes it from other parts.</summary>
+		public override void UpdateAdornments(Part part)
+		{
+			if (part == null) return;
+			Node node = part as Node;
+			if (node == null || node is Adornment || !node.IsSelected || !node.CanSelect())
+			{
+				part.SetAdornment(HandleCategory, null);
+				return;
+			}
+			Adornment ad = part.GetAdornment(HandleCategory);
+			if (ad == null)
+			{
+				ad = part.MakeAdornment(part.SelectionElement, null);
+				ad.Content = new System.Windows.Shapes.Rectangle { Width = 6, Height = 6, Fill = Brushes.White, Stroke = Brushes.Black, StrokeThickness = 1 };
+				ad.LocationSpot = Spot.BottomRight;
+				part.SetAdornment(HandleCategory, ad);
+			}
+			ad.InvalidateArrange();
+			Layer layer = ad.Layer;
+			if (layer != null) layer.InvalidateArrange();
+		}
 
 		public override void DoActivate()
 		{
-			FrameworkElement elt = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, "Resize"));
-			AdornedNode = elt != null ? Part.FindAncestor<Node>(elt) ?? elt as Node : null;
+			FrameworkElement elt = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, HandleCategory));
+			AdornedNode = elt != null ? elt as Node ?? Part.FindAncestor<Node>(elt) : null;
 			OriginalBounds = AdornedNode != null ? AdornedNode.Bounds : Rect.Empty;
+			StartTransaction("Resize");
 			base.DoActivate();
+		}
+
+		/// <summary>Sizes the node to ComputeResize for the mouse point.</summary>
+		public override void DoMouseMove()
+		{
+			if (!Active || AdornedNode == null) return;
+			Rect r = ComputeResize(Diagram.LastMousePointInModel, Spot.BottomRight, new Size(1, 1), new Size(double.PositiveInfinity, double.PositiveInfinity), true);
+			if (r.IsEmpty) return;
+			FrameworkElement ve = AdornedNode.VisualElement;
+			AdornedNode.Location = r.TopLeft;
+			ve.SetCurrentValue(FrameworkElement.WidthProperty, r.Width);
+			ve.SetCurrentValue(FrameworkElement.HeightProperty, r.Height);
+			UpdateAdornments(AdornedNode);
+		}
+
+		public override void DoMouseUp()
+		{
+			if (Active)
+			{
+				DoMouseMove();
+				TransactionResult = "Resize";
+			}
+			StopTool();
 		}
 
 		public override void DoDeactivate()
 		{
+			StopTransaction();
 			AdornedNode = null;
 			base.DoDeactivate();
 		}
@@ -429,14 +479,36 @@ namespace Northwoods.GoXam.Tool
 		public double SnapAngleMultiple { get; set; } = 45;
 		public double SnapAngleEpsilon { get; set; } = 2;
 
-		public override bool CanStart() { return base.CanStart() && FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate") != null; }
+		public override bool CanStart() { return base.CanStart() && !Diagram.IsReadOnly && IsLeftButtonDown() && FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate") != null; }
 
 		public override void DoActivate()
 		{
 			AdornedElement = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate"));
 			RotateTransform rt = AdornedElement != null ? AdornedElement.RenderTransform as RotateTransform : null;
 			OriginalAngle = rt != null ? rt.Angle : 0;
+			StartTransaction("Rotate");
 			base.DoActivate();
+		}
+
+		public override void DoMouseMove()
+		{
+			if (Active && AdornedElement != null) DoRotate(ComputeRotate(Diagram.LastMousePointInModel));
+		}
+
+		public override void DoMouseUp()
+		{
+			if (Active)
+			{
+				DoMouseMove();
+				TransactionResult = "Rotate";
+			}
+			StopTool();
+		}
+
+		public override void DoDeactivate()
+		{
+			StopTransaction();
+			base.DoDeactivate();
 		}
 
 		/// <summary>Angle (degrees, 0..360) from the element's centre to newPoint, snapped to
