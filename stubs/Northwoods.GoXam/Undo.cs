@@ -217,25 +217,17 @@ namespace Northwoods.GoXam.Model
 			/// <summary>The recorded edits, oldest first.</summary>
 			public IList<IUndoableEdit> Edits { get { return mEdits; } }
 
-			public bool CanUndo()
-			{
-				if (!IsComplete) return false;
-				foreach (IUndoableEdit e in mEdits) if (e != null && !e.CanUndo()) return false;
-				return true;
-			}
+			/// <summary>True once committed; edits that cannot be undone are skipped.</summary>
+			public bool CanUndo() { return IsComplete; }
 
-			public bool CanRedo()
-			{
-				if (!IsComplete) return false;
-				foreach (IUndoableEdit e in mEdits) if (e != null && !e.CanRedo()) return false;
-				return true;
-			}
+			/// <summary>True once committed; edits that cannot be redone are skipped.</summary>
+			public bool CanRedo() { return IsComplete; }
 
 			public void Undo()
 			{
 				for (int i = mEdits.Count - 1; i >= 0; i--)
 				{
-					if (mEdits[i] != null) mEdits[i].Undo();
+					if (mEdits[i] != null && mEdits[i].CanUndo()) mEdits[i].Undo();
 				}
 			}
 
@@ -243,7 +235,7 @@ namespace Northwoods.GoXam.Model
 			{
 				foreach (IUndoableEdit e in mEdits)
 				{
-					if (e != null) e.Redo();
+					if (e != null && e.CanRedo()) e.Redo();
 				}
 			}
 		}
