@@ -87,8 +87,10 @@ namespace Northwoods.GoXam
 		/// <summary>Raised (once the dispatcher gets to it) after parts were added or removed.</summary>
 		public event EventHandler<DiagramEventArgs> LayoutCompleted;
 
-		/// <summary>Raised after parts were pasted.</summary>
+		/// <summary>Raised after the diagram's own paste; the stand-in has no paste command, so it is never raised.</summary>
+#pragma warning disable 67
 		public event EventHandler<DiagramEventArgs> ClipboardPasted;
+#pragma warning restore 67
 
 		/// <summary>The model; setting it rebuilds all parts.</summary>
 		public IDiagramModel Model
@@ -225,12 +227,6 @@ namespace Northwoods.GoXam
 		public T FindDefault<T>(string key) where T : class
 		{
 			return TryFindResource(key) as T;
-		}
-
-		internal void OnClipboardPasted()
-		{
-			EventHandler<DiagramEventArgs> handler = ClipboardPasted;
-			if (handler != null) handler(this, new DiagramEventArgs());
 		}
 
 		internal void scheduleLayoutCompleted()
