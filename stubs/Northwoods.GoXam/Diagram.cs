@@ -319,6 +319,12 @@ namespace Northwoods.GoXam
 			if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
 		}
 
+		protected override void OnDragOver(DragEventArgs e)
+		{
+			base.OnDragOver(e);
+			if (mDraggingTool != null) mDraggingTool.dragOver(e);
+		}
+
 		protected override void OnDrop(DragEventArgs e)
 		{
 			base.OnDrop(e);

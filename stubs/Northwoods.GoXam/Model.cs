@@ -203,6 +203,7 @@ namespace Northwoods.GoXam.Model
 		internal abstract object FromNodeOfLink(object linkdata);
 		internal abstract object ToNodeOfLink(object linkdata);
 		internal abstract object PortOfLink(object linkdata, bool from);
+		internal abstract object GroupOfNode(object nodedata);
 		internal abstract object InsertLinkBetween(object fromdata, string fromport, object todata, string toport);
 		internal abstract ICopyDictionary CopyData(IEnumerable<object> nodes, IEnumerable<object> links, IDiagramModel destmodel);
 	}
@@ -563,6 +564,11 @@ namespace Northwoods.GoXam.Model
 		{
 			if (!(linkdata is LinkType)) return null;
 			return from ? (object)FindFromParameterForLink((LinkType)linkdata) : FindToParameterForLink((LinkType)linkdata);
+		}
+
+		internal override object GroupOfNode(object nodedata)
+		{
+			return nodedata is NodeType ? findNodeByKey(FindGroupKeyForNode((NodeType)nodedata)) : null;
 		}
 
 		internal override object InsertLinkBetween(object fromdata, string fromport, object todata, string toport)

@@ -121,19 +121,24 @@ namespace Northwoods.GoXam.Tool
 	{
 	}
 
-	/// <summary>Moves (or copies) the selected parts.</summary>
+	/// <summary>Moves the selected parts (group members go along) and drops data dragged in from
+	/// outside as copies; a drop can put the moved nodes into the group under the mouse.</summary>
 	public class DraggingTool : DiagramTool
 	{
+		private Point mOrigin;
+		private Point mStart;
+
 		public bool DropOntoEnabled { get; set; }
 		public bool DraggableLinks { get; set; }
 
-		/// <summary>Per-part drag state (original location).</summary>
+		/// <summary>Per-part drag state (original location or route).</summary>
 		public class Info
 		{
 			internal Point Location;
+			internal Point[] Points;
 		}
 
-		/// <summary>Copies being dragged, or null.</summary>
+		/// <summary>Copies being dragged (data dragged in from outside), or null.</summary>
 		public Dictionary<Part, Info> CopiedParts { get; private set; }
 
 		/// <summary>Originals being dragged, or null.</summary>
@@ -150,25 +155,16 @@ namespace Northwoods.GoXam.Tool
 		{
 			Part part = FindPartAt(Diagram.FirstMousePointInModel, true);
 			if (part != null && !part.IsSelected) Diagram.SelectedPart = part;
-			DraggedParts = new Dictionary<Part, Info>();
-			foreach (Part p in Diagram.SelectedParts)
-			{
-				Node n = p as Node;
-				if (n != null) DraggedParts[n] = new Info { Location = n.Location };
-			}
+			DraggedParts = collect(Diagram.SelectedParts);
+			mStart = Diagram.FirstMousePointInModel;
+			mOrigin = origin(DraggedParts);
 			StartTransaction("Drag");
 			base.DoActivate();
 		}
 
 		public override void DoMouseMove()
 		{
-			if (!Active || DraggedParts == null) return;
-			Vector d = Diagram.LastMousePointInModel - Diagram.FirstMousePointInModel;
-			foreach (KeyValuePair<Part, Info> pair in DraggedParts)
-			{
-				Node n = pair.Key as Node;
-				if (n != null) n.Location = SnapTo(n, pair.Value.Location + d, null, DraggedParts);
-			}
+			if (Active && DraggedParts != null) moveTo(DraggedParts, mOrigin + (Diagram.LastMousePointInModel - mStart));
 		}
 
 		public override void DoMouseUp()
@@ -186,8 +182,60 @@ namespace Northwoods.GoXam.Tool
 		{
 			StopTransaction();
 			DraggedParts = null;
-			CopiedParts = null;
 			base.DoDeactivate();
+		}
+
+		/// <summary>Adds copies of the dragged-in data to the model and drags them.</summary>
+		public override void DoDragEnter(DragEventArgs e)
+		{
+			DiagramModel model = Diagram != null ? Diagram.Model as DiagramModel : null;
+			IDataCollection data = MayCopyExternal(e) ? e.Data.GetData(Diagram.Model.DataFormat) as IDataCollection : null;
+			if (model == null || data == null || Diagram.IsReadOnly || CopiedParts != null) return;
+			StartTransaction("Drop");
+			ICopyDictionary copies = model.CopyData(data.Nodes ?? new object[0], data.Links ?? new object[0], model);
+			List<Part> parts = new List<Part>();
+			foreach (object n in copies.Copies.Nodes) parts.Add(Diagram.PartManager.AddNodeForData(n, model));
+			foreach (object l in copies.Copies.Links) parts.Add(Diagram.PartManager.AddLinkForData(l, model));
+			CopiedParts = collect(parts.Where(p => p != null));
+			mOrigin = origin(CopiedParts);
+			Diagram.SelectedParts.Clear();
+			foreach (Part p in CopiedParts.Keys) Diagram.SelectedParts.Add(p);
+			dragOver(e);
+		}
+
+		/// <summary>Moves the copies to the mouse point.</summary>
+		internal void dragOver(DragEventArgs e)
+		{
+			if (CopiedParts == null) return;
+			e.Effects = DragDropEffects.Copy;
+			Point p = e.GetPosition(Diagram.Panel);
+			moveTo(CopiedParts, new Point(Diagram.Panel.Position.X + p.X / Diagram.Panel.Scale, Diagram.Panel.Position.Y + p.Y / Diagram.Panel.Scale));
+		}
+
+		/// <summary>Takes the copies out again (the drop transaction is rolled back).</summary>
+		public override void DoDragLeave(DragEventArgs e)
+		{
+			if (CopiedParts == null) return;
+			TransactionResult = null;
+			StopTransaction();
+			CopiedParts = null;
+		}
+
+		/// <summary>Leaves the copies where they are and commits them as one "Drop" edit.</summary>
+		public override void DoDrop(DragEventArgs e)
+		{
+			if (CopiedParts == null) return;
+			dragOver(e);
+			if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel = toModel(e));
+			TransactionResult = "Drop";
+			StopTransaction();
+			CopiedParts = null;
+		}
+
+		private Point toModel(DragEventArgs e)
+		{
+			Point p = e.GetPosition(Diagram.Panel);
+			return new Point(Diagram.Panel.Position.X + p.X / Diagram.Panel.Scale, Diagram.Panel.Position.Y + p.Y / Diagram.Panel.Scale);
 		}
 
 		/// <summary>True when the drag data carries this diagram's model format.</summary>
@@ -196,13 +244,89 @@ namespace Northwoods.GoXam.Tool
 			return e != null && e.Data != null && Diagram != null && Diagram.Model != null && e.Data.GetDataPresent(Diagram.Model.DataFormat);
 		}
 
-		/// <summary>Called when the dragged parts are dropped at pt.</summary>
-		protected virtual void DropOnto(Point pt) { }
+		/// <summary>Puts the moved nodes into the group under pt, or out of their group when
+		/// there is none (nodes whose group moves along keep it).</summary>
+		protected virtual void DropOnto(Point pt)
+		{
+			Dictionary<Part, Info> moving = CopiedParts ?? DraggedParts;
+			DiagramModel model = Diagram != null ? Diagram.Model as DiagramModel : null;
+			ISubGraphModel sub = model as ISubGraphModel;
+			if (moving == null || sub == null) return;
+			HashSet<object> movingData = new HashSet<object>(moving.Keys.Select(p => p.Data).Where(d => d != null));
+			Part target = Diagram.Panel.FindPartAt<Part>(pt, p => p is Group && !moving.ContainsKey(p), SearchLayers.Nodes);
+			// a group cannot be dropped into one of its own members
+			if (target != null && (movingData.Contains(target.Data) || ancestors(model, target.Data).Any(movingData.Contains))) target = null;
+			object groupData = target != null ? target.Data : null;
+			foreach (Part p in moving.Keys.ToList())
+			{
+				if (!(p is Node) || p.Data == null) continue;
+				object oldGroup = model.GroupOfNode(p.Data);
+				if (oldGroup != null && movingData.Contains(oldGroup)) continue;
+				sub.SetGroupNode(p.Data, groupData);
+			}
+		}
 
 		/// <summary>The point a moving node goes to: pt snapped to the grid when grid snapping is on.</summary>
 		protected virtual Point SnapTo(Node moving, Point pt, Node snapper, Dictionary<Part, Info> draggedparts)
 		{
 			return snapToGrid(pt);
+		}
+
+		// the parts with the members of dragged groups, each with its start position
+		private Dictionary<Part, Info> collect(IEnumerable<Part> parts)
+		{
+			Dictionary<Part, Info> result = new Dictionary<Part, Info>();
+			DiagramModel model = Diagram.Model as DiagramModel;
+			List<Part> all = parts.ToList();
+			if (model != null)
+			{
+				HashSet<object> data = new HashSet<object>(all.Select(p => p.Data).Where(d => d != null));
+				foreach (Node n in Diagram.Nodes)
+				{
+					if (n.Data != null && ancestors(model, n.Data).Any(data.Contains)) all.Add(n);
+				}
+			}
+			foreach (Part p in all)
+			{
+				if (result.ContainsKey(p)) continue;
+				Node n = p as Node;
+				Link l = p as Link;
+				if (n != null) result[n] = new Info { Location = n.Location };
+				else if (l != null && DraggableLinks) result[l] = new Info { Points = l.Route.Points.ToArray() };
+			}
+			return result;
+		}
+
+		// the containing groups of nodedata, innermost first (stops at a cycle)
+		private static IEnumerable<object> ancestors(DiagramModel model, object nodedata)
+		{
+			HashSet<object> seen = new HashSet<object>();
+			for (object g = model.GroupOfNode(nodedata); g != null && seen.Add(g); g = model.GroupOfNode(g)) yield return g;
+		}
+
+		private static Point origin(Dictionary<Part, Info> parts)
+		{
+			List<Point> pts = parts.Values.Select(i => i.Points == null ? i.Location : (i.Points.Length > 0 ? i.Points[0] : new Point())).ToList();
+			return pts.Count == 0 ? new Point() : new Point(pts.Min(p => p.X), pts.Min(p => p.Y));
+		}
+
+		// moves the parts so their top-left start position goes to topLeft (snapped by the first node)
+		private void moveTo(Dictionary<Part, Info> parts, Point topLeft)
+		{
+			Node first = parts.Keys.OfType<Node>().FirstOrDefault();
+			Vector d = topLeft - origin(parts);
+			if (first != null)
+			{
+				Point loc = parts[first].Location + d;
+				d += SnapTo(first, loc, null, parts) - loc;
+			}
+			foreach (KeyValuePair<Part, Info> pair in parts)
+			{
+				Node n = pair.Key as Node;
+				Link l = pair.Key as Link;
+				if (n != null) n.Location = pair.Value.Location + d;
+				else if (l != null) l.Route.Points = pair.Value.Points.Select(pt => pt + d).ToArray();
+			}
 		}
 	}
 
