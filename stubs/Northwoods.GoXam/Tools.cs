@@ -550,7 +550,9 @@ namespace Northwoods.GoXam.Tool
 			AdornedNode.Location = r.TopLeft;
 			ve.SetCurrentValue(FrameworkElement.WidthProperty, r.Width);
 			ve.SetCurrentValue(FrameworkElement.HeightProperty, r.Height);
+			ve.UpdateLayout();
 			UpdateAdornments(AdornedNode);
+			Diagram.PartManager.nodeMoved(AdornedNode);
 		}
 
 		public override void DoMouseUp()
