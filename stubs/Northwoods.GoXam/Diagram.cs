@@ -87,8 +87,10 @@ namespace Northwoods.GoXam
 		/// <summary>Raised (once the dispatcher gets to it) after parts were added or removed.</summary>
 		public event EventHandler<DiagramEventArgs> LayoutCompleted;
 
-		/// <summary>Raised after parts were pasted.</summary>
+		/// <summary>Raised after the diagram's own paste; the stand-in has no paste command, so it is never raised.</summary>
+#pragma warning disable 67
 		public event EventHandler<DiagramEventArgs> ClipboardPasted;
+#pragma warning restore 67
 
 		/// <summary>The model; setting it rebuilds all parts.</summary>
 		public IDiagramModel Model
@@ -227,12 +229,6 @@ namespace Northwoods.GoXam
 			return TryFindResource(key) as T;
 		}
 
-		internal void OnClipboardPasted()
-		{
-			EventHandler<DiagramEventArgs> handler = ClipboardPasted;
-			if (handler != null) handler(this, new DiagramEventArgs());
-		}
-
 		internal void scheduleLayoutCompleted()
 		{
 			if (mLayoutPending) return;
@@ -323,6 +319,12 @@ namespace Northwoods.GoXam
 			if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
 		}
 
+		protected override void OnDragOver(DragEventArgs e)
+		{
+			base.OnDragOver(e);
+			if (mDraggingTool != null) mDraggingTool.dragOver(e);
+		}
+
 		protected override void OnDrop(DragEventArgs e)
 		{
 			base.OnDrop(e);
@@ -363,6 +365,11 @@ namespace Northwoods.GoXam
 			}
 			foreach (Part p in removed) if (!mSelectedParts.Contains(p)) p.IsSelected = false;
 			foreach (Part p in added) p.IsSelected = true;
+			foreach (Part p in removed.Concat(added).Cast<Part>().ToList())
+			{
+				if (mResizingTool != null) mResizingTool.UpdateAdornments(p);
+				if (mRotatingTool != null) mRotatingTool.UpdateAdornments(p);
+			}
 			RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removed, added));
 		}
 
