@@ -246,6 +246,89 @@ namespace Northwoods.GoXam
 			}));
 		}
 
+		// ---- running the tools from mouse, key and drag input ----
+
+		private Point toModel(System.Windows.Input.MouseEventArgs e)
+		{
+			DiagramPanel panel = Panel;
+			Point p = e.GetPosition(panel);
+			return new Point(panel.Position.X + p.X / panel.Scale, panel.Position.Y + p.Y / panel.Scale);
+		}
+
+		private bool startFirst(IEnumerable<IDiagramTool> tools)
+		{
+			foreach (DiagramTool tool in tools.OfType<DiagramTool>().ToList())
+			{
+				if (tool.CanStart())
+				{
+					CurrentTool = tool;
+					tool.DoActivate();
+					return true;
+				}
+			}
+			return false;
+		}
+
+		protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonDown(e);
+			FirstMousePointInModel = LastMousePointInModel = toModel(e);
+			Focus();
+			CaptureMouse();
+			if (mCurrentTool == DefaultTool) startFirst(mMouseDownTools);
+		}
+
+		protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+		{
+			base.OnMouseMove(e);
+			LastMousePointInModel = toModel(e);
+			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) startFirst(mMouseMoveTools);
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null && tool != DefaultTool) tool.DoMouseMove();
+		}
+
+		protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonUp(e);
+			LastMousePointInModel = toModel(e);
+			ReleaseMouseCapture();
+			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null) tool.DoMouseUp();
+		}
+
+		protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
+		{
+			base.OnKeyDown(e);
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null) tool.DoKeyDown(e);
+		}
+
+		protected override void OnKeyUp(System.Windows.Input.KeyEventArgs e)
+		{
+			base.OnKeyUp(e);
+			DiagramTool tool = mCurrentTool as DiagramTool;
+			if (tool != null) tool.DoKeyUp(e);
+		}
+
+		protected override void OnDragEnter(DragEventArgs e)
+		{
+			base.OnDragEnter(e);
+			if (mDraggingTool != null) mDraggingTool.DoDragEnter(e);
+		}
+
+		protected override void OnDragLeave(DragEventArgs e)
+		{
+			base.OnDragLeave(e);
+			if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
+		}
+
+		protected override void OnDrop(DragEventArgs e)
+		{
+			base.OnDrop(e);
+			if (mDraggingTool != null) mDraggingTool.DoDrop(e);
+		}
+
 		private void replaceTool<T>(ref T field, T value, List<IDiagramTool> list) where T : DiagramTool
 		{
 			T old = field;
@@ -387,18 +470,43 @@ namespace Northwoods.GoXam
 				if (mBox != null && Observed != null && Observed.Panel != null)
 				{
 					Rect vp = Observed.Panel.ViewportBounds;
+					FrameworkElement box = mBox.VisualElement;
 					mBox.Location = vp.TopLeft;
-					mBox.Width = vp.Width;
-					mBox.Height = vp.Height;
+					box.Width = vp.Width;
+					box.Height = vp.Height;
 				}
 				return mBox;
 			}
+		}
+
+		/// <summary>Zooms so the observed diagram fits, then places the viewport box.</summary>
+		protected override Size ArrangeOverride(Size arrangeBounds)
+		{
+			Diagram observed = Observed;
+			if (observed != null && observed.Panel != null)
+			{
+				Rect b = observed.Panel.DiagramBounds;
+				if (b.Width > 0 && b.Height > 0 && arrangeBounds.Width > 0 && arrangeBounds.Height > 0)
+				{
+					Panel.Scale = Math.Min(arrangeBounds.Width / b.Width, arrangeBounds.Height / b.Height);
+					Panel.Position = b.TopLeft;
+				}
+				_ = Box;
+			}
+			return base.ArrangeOverride(arrangeBounds);
 		}
 
 		private static void onObservedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			Overview o = (Overview)d;
 			Diagram observed = e.NewValue as Diagram;
+			if (observed != null)
+			{
+				// the overview draws the observed parts with the observed diagram's templates
+				o.NodeTemplateDictionary = o.NodeTemplateDictionary ?? observed.NodeTemplateDictionary;
+				o.GroupTemplateDictionary = o.GroupTemplateDictionary ?? observed.GroupTemplateDictionary;
+				o.LinkTemplate = o.LinkTemplate ?? observed.LinkTemplate;
+			}
 			o.Model = observed != null ? observed.Model : null;
 		}
 	}
@@ -421,6 +529,13 @@ namespace Northwoods.GoXam
 		{
 			foreach (Part p in mDiagram.SelectedParts) if (p.Data != null && (p.Layer == null || !p.Layer.IsTemporary)) return true;
 			return false;
+		}
+
+		/// <summary>Selects every selectable node and link.</summary>
+		public void SelectAll()
+		{
+			List<Part> parts = mDiagram.Nodes.Cast<Part>().Concat(mDiagram.Links).Where(p => p.CanSelect()).ToList();
+			foreach (Part p in parts) if (!mDiagram.SelectedParts.Contains(p)) mDiagram.SelectedParts.Add(p);
 		}
 
 		/// <summary>Deletes the selected parts in one "Delete" transaction.</summary>
@@ -460,7 +575,7 @@ namespace Northwoods.GoXam
 
 	/// <summary>Which layers FindPartAt searches.</summary>
 	[Flags]
-	public enum SearchLayers { None = 0, Nodes = 1, Links = 2, Temporary = 4, Parts = Nodes | Links, All = Nodes | Links | Temporary }
+	public enum SearchLayers { Nodes = 1, Links = 2, Temporary = 4 }
 
 	/// <summary>Holds the layers, scrolls (Position) and zooms (Scale) them, renders bitmaps.</summary>
 	public class DiagramPanel : System.Windows.Controls.Panel
@@ -570,12 +685,14 @@ namespace Northwoods.GoXam
 			double units = 96.0 / dpi;
 			Rect area = new Rect(viewportPosition, new Size(w * units / scale, h * units / scale));
 			DrawingVisual dv = new DrawingVisual();
+			List<Layer> layers = Children.OfType<Layer>().Where(l => !l.IsTemporary && l.Children.Count > 0).ToList();
+			List<Transform> transforms = layers.Select(l => l.RenderTransform).ToList();
+			// the brushes look at the layers in their own (model) coordinates
+			foreach (Layer layer in layers) layer.RenderTransform = Transform.Identity;
 			using (DrawingContext dc = dv.RenderOpen())
 			{
-				foreach (object child in Children)
+				foreach (Layer layer in layers)
 				{
-					Layer layer = child as Layer;
-					if (layer == null || layer.IsTemporary || layer.Children.Count == 0) continue;
 					VisualBrush brush = new VisualBrush(layer)
 					{
 						Stretch = Stretch.Fill,
@@ -589,6 +706,7 @@ namespace Northwoods.GoXam
 			}
 			RenderTargetBitmap bmp = new RenderTargetBitmap(w, h, dpi, dpi, PixelFormats.Pbgra32);
 			bmp.Render(dv);
+			for (int i = 0; i < layers.Count; i++) layers[i].RenderTransform = transforms[i];
 			bmp.Freeze();
 			return bmp;
 		}
@@ -639,8 +757,8 @@ namespace Northwoods.GoXam
 			ensureLayers();
 			foreach (UIElement child in InternalChildren) child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 			Rect b = DiagramBounds;
-			double w = double.IsInfinity(availableSize.Width) ? b.Width * mScale : availableSize.Width;
-			double h = double.IsInfinity(availableSize.Height) ? b.Height * mScale : availableSize.Height;
+			double w = double.IsInfinity(availableSize.Width) ? Math.Max(0, b.Right - mPosition.X) * mScale : availableSize.Width;
+			double h = double.IsInfinity(availableSize.Height) ? Math.Max(0, b.Bottom - mPosition.Y) * mScale : availableSize.Height;
 			return new Size(w, h);
 		}
 
