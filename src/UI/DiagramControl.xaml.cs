@@ -661,6 +661,9 @@ namespace Ralbevio.LannoRex.Sketch.UI
             // converter compares the bound value with the converter parameter.
             this.SetBinding(GridSnapEnabledProperty, new Binding(DiagramInfoProperty.Name + ".SnapMode") { Source = this, Converter=new EqualityToBooleanConverter(), ConverterParameter=DiagramSnapMode.SnapToGrid });
             this.SetBinding(GridSnapCellSizeProperty, new Binding(DiagramInfoProperty.Name + ".GridSize") { Source = this, Converter=(System.Windows.Data.IValueConverter)this.FindResource("GridSizeConverter") });
+            // The grid lines show while DiagramInfo.ShowGrid is set, in cells of DiagramInfo.GridSize.
+            this.SetBinding(GridVisibleProperty, new Binding(DiagramInfoProperty.Name + ".ShowGrid") { Source = this });
+            BindingOperations.SetBinding(GridPattern, GridPattern.CellSizeProperty, new Binding(DiagramInfoProperty.Name + ".GridSize") { Source = this, Converter=(System.Windows.Data.IValueConverter)this.FindResource("GridSizeConverter") });
             this.TargetUpdated += this_TargetUpdated;
 
             // Node and group templates are keyed by category strings that must match those

@@ -21,7 +21,7 @@ namespace Northwoods.GoXam
 	{
 		/// <summary>The background grid (GridPattern).</summary>
 		public static readonly DependencyProperty GridPatternProperty =
-			DependencyProperty.Register("GridPattern", typeof(GridPattern), typeof(Diagram), new FrameworkPropertyMetadata(null));
+			DependencyProperty.Register("GridPattern", typeof(GridPattern), typeof(Diagram), new FrameworkPropertyMetadata(null, (d, e) => { if (e.NewValue != null) ((GridPattern)e.NewValue).mDiagram = (Diagram)d; }));
 
 		/// <summary>Whether dragged parts snap to the grid (bool).</summary>
 		public static readonly DependencyProperty GridSnapEnabledProperty =
@@ -30,6 +30,10 @@ namespace Northwoods.GoXam
 		/// <summary>Grid cell used for snapping (Size).</summary>
 		public static readonly DependencyProperty GridSnapCellSizeProperty =
 			DependencyProperty.Register("GridSnapCellSize", typeof(Size), typeof(Diagram), new FrameworkPropertyMetadata(new Size(10, 10)));
+
+		/// <summary>Whether the panel draws the GridPattern's cells behind the parts (bool).</summary>
+		public static readonly DependencyProperty GridVisibleProperty =
+			DependencyProperty.Register("GridVisible", typeof(bool), typeof(Diagram), new FrameworkPropertyMetadata(false, (d, e) => ((Diagram)d).Panel.InvalidateVisual()));
 
 		/// <summary>Raised when SelectedParts changes.</summary>
 		public static readonly RoutedEvent SelectionChangedEvent =
@@ -597,6 +601,7 @@ namespace Northwoods.GoXam
 				double old = mScale;
 				mScale = value;
 				InvalidateArrange();
+				InvalidateVisual();
 				OnScaleChanged(old, value);
 			}
 		}
@@ -605,7 +610,7 @@ namespace Northwoods.GoXam
 		public Point Position
 		{
 			get { return mPosition; }
-			set { mPosition = value; InvalidateArrange(); }
+			set { mPosition = value; InvalidateArrange(); InvalidateVisual(); }
 		}
 
 		/// <summary>The visible area in model coordinates.</summary>
@@ -740,6 +745,22 @@ namespace Northwoods.GoXam
 			Children.Add(new NodeLayer { Id = "Adornment", IsTemporary = true });
 		}
 
+		/// <summary>Draws the grid lines of the diagram's GridPattern over the viewport while GridVisible is set.</summary>
+		protected override void OnRender(DrawingContext dc)
+		{
+			base.OnRender(dc);
+			Diagram diagram = Diagram;
+			if (diagram == null || !(bool)diagram.GetValue(Diagram.GridVisibleProperty) || diagram.GridPattern == null) return;
+			Size cell = (Size)diagram.GridPattern.GetValue(GridPattern.CellSizeProperty);
+			if (cell.Width <= 0 || cell.Height <= 0) return;
+			Pen pen = new Pen(new SolidColorBrush(Color.FromArgb(64, 128, 128, 128)), 1);
+			pen.Freeze();
+			for (double x = Math.Ceiling(mPosition.X / cell.Width) * cell.Width; (x - mPosition.X) * mScale <= ActualWidth; x += cell.Width)
+				dc.DrawLine(pen, new Point((x - mPosition.X) * mScale, 0), new Point((x - mPosition.X) * mScale, ActualHeight));
+			for (double y = Math.Ceiling(mPosition.Y / cell.Height) * cell.Height; (y - mPosition.Y) * mScale <= ActualHeight; y += cell.Height)
+				dc.DrawLine(pen, new Point(0, (y - mPosition.Y) * mScale), new Point(ActualWidth, (y - mPosition.Y) * mScale));
+		}
+
 		/// <summary>Called after Scale changed.</summary>
 		protected virtual void OnScaleChanged(double oldscale, double newscale)
 		{
@@ -836,7 +857,10 @@ namespace Northwoods.GoXam
 	{
 		/// <summary>Size of a grid cell (Size).</summary>
 		public static readonly DependencyProperty CellSizeProperty =
-			DependencyProperty.Register("CellSize", typeof(Size), typeof(GridPattern), new FrameworkPropertyMetadata(new Size(10, 10), FrameworkPropertyMetadataOptions.AffectsRender));
+			DependencyProperty.Register("CellSize", typeof(Size), typeof(GridPattern), new FrameworkPropertyMetadata(new Size(10, 10), FrameworkPropertyMetadataOptions.AffectsRender,
+				(d, e) => { Diagram diagram = ((GridPattern)d).mDiagram; if (diagram != null) diagram.Panel.InvalidateVisual(); }));
+
+		internal Diagram mDiagram;
 	}
 }
 
