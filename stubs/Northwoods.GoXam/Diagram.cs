@@ -33,7 +33,7 @@ namespace Northwoods.GoXam
 
 		/// <summary>Whether the panel draws the GridPattern's cells behind the parts (bool).</summary>
 		public static readonly DependencyProperty GridVisibleProperty =
-			DependencyProperty.Register("GridVisible", typeof(bool), typeof(Diagram), new FrameworkPropertyMetadata(false, (d, e) => ((Diagram)d).Panel.InvalidateVisual()));
+			DependencyProperty.Register("GridVisible", typeof(bool), typeof(Diagram), new FrameworkPropertyMetadata(false, (d, e) => ((Diagram)d).invalidateGrid()));
 
 		/// <summary>Raised when SelectedParts changes.</summary>
 		public static readonly RoutedEvent SelectionChangedEvent =
@@ -368,6 +368,11 @@ namespace Northwoods.GoXam
 			foreach (Part p in removed) if (!mSelectedParts.Contains(p)) p.IsSelected = false;
 			foreach (Part p in added) p.IsSelected = true;
 			RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removed, added));
+		}
+
+		internal void invalidateGrid()
+		{
+			if (mPanel != null) mPanel.InvalidateVisual();
 		}
 
 		private void adoptPanel(DiagramPanel panel)
@@ -858,7 +863,7 @@ namespace Northwoods.GoXam
 		/// <summary>Size of a grid cell (Size).</summary>
 		public static readonly DependencyProperty CellSizeProperty =
 			DependencyProperty.Register("CellSize", typeof(Size), typeof(GridPattern), new FrameworkPropertyMetadata(new Size(10, 10), FrameworkPropertyMetadataOptions.AffectsRender,
-				(d, e) => { Diagram diagram = ((GridPattern)d).mDiagram; if (diagram != null) diagram.Panel.InvalidateVisual(); }));
+				(d, e) => { Diagram diagram = ((GridPattern)d).mDiagram; if (diagram != null) diagram.invalidateGrid(); }));
 
 		internal Diagram mDiagram;
 	}
