@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
+using System;
+using Ralbevio.LannoRex.Sketch.ObjectModel;
 using Ralbevio.LannoRex.Sketch.UI;
 using Xunit;
 
@@ -40,6 +42,17 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 
 			Assert.Contains( new PaperSizeItem( null, 12240, 15840 ), known );
 			Assert.DoesNotContain( new PaperSizeItem( "Letter", 15840, 12240 ), known );
+		}
+
+		[Fact]
+		public void MarginOutsideThePageRangeIsRefusedAndKept()
+		{
+			PageSetupInfo setup = PageSetupInfo.CreateDefaultPageSetup();
+
+			Assert.Throws<ArgumentOutOfRangeException>( () => setup.LeftMargin = -1 );
+			Assert.Throws<ArgumentOutOfRangeException>( () => setup.TopMargin = 32761 );
+			setup.RightMargin = 32760;
+			Assert.Equal( new[] { 720, 720, 32760 }, new[] { setup.LeftMargin, setup.TopMargin, setup.RightMargin } );
 		}
 	}
 }
