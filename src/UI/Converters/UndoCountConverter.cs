@@ -1,5 +1,6 @@
 /*
- * Formats a number of actions with CountFormat (e.g. "Undo {0} Actions") for the undo/redo lists.
+ * Formats the number of actions up to the hovered entry of an undo/redo list with CountFormat (e.g.
+ * "Undo {0} Actions"): the list binds its 0-based MouseOverIndex, so index 0 is one action.
  */
 using System;
 using System.Globalization;
@@ -8,7 +9,7 @@ using System.Windows.Data;
 namespace Ralbevio.LannoRex.Sketch.UI.Converters
 {
 	/// <summary>
-	/// Formats a count of undo or redo actions.
+	/// Formats the count of undo or redo actions up to a list index.
 	/// </summary>
 	public class UndoCountConverter : IValueConverter
 	{
@@ -19,9 +20,10 @@ namespace Ralbevio.LannoRex.Sketch.UI.Converters
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
+			int count = System.Convert.ToInt32(value, culture) + 1;
 			if (string.IsNullOrEmpty(CountFormat))
-				return System.Convert.ToString(value, culture);
-			return string.Format(culture, CountFormat, value);
+				return count.ToString(culture);
+			return string.Format(culture, CountFormat, count);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
