@@ -58,6 +58,8 @@ namespace Northwoods.GoXam
 		private LinkReshapingTool mLinkReshapingTool;
 		private ClickSelectingTool mClickSelectingTool;
 		private IDiagramTool mCurrentTool;
+		/// <summary>Click count of the last left press (2 on a double click).</summary>
+		internal int mClickCount;
 
 		/// <summary>Licence key of the real library; the stand-in only stores it.</summary>
 		public static string LicenseKey { get; set; }
@@ -273,6 +275,7 @@ namespace Northwoods.GoXam
 		{
 			base.OnMouseLeftButtonDown(e);
 			FirstMousePointInModel = LastMousePointInModel = toModel(e);
+			mClickCount = e.ClickCount;
 			Focus();
 			CaptureMouse();
 			if (mCurrentTool == DefaultTool) startFirst(mMouseDownTools);
@@ -292,7 +295,7 @@ namespace Northwoods.GoXam
 			base.OnMouseLeftButtonUp(e);
 			LastMousePointInModel = toModel(e);
 			ReleaseMouseCapture();
-			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
+			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mTextEditingTool, mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
 			DiagramTool tool = mCurrentTool as DiagramTool;
 			if (tool != null) tool.DoMouseUp();
 		}

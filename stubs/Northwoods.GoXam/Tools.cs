@@ -3,8 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Northwoods.GoXam.Model;
@@ -662,13 +664,182 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Edits a TextBlock of a part in place.</summary>
+	/// <summary>Edits a TextBlock marked Part.TextEditable in place: a double click on a part, or a
+	/// click on the text of a selected part, shows a TextBox over the text; Enter or focus loss
+	/// writes the text to the source of the TextBlock's Text binding in a "TextEdit" transaction,
+	/// Escape cancels (Shift+Enter types a new line).</summary>
 	public class TextEditingTool : DiagramTool
 	{
+		private const string EditorCategory = "TextEditing";
+		private TextBox mEditor;
+
 		public TextBlock TextBlock { get; internal set; }
 		public Adornment EditorAdornment { get; internal set; }
 		public Part AdornedPart { get; internal set; }
 
-		public override bool CanStart() { return false; }
+		public override bool CanStart()
+		{
+			Part part;
+			return base.CanStart() && !Diagram.IsReadOnly && !IsBeyondDragSize() && !IsControlKeyDown() && !IsShiftKeyDown() && findText(out part) != null;
+		}
+
+		/// <summary>Shows the editor adornment (LocationSpot Center, Location at the text's centre,
+		/// at least the text's size) holding a TextBox with the text.</summary>
+		public override void DoActivate()
+		{
+			Part part;
+			TextBlock tb = findText(out part);
+			TextBlock = tb;
+			AdornedPart = part;
+			if (tb == null || part == null)
+			{
+				StopTool();
+				return;
+			}
+			mEditor = new TextBox
+			{
+				Text = tb.Text,
+				FontFamily = tb.FontFamily,
+				FontSize = tb.FontSize,
+				FontStyle = tb.FontStyle,
+				FontWeight = tb.FontWeight,
+				TextAlignment = tb.TextAlignment,
+				TextWrapping = tb.TextWrapping,
+				AcceptsReturn = true,
+				MinWidth = 20
+			};
+			mEditor.PreviewKeyDown += editor_PreviewKeyDown;
+			mEditor.LostKeyboardFocus += editor_LostKeyboardFocus;
+			mEditor.Loaded += (s, e) => { TextBox box = (TextBox)s; box.Focus(); box.SelectAll(); };
+			Rect r = modelBounds(part, tb);
+			EditorAdornment = new Adornment
+			{
+				Content = mEditor,
+				LocationSpot = Spot.Center,
+				HorizontalContentAlignment = HorizontalAlignment.Stretch,
+				VerticalContentAlignment = VerticalAlignment.Stretch,
+				MinWidth = r.Width,
+				MinHeight = r.Height
+			};
+			part.SetAdornment(EditorCategory, EditorAdornment);
+			EditorAdornment.Location = new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+			base.DoActivate();
+		}
+
+		/// <summary>Removes the editor (focus goes back to the diagram).</summary>
+		public override void DoDeactivate()
+		{
+			TextBox editor = mEditor;
+			mEditor = null;
+			if (editor != null)
+			{
+				editor.PreviewKeyDown -= editor_PreviewKeyDown;
+				editor.LostKeyboardFocus -= editor_LostKeyboardFocus;
+				if (editor.IsKeyboardFocusWithin && Diagram != null) Diagram.Focus();
+			}
+			if (AdornedPart != null) AdornedPart.SetAdornment(EditorCategory, null);
+			EditorAdornment = null;
+			TextBlock = null;
+			AdornedPart = null;
+			base.DoDeactivate();
+		}
+
+		/// <summary>Keeps editing: the mouse-up that started the tool, and clicks in the editor.</summary>
+		public override void DoMouseUp() { }
+
+		/// <summary>Stopped from outside (another tool made current): the text is kept.</summary>
+		public override void DoStop()
+		{
+			if (Active) accept();
+			base.DoStop();
+		}
+
+		private void editor_PreviewKeyDown(object sender, KeyEventArgs e)
+		{
+			if (e.Key == Key.Escape)
+			{
+				e.Handled = true;
+				DoCancel();
+			}
+			else if (e.Key == Key.Enter && !IsShiftKeyDown())
+			{
+				e.Handled = true;
+				accept();
+			}
+		}
+
+		private void editor_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+		{
+			// no new focus: the window was deactivated and gives the editor its focus back later
+			if (e.NewFocus != null) accept();
+		}
+
+		/// <summary>Writes a changed text to the binding source in a "TextEdit" transaction, then stops.</summary>
+		private void accept()
+		{
+			TextBlock tb = TextBlock;
+			string text = mEditor != null ? mEditor.Text : null;
+			if (Active && tb != null && text != null && text != tb.Text)
+			{
+				BindingExpression be = BindingOperations.GetBindingExpression(tb, TextBlock.TextProperty);
+				object source = be != null ? be.ResolvedSource : null;
+				PropertyInfo pi = source != null && !string.IsNullOrEmpty(be.ResolvedSourcePropertyName) ? source.GetType().GetProperty(be.ResolvedSourcePropertyName) : null;
+				if (pi != null && pi.CanWrite && pi.PropertyType == typeof(string))
+				{
+					StartTransaction("TextEdit");
+					pi.SetValue(source, text, null);
+					TransactionResult = "TextEdit";
+					StopTransaction();
+				}
+				else if (be == null)
+				{
+					tb.Text = text;
+				}
+			}
+			StopTool();
+		}
+
+		/// <summary>The editable text at the last mouse point with its part: text hit on a selected
+		/// part (any part on a double click), else on a double click the first editable text of
+		/// the part there. Link labels may lie off the link's path, so links are searched too.</summary>
+		private TextBlock findText(out Part owner)
+		{
+			Point p = Diagram.LastMousePointInModel;
+			bool twice = Diagram.mClickCount > 1;
+			Part at = FindPartAt(p, true);
+			IEnumerable<Part> parts = (at != null ? new[] { at } : new Part[0]).Concat(Diagram.Links.Where(l => l != at && l.CanSelect()));
+			foreach (Part part in parts)
+			{
+				if (!twice && !part.IsSelected) continue;
+				TextBlock hit = editableTexts(part).FirstOrDefault(t => modelBounds(part, t).Contains(p));
+				if (hit != null)
+				{
+					owner = part;
+					return hit;
+				}
+			}
+			owner = at;
+			return twice && at != null ? editableTexts(at).FirstOrDefault() : null;
+		}
+
+		private static List<TextBlock> editableTexts(Part part)
+		{
+			List<TextBlock> found = new List<TextBlock>();
+			part.FindDescendant(e =>
+			{
+				TextBlock t = e as TextBlock;
+				if (t != null && Part.GetTextEditable(t) && Part.IsVisibleElement(t)) found.Add(t);
+				return false;
+			});
+			return found;
+		}
+
+		// bounds of element in model coordinates (the layer's own coordinates)
+		private static Rect modelBounds(Part part, FrameworkElement element)
+		{
+			Layer layer = part.Layer;
+			if (layer == null || !layer.IsAncestorOf(element)) return Rect.Empty;
+			return element.TransformToAncestor(layer).TransformBounds(new Rect(element.RenderSize));
+		}
 	}
 }
