@@ -205,6 +205,7 @@ namespace Northwoods.GoXam.Model
 		internal abstract object PortOfLink(object linkdata, bool from);
 		internal abstract object GroupOfNode(object nodedata);
 		internal abstract object InsertLinkBetween(object fromdata, string fromport, object todata, string toport);
+		internal abstract void relinkData(object linkdata, bool from, object nodedata, string port);
 		internal abstract ICopyDictionary CopyData(IEnumerable<object> nodes, IEnumerable<object> links, IDiagramModel destmodel);
 	}
 
@@ -575,6 +576,15 @@ namespace Northwoods.GoXam.Model
 		{
 			if (!(fromdata is NodeType) || !(todata is NodeType)) return null;
 			return InsertLink((NodeType)fromdata, toPortKey(fromport), (NodeType)todata, toPortKey(toport));
+		}
+
+		/// <summary>Connects the from (or to) end of linkdata to port of nodedata through the Modify hooks.</summary>
+		internal override void relinkData(object linkdata, bool from, object nodedata, string port)
+		{
+			if (!(linkdata is LinkType) || !(nodedata is NodeType)) return;
+			NodeKey key = FindKeyForNode((NodeType)nodedata);
+			if (from) ModifyLinkFromPort((LinkType)linkdata, key, toPortKey(port));
+			else ModifyLinkToPort((LinkType)linkdata, key, toPortKey(port));
 		}
 
 		private static PortKey toPortKey(string port)

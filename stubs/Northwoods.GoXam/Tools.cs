@@ -379,10 +379,75 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Moves the points of a selected link's route.</summary>
+	/// <summary>Drags an inner point of a selected link's route; on release the part manager writes
+	/// the route to the data (UpdateRouteDataPoints) in a "ReshapeLink" transaction.</summary>
 	public class LinkReshapingTool : DiagramTool
 	{
-		public override bool CanStart() { return false; }
+		private Link mLink;
+		private int mIndex;
+		private Point[] mOriginal;
+
+		public override bool CanStart() { int i; return base.CanStart() && !Diagram.IsReadOnly && IsLeftButtonDown() && findPoint(out i) != null; }
+
+		public override void DoActivate()
+		{
+			mLink = findPoint(out mIndex);
+			mOriginal = mLink.Route.Points.ToArray();
+			StartTransaction("ReshapeLink");
+			base.DoActivate();
+		}
+
+		public override void DoMouseMove()
+		{
+			if (!Active || mLink == null) return;
+			Point[] pts = (Point[])mOriginal.Clone();
+			pts[mIndex] = snapToGrid(Diagram.LastMousePointInModel);
+			mLink.Route.Points = pts;
+		}
+
+		/// <summary>Keeps the moved point (the ends follow it) and has the data take the route.</summary>
+		public override void DoMouseUp()
+		{
+			if (Active && mLink != null && IsBeyondDragSize())
+			{
+				DoMouseMove();
+				mLink.Route.InvalidateRoute();
+				Diagram.PartManager.routeChanged(mLink);
+				TransactionResult = "ReshapeLink";
+			}
+			StopTool();
+		}
+
+		/// <summary>Puts the original route back unless the reshape was kept.</summary>
+		public override void DoDeactivate()
+		{
+			if (TransactionResult == null && mLink != null) mLink.Route.Points = mOriginal;
+			StopTransaction();
+			mLink = null;
+			mOriginal = null;
+			base.DoDeactivate();
+		}
+
+		// a selected link with an inner route point at the press
+		private Link findPoint(out int index)
+		{
+			Point p = Diagram.FirstMousePointInModel;
+			double near = LinkingBaseTool.HandleSize / Diagram.Panel.Scale;
+			foreach (Link link in Diagram.SelectedParts.OfType<Link>())
+			{
+				IList<Point> pts = link.Route.Points;
+				for (int i = 1; i + 1 < pts.Count; i++)
+				{
+					if ((pts[i] - p).Length <= near)
+					{
+						index = i;
+						return link;
+					}
+				}
+			}
+			index = -1;
+			return null;
+		}
 	}
 
 	/// <summary>Shared state of the linking and relinking tools.</summary>
@@ -396,6 +461,25 @@ namespace Northwoods.GoXam.Tool
 		public FrameworkElement TargetPort { get; internal set; }
 		public Link OriginalLink { get; internal set; }
 		public Link TemporaryLink { get; internal set; }
+
+		/// <summary>Distance (screen units) within which a press hits a route point.</summary>
+		internal const double HandleSize = 5;
+
+		/// <summary>Shows TemporaryLink (TemporaryLinkTemplate) in the "Tool" link layer.</summary>
+		internal void addTemporaryLink()
+		{
+			TemporaryLink = new Link { ContentTemplate = TemporaryLinkTemplate };
+			TemporaryLink.mDiagram = Diagram;
+			LinkLayer layer = Diagram.Panel.FindLayer<LinkLayer>("Tool");
+			if (layer != null) layer.Add(TemporaryLink);
+		}
+
+		internal void removeTemporaryLink()
+		{
+			LinkLayer layer = TemporaryLink != null ? TemporaryLink.Layer as LinkLayer : null;
+			if (layer != null) layer.Remove(TemporaryLink);
+			TemporaryLink = null;
+		}
 
 		internal static string portId(FrameworkElement port)
 		{
@@ -446,11 +530,8 @@ namespace Northwoods.GoXam.Tool
 		{
 			OriginalFromPort = FindLinkablePort();
 			mFromNode = OriginalFromPort != null ? Part.FindAncestor<Node>(OriginalFromPort) : null;
-			StartTransaction("Link");
-			TemporaryLink = new Link { ContentTemplate = TemporaryLinkTemplate };
-			TemporaryLink.mDiagram = Diagram;
-			LinkLayer layer = Diagram.Panel.FindLayer<LinkLayer>("Tool");
-			if (layer != null) layer.Add(TemporaryLink);
+			StartTransaction("NewLink");
+			addTemporaryLink();
 			base.DoActivate();
 		}
 
@@ -475,7 +556,7 @@ namespace Northwoods.GoXam.Tool
 				if (model != null && toNode != null &&
 					model.InsertLinkBetween(mFromNode.Data, portId(OriginalFromPort), toNode.Data, portId(TargetPort)) != null)
 				{
-					TransactionResult = "Link";
+					TransactionResult = "NewLink";
 				}
 			}
 			StopTool();
@@ -483,9 +564,7 @@ namespace Northwoods.GoXam.Tool
 
 		public override void DoDeactivate()
 		{
-			LinkLayer layer = TemporaryLink != null ? TemporaryLink.Layer as LinkLayer : null;
-			if (layer != null) layer.Remove(TemporaryLink);
-			TemporaryLink = null;
+			removeTemporaryLink();
 			StopTransaction();
 			OriginalFromPort = null;
 			TargetPort = null;
@@ -494,10 +573,92 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Reconnects an end of an existing link.</summary>
+	/// <summary>Drags the first or last route point of a selected link to a port of another node;
+	/// the model's ModifyLinkFromPort/ModifyLinkToPort reconnect it in a "Relink" transaction.</summary>
 	public class RelinkingTool : LinkingBaseTool
 	{
-		public override bool CanStart() { return false; }
+		private bool mFromEnd;
+		private Node mFixedNode;
+
+		public override bool CanStart() { bool from; return base.CanStart() && !Diagram.IsReadOnly && IsLeftButtonDown() && findLinkEnd(out from) != null; }
+
+		/// <summary>Shows the temporary link along the original route.</summary>
+		public override void DoActivate()
+		{
+			OriginalLink = findLinkEnd(out mFromEnd);
+			Node fromNode = OriginalLink.endNode(true);
+			Node toNode = OriginalLink.endNode(false);
+			OriginalFromPort = fromNode != null ? fromNode.findPort(OriginalLink.FromPortId) : null;
+			OriginalToPort = toNode != null ? toNode.findPort(OriginalLink.ToPortId) : null;
+			mFixedNode = mFromEnd ? toNode : fromNode;
+			StartTransaction("Relink");
+			addTemporaryLink();
+			TemporaryLink.Route.Points = OriginalLink.Route.Points;
+			base.DoActivate();
+		}
+
+		/// <summary>Moves the dragged end to the mouse, or to the centre of the port found near it.</summary>
+		public override void DoMouseMove()
+		{
+			if (!Active || TemporaryLink == null) return;
+			Point p = Diagram.LastMousePointInModel;
+			TargetPort = findPortNear(p, mFixedNode);
+			Node target = TargetPort != null ? Part.FindAncestor<Node>(TargetPort) : null;
+			List<Point> pts = OriginalLink.Route.Points.ToList();
+			pts[mFromEnd ? 0 : pts.Count - 1] = target != null ? target.GetElementPoint(TargetPort, Spot.Center) : p;
+			TemporaryLink.Route.Points = pts;
+		}
+
+		/// <summary>Reconnects the end when the port differs; the temporary link then takes the new route.</summary>
+		public override void DoMouseUp()
+		{
+			Node target = Active && TargetPort != null ? Part.FindAncestor<Node>(TargetPort) : null;
+			DiagramModel model = Diagram.Model as DiagramModel;
+			object linkdata = OriginalLink != null ? OriginalLink.Data : null;
+			if (target != null && target.Data != null && model != null && linkdata != null)
+			{
+				string port = portId(TargetPort);
+				object old = mFromEnd ? model.FromNodeOfLink(linkdata) : model.ToNodeOfLink(linkdata);
+				object oldPort = model.PortOfLink(linkdata, mFromEnd);
+				if (old != target.Data || !Equals(oldPort, port))
+				{
+					model.relinkData(linkdata, mFromEnd, target.Data, port);
+					OriginalLink.Route.InvalidateRoute();
+					TemporaryLink.Route.Points = OriginalLink.Route.Points;
+					TransactionResult = "Relink";
+				}
+			}
+			StopTool();
+		}
+
+		public override void DoDeactivate()
+		{
+			// before the temporary link goes: StopTransaction overrides may read its route
+			StopTransaction();
+			removeTemporaryLink();
+			OriginalLink = null;
+			OriginalFromPort = null;
+			OriginalToPort = null;
+			TargetPort = null;
+			mFixedNode = null;
+			base.DoDeactivate();
+		}
+
+		// a selected link whose first or last route point is at the press
+		private Link findLinkEnd(out bool from)
+		{
+			Point p = Diagram.FirstMousePointInModel;
+			double near = HandleSize / Diagram.Panel.Scale;
+			foreach (Link link in Diagram.SelectedParts.OfType<Link>())
+			{
+				IList<Point> pts = link.Route.Points;
+				if (pts.Count < 2 || link.Data == null) continue;
+				from = (pts[0] - p).Length <= near;
+				if (from || (pts[pts.Count - 1] - p).Length <= near) return link;
+			}
+			from = false;
+			return null;
+		}
 	}
 
 	/// <summary>Resizes a selected node by its "Resize" handle at the bottom-right corner.</summary>
