@@ -42,8 +42,9 @@ namespace Ralbevio.LannoRex.Sketch.UI
 		partial class LineLabelDraggingTool
 		{
 			/// <summary>
-			/// Finds the label element of the line under the mouse-down point: a visible child of
-			/// the line's link panel, other than the line's shape, whose bounds contain the point.
+			/// Finds the label element of a line at the mouse-down point: a visible child of a
+			/// line's link panel, other than the line's shape, whose bounds contain the point. Labels
+			/// may sit away from the route, so every line's labels are tested, topmost layer first.
 			/// Null when there is none.
 			/// </summary>
 			private FrameworkElement findLabel()
@@ -52,9 +53,29 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				if (diagram == null || diagram.Panel == null)
 					return null;
 				Point p = diagram.FirstMousePointInModel;
-				Link link = diagram.Panel.FindPartAt<Link>(p, l => l != null && l.Data is DiagramLine, SearchLayers.Links);
-				if (link == null)
-					return null;
+				UIElementCollection layers = diagram.Panel.Children;
+				for (int i = layers.Count - 1; i >= 0; i--)
+				{
+					LinkLayer layer = layers[i] as LinkLayer;
+					if (layer == null || layer.IsTemporary || layer.Visibility != Visibility.Visible)
+						continue;
+					foreach (Link link in layer.Links)
+					{
+						if (!(link.Data is DiagramLine) || link.Visibility != Visibility.Visible)
+							continue;
+						FrameworkElement label = findLabelIn(link, p);
+						if (label != null)
+							return label;
+					}
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// The topmost label of <paramref name="link"/> containing <paramref name="p"/>, or null.
+			/// </summary>
+			private static FrameworkElement findLabelIn(Link link, Point p)
+			{
 				Panel panel = link.VisualElement as Panel;
 				if (panel == null)
 					return null;
