@@ -1,6 +1,7 @@
 /*
  * Carries a list-box item being edited and the text to apply to it. Neither value is checked, so
- * either may be null.
+ * either may be null. ListBoxApplyEditEventArgs, the same data for BeforeEdit and AfterEdit, lets a
+ * handler replace the text or cancel the edit.
  */
 using ActiproSoftware.Windows.Input;
 using ActiproSoftware.Windows.Themes;
