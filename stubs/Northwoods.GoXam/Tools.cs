@@ -931,8 +931,10 @@ namespace Northwoods.GoXam.Tool
 
 		private void editor_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
 		{
-			// no new focus: the window was deactivated and gives the editor its focus back later
-			if (e.NewFocus != null) accept();
+			// no new focus: the window was deactivated and gives the editor its focus back later;
+			// the editor's context menu gives it back when it closes
+			DependencyObject to = e.NewFocus as DependencyObject;
+			if (to != null && !(to is ContextMenu) && Part.FindAncestor<ContextMenu>(to) == null) accept();
 		}
 
 		/// <summary>Writes a changed text to the binding source in a "TextEdit" transaction, then stops.</summary>
