@@ -160,7 +160,7 @@ namespace Northwoods.GoXam.Tool
 			DraggedParts = collect(Diagram.SelectedParts);
 			mStart = Diagram.FirstMousePointInModel;
 			mOrigin = origin(DraggedParts);
-			StartTransaction("Drag");
+			StartTransaction("MoveSelection");
 			base.DoActivate();
 		}
 
