@@ -210,8 +210,7 @@ namespace Northwoods.GoXam.Tool
 		{
 			if (CopiedParts == null) return;
 			e.Effects = DragDropEffects.Copy;
-			Point p = e.GetPosition(Diagram.Panel);
-			moveTo(CopiedParts, new Point(Diagram.Panel.Position.X + p.X / Diagram.Panel.Scale, Diagram.Panel.Position.Y + p.Y / Diagram.Panel.Scale));
+			moveTo(CopiedParts, toModel(e));
 		}
 
 		/// <summary>Takes the copies out again (the drop transaction is rolled back).</summary>
