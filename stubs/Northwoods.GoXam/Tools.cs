@@ -159,14 +159,13 @@ namespace Northwoods.GoXam.Tool
 			if (part != null && !part.IsSelected) Diagram.SelectedPart = part;
 			DraggedParts = collect(Diagram.SelectedParts);
 			mStart = Diagram.FirstMousePointInModel;
-			mOrigin = origin(DraggedParts);
 			StartTransaction("MoveSelection");
 			base.DoActivate();
 		}
 
 		public override void DoMouseMove()
 		{
-			if (Active && DraggedParts != null) moveTo(DraggedParts, mOrigin + (Diagram.LastMousePointInModel - mStart));
+			if (Active && DraggedParts != null) moveBy(DraggedParts, Diagram.LastMousePointInModel - mStart);
 		}
 
 		public override void DoMouseUp()
@@ -210,7 +209,7 @@ namespace Northwoods.GoXam.Tool
 		{
 			if (CopiedParts == null) return;
 			e.Effects = DragDropEffects.Copy;
-			moveTo(CopiedParts, toModel(e));
+			moveBy(CopiedParts, toModel(e) - mOrigin);
 		}
 
 		/// <summary>Takes the copies out again (the drop transaction is rolled back).</summary>
@@ -311,11 +310,10 @@ namespace Northwoods.GoXam.Tool
 			return pts.Count == 0 ? new Point() : new Point(pts.Min(p => p.X), pts.Min(p => p.Y));
 		}
 
-		// moves the parts so their top-left start position goes to topLeft (snapped by the first node)
-		private void moveTo(Dictionary<Part, Info> parts, Point topLeft)
+		// moves the parts by d from their start positions (snapped by the first node)
+		private void moveBy(Dictionary<Part, Info> parts, Vector d)
 		{
 			Node first = parts.Keys.OfType<Node>().FirstOrDefault();
-			Vector d = topLeft - origin(parts);
 			if (first != null)
 			{
 				Point loc = parts[first].Location + d;
