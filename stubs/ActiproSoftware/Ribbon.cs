@@ -300,6 +300,14 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			template.Seal();
 			return template;
 		}
+
+		/// <summary>An items panel that lays the items out in a row.</summary>
+		public static ItemsPanelTemplate HorizontalItemsPanel()
+		{
+			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+			return new ItemsPanelTemplate(panel);
+		}
 	}
 }
 

@@ -118,9 +118,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 	{
 		static QuickAccessToolBar()
 		{
-			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-			ItemsPanelProperty.OverrideMetadata(typeof(QuickAccessToolBar), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+			ItemsPanelProperty.OverrideMetadata(typeof(QuickAccessToolBar), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.HorizontalItemsPanel()));
 		}
 	}
 }
@@ -382,9 +380,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
 		static Group()
 		{
-			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-			ItemsPanelProperty.OverrideMetadata(typeof(Group), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+			ItemsPanelProperty.OverrideMetadata(typeof(Group), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.HorizontalItemsPanel()));
 		}
 
 		/// <summary>The group's caption.</summary>
@@ -403,9 +399,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
 		static Tab()
 		{
-			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-			ItemsPanelProperty.OverrideMetadata(typeof(Tab), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+			ItemsPanelProperty.OverrideMetadata(typeof(Tab), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.HorizontalItemsPanel()));
 		}
 
 		/// <summary>The tab's header text.</summary>
