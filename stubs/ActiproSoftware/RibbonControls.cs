@@ -45,6 +45,17 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 				command.Execute(parameter);
 			}
 		}
+
+		/// <summary>
+		/// Hands the chosen <paramref name="item"/> to a value <paramref name="parameter"/> with <paramref name="action"/>, then
+		/// executes <paramref name="command"/> with the parameter, or with the item itself when there is no parameter.
+		/// </summary>
+		internal static void ExecuteCommand(ICommand command, object parameter, object item, ValueCommandParameterAction action, IInputElement target)
+		{
+			IValueCommandParameter valueParameter = parameter as IValueCommandParameter;
+			if (valueParameter != null) valueParameter.SetChosenValue(item, action);
+			ExecuteCommand(command, parameter ?? item, target);
+		}
 	}
 
 	/// <summary>Base of the galleries: a list of items; choosing one executes the command with it.</summary>
@@ -82,15 +93,6 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 			set { SetValue(CommandParameterProperty, value); }
 		}
 
-		/// <summary>Executes <see cref="Command"/> with <paramref name="item"/>.</summary>
-		private void executeItem(object item)
-		{
-			object parameter = CommandParameter;
-			IValueCommandParameter valueParameter = parameter as IValueCommandParameter;
-			if (valueParameter != null) valueParameter.SetChosenValue(item, ValueCommandParameterAction.Execute);
-			ControlBase.ExecuteCommand(Command, parameter ?? item, this);
-		}
-
 		/// <summary>Chooses the item under the mouse.</summary>
 		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
 		{
@@ -100,7 +102,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 			if (container == null) return;
 			object item = ItemContainerGenerator.ItemFromContainer(container);
 			if (item == DependencyProperty.UnsetValue) item = container;
-			executeItem(item);
+			ControlBase.ExecuteCommand(Command, CommandParameter, item, ValueCommandParameterAction.Execute, this);
 			e.Handled = true;
 			PopupButton owner = findPopupButton(this);
 			if (owner != null) owner.IsPopupOpen = false;
@@ -476,9 +478,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		{
 			base.OnSelectionChanged(e);
 			if (SelectedItem == null) return;
-			IValueCommandParameter parameter = CommandParameter as IValueCommandParameter;
-			if (parameter != null) parameter.SetChosenValue(SelectedItem, ValueCommandParameterAction.SetValue);
-			ControlBase.ExecuteCommand(Command, CommandParameter ?? SelectedItem, this);
+			ControlBase.ExecuteCommand(Command, CommandParameter, SelectedItem, ValueCommandParameterAction.SetValue, this);
 		}
 	}
 
