@@ -45,6 +45,17 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 				command.Execute(parameter);
 			}
 		}
+
+		/// <summary>
+		/// Hands the chosen <paramref name="item"/> to a value <paramref name="parameter"/> with <paramref name="action"/>, then
+		/// executes <paramref name="command"/> with the parameter, or with the item itself when there is no parameter.
+		/// </summary>
+		internal static void ExecuteCommand(ICommand command, object parameter, object item, ValueCommandParameterAction action, IInputElement target)
+		{
+			IValueCommandParameter valueParameter = parameter as IValueCommandParameter;
+			if (valueParameter != null) valueParameter.SetChosenValue(item, action);
+			ExecuteCommand(command, parameter ?? item, target);
+		}
 	}
 
 	/// <summary>Base of the galleries: a list of items; choosing one executes the command with it.</summary>
@@ -82,15 +93,6 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 			set { SetValue(CommandParameterProperty, value); }
 		}
 
-		/// <summary>Executes <see cref="Command"/> with <paramref name="item"/>.</summary>
-		private void executeItem(object item)
-		{
-			object parameter = CommandParameter;
-			IValueCommandParameter valueParameter = parameter as IValueCommandParameter;
-			if (valueParameter != null) valueParameter.SetChosenValue(item, ValueCommandParameterAction.Execute);
-			ControlBase.ExecuteCommand(Command, parameter ?? item, this);
-		}
-
 		/// <summary>Chooses the item under the mouse.</summary>
 		protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
 		{
@@ -100,7 +102,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 			if (container == null) return;
 			object item = ItemContainerGenerator.ItemFromContainer(container);
 			if (item == DependencyProperty.UnsetValue) item = container;
-			executeItem(item);
+			ControlBase.ExecuteCommand(Command, CommandParameter, item, ValueCommandParameterAction.Execute, this);
 			e.Handled = true;
 			PopupButton owner = findPopupButton(this);
 			if (owner != null) owner.IsPopupOpen = false;
@@ -118,9 +120,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 	{
 		static QuickAccessToolBar()
 		{
-			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-			ItemsPanelProperty.OverrideMetadata(typeof(QuickAccessToolBar), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+			ItemsPanelProperty.OverrideMetadata(typeof(QuickAccessToolBar), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.HorizontalItemsPanel()));
 		}
 	}
 }
@@ -382,9 +382,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
 		static Group()
 		{
-			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-			ItemsPanelProperty.OverrideMetadata(typeof(Group), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+			ItemsPanelProperty.OverrideMetadata(typeof(Group), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.HorizontalItemsPanel()));
 		}
 
 		/// <summary>The group's caption.</summary>
@@ -403,9 +401,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
 		static Tab()
 		{
-			FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-			panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-			ItemsPanelProperty.OverrideMetadata(typeof(Tab), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+			ItemsPanelProperty.OverrideMetadata(typeof(Tab), new FrameworkPropertyMetadata(global::ActiproSoftware.Windows.Controls.Ribbon.StandInTemplates.HorizontalItemsPanel()));
 		}
 
 		/// <summary>The tab's header text.</summary>
@@ -482,9 +478,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		{
 			base.OnSelectionChanged(e);
 			if (SelectedItem == null) return;
-			IValueCommandParameter parameter = CommandParameter as IValueCommandParameter;
-			if (parameter != null) parameter.SetChosenValue(SelectedItem, ValueCommandParameterAction.SetValue);
-			ControlBase.ExecuteCommand(Command, CommandParameter ?? SelectedItem, this);
+			ControlBase.ExecuteCommand(Command, CommandParameter, SelectedItem, ValueCommandParameterAction.SetValue, this);
 		}
 	}
 
