@@ -5,7 +5,6 @@
  */
 using System;
 using System.Globalization;
-using System.Windows;
 using System.Windows.Data;
 
 namespace Ralbevio.LannoRex.Sketch.UI.Converters
@@ -26,8 +25,6 @@ namespace Ralbevio.LannoRex.Sketch.UI.Converters
 				if (diagram != null && diagram.IsExporting)
 					show = false;
 			}
-			if (targetType == typeof(Visibility))
-				return show ? Visibility.Visible : Visibility.Collapsed;
 			return show;
 		}
 
