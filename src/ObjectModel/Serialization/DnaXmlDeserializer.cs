@@ -21,10 +21,6 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel.Serialization
 	{
 		private XElement mRoot;
 		private EventHandler<MappingIdEventArgs> mMappingId;
-		/// <summary>
-		/// Unhandled identifiers already given a new id, so each keeps the same new id.
-		/// </summary>
-		private Dictionary<IdPair, long> mNewIdTable = new Dictionary<IdPair, long>();
 
 		/// <summary>
 		/// Reads the document from <paramref name="reader"/>.
@@ -56,7 +52,7 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel.Serialization
 			item.Load(new DeserializationContext(this, mRoot));
 		}
 
-		private IdPair mapId(object sender, IdPair original, IIdentifierProvider provider)
+		private IdPair mapId(object sender, IdPair original)
 		{
 			EventHandler<MappingIdEventArgs> handler = mMappingId;
 			if (handler != null)
@@ -66,15 +62,7 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel.Serialization
 				if (e.Handled)
 					return new IdPair(original.IdType, e.NewId);
 			}
-			if (original.Value == 0 || provider == null)
-				return original;
-			long id;
-			if (!mNewIdTable.TryGetValue(original, out id))
-			{
-				id = provider.NewId(original.IdType);
-				mNewIdTable.Add(original, id);
-			}
-			return new IdPair(original.IdType, id);
+			return original;
 		}
 
 		#region DeserializationContext (class)
@@ -156,7 +144,7 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel.Serialization
 
 			public IdPair MapId(IdPair original, IIdentifierProvider provider)
 			{
-				return mOwner.mapId(this, original, provider);
+				return mOwner.mapId(this, original);
 			}
 
 			public string NextItem()

@@ -46,7 +46,7 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel.Serialization
 		IdPair ReadMappedId(string name, IIdentifierProvider provider);
 		/// <summary>
 		/// Maps an identifier read from the document to the identifier to use: a MappingId handler
-		/// decides; unhandled, each non-zero identifier gets one new id from the provider.
+		/// decides; unhandled, the identifier is kept.
 		/// </summary>
 		IdPair MapId(IdPair original, IIdentifierProvider provider);
 		/// <summary>
