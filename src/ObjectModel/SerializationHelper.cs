@@ -123,27 +123,25 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 		/// </summary>
 		private static T createElement<T>(string typeName, DiagramInfo diagram) where T : class
 		{
-			Type type;
-			lock (mElementTypes)
-			{
-				if (mElementTypes.Count == 0)
-				{
-					foreach (Type t in typeof(SerializationHelper).Assembly.GetTypes())
-						if (!t.IsAbstract && (typeof(DiagramItem).IsAssignableFrom(t) || typeof(DiagramLine).IsAssignableFrom(t)))
-							mElementTypes[t.Name] = t;
-				}
-				if (typeName == null || !mElementTypes.TryGetValue(typeName, out type) || !typeof(T).IsAssignableFrom(type))
-					return null;
-			}
-			ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
-				null, new[] { typeof(DiagramInfo), typeof(bool) }, null);
+			ConstructorInfo ctor;
+			if (typeName == null || !mElementConstructors.Value.TryGetValue(typeName, out ctor) || !typeof(T).IsAssignableFrom(ctor.DeclaringType))
+				return null;
 			return (T)ctor.Invoke(new object[] { diagram, false });
 		}
 
 		/// <summary>
-		/// Concrete item and line classes by class name, filled on first use.
+		/// The (DiagramInfo, bool) constructors of the concrete item and line classes by class name,
+		/// found on first use.
 		/// </summary>
-		private static Dictionary<string, Type> mElementTypes = new Dictionary<string, Type>();
+		private static readonly Lazy<Dictionary<string, ConstructorInfo>> mElementConstructors = new Lazy<Dictionary<string, ConstructorInfo>>(() =>
+		{
+			Dictionary<string, ConstructorInfo> constructors = new Dictionary<string, ConstructorInfo>();
+			foreach (Type t in typeof(SerializationHelper).Assembly.GetTypes())
+				if (!t.IsAbstract && (typeof(DiagramItem).IsAssignableFrom(t) || typeof(DiagramLine).IsAssignableFrom(t)))
+					constructors[t.Name] = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+						null, new[] { typeof(DiagramInfo), typeof(bool) }, null);
+			return constructors;
+		});
 
 		#region ListWriter, ListReader (classes)
 
