@@ -76,10 +76,10 @@ namespace Ralbevio.LannoRex.Sketch.ObjectModel
 		/// </summary>
 		public bool TryGetById(long id, out T item)
 		{
-			if (mIndex.TryGetValue(id, out item) && item.Id != id)
+			if (!mIndex.TryGetValue(id, out item) || item.Id != id)
 			{
-				// An element's Id was changed without notice (undo writes it directly); the index
-				// is rebuilt from the list.
+				// An element's Id may have been changed without notice (undo and redo write it
+				// directly), leaving it under its old Id; the index is rebuilt from the list.
 				mIndex.Clear();
 				foreach (T element in this)
 					if (element != null)
