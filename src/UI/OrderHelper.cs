@@ -709,7 +709,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
         if (newIndex != oldIndex && oldIndex >= 0 && newIndex >= 0 && oldIndex < diagram.DiagramInfo.Lines.Count && newIndex < diagram.DiagramInfo.Lines.Count)
         {
           // perform the swap
-          SetPartOrderEdit edit = new SetPartOrderEdit(diagram, oldIndex, newIndex, false);
+          SetPartOrderEdit edit = new SetPartOrderEdit(diagram, oldIndex, newIndex, true);
           edit.Redo();
 
           // add to the UndoManager
