@@ -352,8 +352,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
                         // Each point keeps its relative position in the box. With min X 0, width
                         // 10 and delta 5, a point at x 10 (fraction 1) ends at 15 and a point at x
                         // 4 ends at 6.
-                        double relativeCenterX = (x - minPoint.X) / width;
-                        double relativeCenterY = (y - minPoint.Y) / height;
+                        double relativeCenterX = width == 0 ? 0 : (x - minPoint.X) / width;
+                        double relativeCenterY = height == 0 ? 0 : (y - minPoint.Y) / height;
 
                         adjustedPoints[i] = new Point(minPoint.X + relativeCenterX * newwidth, minPoint.Y + relativeCenterY * newheight);
                     }
@@ -796,7 +796,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                                         double x = line.Points[i].X;
                                         double y = line.Points[i].Y;
 
-                                        if (sameWidth)
+                                        if (sameWidth && r.Width != 0)
                                         {
                                             // Each coordinate is mapped to its fraction of the old
                                             // box and then onto the target size from the same
@@ -806,7 +806,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                                             x = x * targetRect.Width + r.X;
                                         }
 
-                                        if (sameHeight)
+                                        if (sameHeight && r.Height != 0)
                                         {
                                             y = (y - r.Y) / r.Height;
                                             y = y * targetRect.Height + r.Y;
