@@ -404,7 +404,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                                     break;
                                 }
                                 PaletteItem item = mRawList[rawListIndex] as PaletteItem;
-                                if (item != null && string.IsNullOrEmpty(mFilter) || string.IsNullOrEmpty(item.Name) || item.Name.IndexOf(mFilter, StringComparison.CurrentCultureIgnoreCase) >= 0)
+                                if (matchesFilter(item, header))
                                 {
                                     newItems.Add(item);
                                     mIndexes.Insert(curIndex + newCount, rawListIndex);
