@@ -271,6 +271,11 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 										exportName = string.Format(CultureInfo.CurrentCulture, Resources.ExportAll_DefaultMockupFileNameFormat, mockupIndex + 1);
 									}
 									string imagePath = Path.Combine(dialog.SelectedPath, exportName + ".png");
+									// A name an earlier page of this export took (case aside, as on
+									// Windows) gets the next free numbered name instead.
+									if (diagramFiles.Exists(pair => string.Equals(pair.Key, imagePath, StringComparison.OrdinalIgnoreCase))) {
+										imagePath = getUniqueFileName(dialog.SelectedPath, ".png", exportName);
+									}
 									if (File.Exists(imagePath)) {
 										File.Delete(imagePath);
 									}
