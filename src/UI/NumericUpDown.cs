@@ -59,6 +59,15 @@ namespace Ralbevio.LannoRex.Sketch.UI
 		}
 
 		/// <summary>
+		/// The number of decimal places the spinner shows.
+		/// </summary>
+		public int DecimalPlaces
+		{
+			get { return mSpinner.DecimalPlaces; }
+			set { mSpinner.DecimalPlaces = value; }
+		}
+
+		/// <summary>
 		/// Creates the hosted spinner; called once from the constructor.
 		/// </summary>
 		protected virtual System.Windows.Forms.NumericUpDown CreateSpinner()
