@@ -170,7 +170,7 @@ namespace Ralbevio.LannoRex.Sketch
 		/// </summary>
 		private static void reportUnhandledException( Exception ex ) {
 			// Initialize Crash Report
-			BugReport bugReport = new BugReport( "https://bugtracker.example/scoutSubmit.asp",
+			BugReport bugReport = new BugReport( Sketch.Properties.Settings.Default.BugReport_SubmitUrl,
 				"Crash Reporter" );
 
 			bugReport.Project = "LannoRex Sketch";

@@ -74,6 +74,18 @@ namespace Ralbevio.LannoRex.Sketch.Properties {
         }
         
         /// <summary>
+        /// Address the crash report is sent to.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8732/scoutSubmit.asp")]
+        public string BugReport_SubmitUrl {
+            get {
+                return ((string)(this["BugReport_SubmitUrl"]));
+            }
+        }
+        
+        /// <summary>
         /// Auto styling chosen last in the mockup properties.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]

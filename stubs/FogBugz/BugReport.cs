@@ -72,9 +72,10 @@ namespace FogBugz
 		}
 
 		/// <summary>
-		/// Sends the report to the URL given to the constructor as an HTTP form post.
+		/// Sends the report to the URL given to the constructor as an HTTP form post. A send that
+		/// fails (no answer, or an error status from the bug tracker) does not throw: it returns false.
 		/// </summary>
-		public void Submit()
+		public bool Submit()
 		{
 			NameValueCollection form = new NameValueCollection();
 			form["ScoutUserName"] = mUserName;
@@ -84,7 +85,15 @@ namespace FogBugz
 			form["Extra"] = ExtraInformation;
 			using (WebClient client = new WebClient())
 			{
-				client.UploadValues(mUrl, "POST", form);
+				try
+				{
+					client.UploadValues(mUrl, "POST", form);
+					return true;
+				}
+				catch (WebException)
+				{
+					return false;
+				}
 			}
 		}
 	}
