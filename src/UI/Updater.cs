@@ -535,6 +535,9 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 // Failures raised by the controller are shown through the context's message box
                 // instead of propagating to the caller.
                 mContext.MessageBox(Properties.Resources.Update_Error_InstanceShutdown);
+                // Nothing was started, so the update can be applied again once the user has closed
+                // the other copy.
+                Status = UpdateStatus.ReadyToApply;
             }
             catch (UpdateException)
             {
@@ -913,9 +916,11 @@ namespace Ralbevio.LannoRex.Sketch.UI
                     // Disposing the container also disposes the components added to it, including
                     // the notify icon, before the explicit icon disposal below.
                     mContainer.Dispose();
+                    // Closing the tray window disposes it (mTrayUI_Closing); left open, it would
+                    // keep the program running after the main window has closed.
                     if (mTrayUI != null)
                     {
-                        mTrayUI.Dispose();
+                        mTrayUI.Close();
                     }
                     if (mNotifyIcon != null)
                     {

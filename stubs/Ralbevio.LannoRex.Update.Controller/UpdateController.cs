@@ -1,6 +1,7 @@
 // Replacement for the maker's update controller library (Ralbevio.LannoRex.Update.Controller):
 // reads an update list from a URL, picks the entries newer than the running version, downloads the
-// chosen installer to a temporary file and starts it. Only the members the program calls.
+// chosen installer to a temporary file, ends the running WPF program and starts the installer. Only
+// the members the program calls.
 //
 // Update list format (XML, at UpdateLocation):
 //   <updates>
@@ -19,6 +20,7 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Threading;
+using System.Windows;
 using System.Xml;
 
 namespace Ralbevio.LannoRex.Update.Controller
@@ -187,9 +189,12 @@ namespace Ralbevio.LannoRex.Update.Controller
 		}
 
 		/// <summary>
-		/// Starts the downloaded installer, after <see cref="UpdateStarting"/> lets it, and asks the
-		/// program to shut down. With <see cref="ApplyUpdateOptions.StartBeforeUpgrade"/> the installer
-		/// is started before the program closes.
+		/// Ends the running program, after <see cref="UpdateStarting"/> lets it, and then starts the
+		/// downloaded installer: the program's windows are closed, newest first so that a modal dialog
+		/// closes before its owner, and once the installer is started the application shuts down. With
+		/// <see cref="ApplyUpdateOptions.StartBeforeUpgrade"/> the installer is started before the
+		/// program's process exits. Throws <see cref="InstanceShutdownException"/>, and starts nothing,
+		/// when another copy of the program runs or a window of this one refuses to close.
 		/// </summary>
 		public void ApplyUpdate(ApplyUpdateOptions options)
 		{
@@ -197,14 +202,29 @@ namespace Ralbevio.LannoRex.Update.Controller
 				throw new UpdateException("No update has been downloaded.");
 
 			Process current = Process.GetCurrentProcess();
-			if (current.MainWindowHandle == IntPtr.Zero)
-				throw new InstanceShutdownException("The running program has no main window to close.");
+			if (Process.GetProcessesByName(current.ProcessName).Length > 1)
+				throw new InstanceShutdownException("Another copy of the program is running.");
+			Application program = Application.Current;
+			if (program == null)
+				throw new InstanceShutdownException("The running program has no application to shut down.");
 
 			UpdateStartingEventArgs args = new UpdateStartingEventArgs();
 			if (UpdateStarting != null)
 				UpdateStarting(this, args);
 			if (args.Response == UpdateStartingResponse.CancelUpdate)
 				return;
+
+			// Closing the main window disposes this controller, which then keeps the download.
+			mApplied = true;
+			for (WindowCollection open = program.Windows; open.Count > 0; open = program.Windows)
+			{
+				open[open.Count - 1].Close();
+				if (program.Windows.Count == open.Count)
+				{
+					mApplied = false;
+					throw new InstanceShutdownException("A window of the running program did not close.");
+				}
+			}
 
 			ProcessStartInfo start = new ProcessStartInfo(DownloadedFile) { UseShellExecute = true };
 			if (ElevationType == UpdateElevationType.UAC)
@@ -217,8 +237,10 @@ namespace Ralbevio.LannoRex.Update.Controller
 			{
 				throw new UpdateException("The update installer could not be started.", ex);
 			}
-			mApplied = true;
-			current.CloseMainWindow();
+			finally
+			{
+				program.Shutdown();
+			}
 		}
 
 		/// <summary>

@@ -79,7 +79,7 @@ namespace Ralbevio.LannoRex.Update.Controller
 	/// <summary>How <see cref="UpdateController.ApplyUpdate"/> proceeds.</summary>
 	public enum ApplyUpdateOptions
 	{
-		/// <summary>Start the installer before the program shuts down.</summary>
+		/// <summary>Start the installer before the program's process exits, once its windows have closed.</summary>
 		StartBeforeUpgrade
 	}
 
