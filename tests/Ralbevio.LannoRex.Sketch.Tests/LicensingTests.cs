@@ -11,12 +11,12 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 {
 	/// <summary>
 	/// The licence check stays in force: the licence server stand-in (stubs/LicenseServer, started
-	/// before the tests) refuses, no made-up key or signature passes, and a new install gets 30
+	/// by LicenceServer) refuses, no made-up key or signature passes, and a new install gets 30
 	/// evaluation days. After a licence is entered, seven grace days are counted from the stamp in
 	/// the activation file. Local application data lives in a temp folder of each test.
 	/// </summary>
 	[Collection( "LocalApplicationData" )]
-	public class LicensingTests : IDisposable
+	public class LicensingTests : IClassFixture<LicenceServer>, IDisposable
 	{
 		private readonly string mFolder = Path.Combine( Path.GetTempPath(), Path.GetRandomFileName() );
 		private readonly string mDataHome = Environment.GetEnvironmentVariable( "XDG_DATA_HOME" );
