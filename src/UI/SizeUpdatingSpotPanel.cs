@@ -16,7 +16,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 	/// <summary>
 	/// A standard <see cref="Northwoods.GoXam.SpotPanel"/>, but also updates bound <see cref="DiagramItem"/>s whenever the panel's size changes.
 	/// </summary>
-	/// <remarks>Used for <see cref="Adornment"/>s.</remarks>
+	/// <remarks>The root of the node templates of items that can auto-size (<see cref="IAutoSizeItem"/>).</remarks>
 	internal class SizeUpdatingSpotPanel : SpotPanel
 	{
 		#region constructors
