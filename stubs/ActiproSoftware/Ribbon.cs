@@ -287,16 +287,20 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			return template;
 		}
 
-		/// <summary>A template that shows the control's Label followed by <paramref name="suffix"/>.</summary>
+		/// <summary>
+		/// A template that shows the control's Label followed by <paramref name="suffix"/> on the
+		/// control's Background, faded while the control is disabled.
+		/// </summary>
 		public static ControlTemplate Label(Type owner, string suffix)
 		{
 			FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
 			border.SetValue(Border.PaddingProperty, new Thickness(4, 2, 4, 2));
-			border.SetValue(Border.BackgroundProperty, System.Windows.Media.Brushes.Transparent);
+			border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(Control.BackgroundProperty));
 			FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
 			text.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Label") { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent, StringFormat = "{0}" + suffix });
 			border.AppendChild(text);
 			ControlTemplate template = new ControlTemplate(owner) { VisualTree = border };
+			template.Triggers.Add(new Trigger { Property = UIElement.IsEnabledProperty, Value = false, Setters = { new Setter(UIElement.OpacityProperty, 0.4) } });
 			template.Seal();
 			return template;
 		}

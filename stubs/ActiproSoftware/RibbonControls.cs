@@ -1,7 +1,8 @@
 // Stands in for the Actipro WPF ribbon controls (ActiproSoftware.Windows.Controls.Ribbon.Controls
 // and .Controls.Primitives). Only what src/ uses: buttons raise Click and execute their command,
 // popup and split buttons open their popup content, galleries show their items and execute their
-// command with the chosen one. The visuals are plain.
+// command with the chosen one. Controls are enabled while their command can run; buttons show the
+// checked state and combo boxes the value the command's handler reports. The visuals are plain.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -16,11 +17,27 @@ using ActiproSoftware.Windows.DocumentManagement;
 
 namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 {
-	/// <summary>Base of the ribbon's command controls: an id and a label.</summary>
+	/// <summary>Base of the ribbon's command controls: an id and a label; the control is enabled while its command can run.</summary>
 	public class ControlBase : Control
 	{
 		/// <summary>Identifies <see cref="Label"/>.</summary>
 		public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("Label", typeof(string), typeof(ControlBase), new FrameworkPropertyMetadata(null));
+
+		/// <summary>Kept so the weakly held handler lives as long as the control.</summary>
+		private readonly EventHandler mCanExecuteChanged;
+		private bool mCanExecute = true;
+
+		static ControlBase()
+		{
+			// Transparent rather than none, so the whole face of the control takes the mouse.
+			BackgroundProperty.OverrideMetadata(typeof(ControlBase), new FrameworkPropertyMetadata(System.Windows.Media.Brushes.Transparent));
+		}
+
+		/// <summary>Creates a control that follows the CanExecute of its command.</summary>
+		public ControlBase()
+		{
+			mCanExecuteChanged = (s, e) => OnCanExecuteChanged();
+		}
 
 		/// <summary>The id that identifies the control on the quick-access toolbar.</summary>
 		public string Id { get; set; }
@@ -32,18 +49,55 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 			set { SetValue(LabelProperty, value); }
 		}
 
+		/// <inheritdoc/>
+		protected override bool IsEnabledCore
+		{
+			get { return base.IsEnabledCore && mCanExecute; }
+		}
+
+		/// <summary>Follows the CanExecuteChanged of a new command.</summary>
+		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged(e);
+			if (e.Property == RibbonControlService.CommandProperty) FollowCommand(e, mCanExecuteChanged);
+		}
+
+		/// <summary>Called when the command may have changed whether it can run; asks it again.</summary>
+		protected virtual void OnCanExecuteChanged()
+		{
+			UpdateCanExecute(this);
+		}
+
+		/// <summary>Asks the command whether it can run with the control's parameter on <paramref name="target"/>; the control is enabled when it can.</summary>
+		internal void UpdateCanExecute(IInputElement target)
+		{
+			mCanExecute = CanExecute(RibbonControlService.GetCommand(this), RibbonControlService.GetCommandParameter(this), target);
+			CoerceValue(IsEnabledProperty);
+		}
+
+		/// <summary>Moves <paramref name="handler"/> from the old command's CanExecuteChanged to the new one's and calls it once.</summary>
+		internal static void FollowCommand(DependencyPropertyChangedEventArgs e, EventHandler handler)
+		{
+			ICommand oldCommand = e.OldValue as ICommand, newCommand = e.NewValue as ICommand;
+			if (oldCommand != null) oldCommand.CanExecuteChanged -= handler;
+			if (newCommand != null) newCommand.CanExecuteChanged += handler;
+			handler(null, EventArgs.Empty);
+		}
+
+		/// <summary>Whether <paramref name="command"/> can run with <paramref name="parameter"/> on <paramref name="target"/>; true without a command.</summary>
+		internal static bool CanExecute(ICommand command, object parameter, IInputElement target)
+		{
+			RoutedCommand routed = command as RoutedCommand;
+			return command == null || (routed != null ? routed.CanExecute(parameter, target) : command.CanExecute(parameter));
+		}
+
 		/// <summary>Executes <paramref name="command"/> with <paramref name="parameter"/> on <paramref name="target"/> if it can run.</summary>
 		internal static void ExecuteCommand(ICommand command, object parameter, IInputElement target)
 		{
+			if (command == null || !CanExecute(command, parameter, target)) return;
 			RoutedCommand routed = command as RoutedCommand;
-			if (routed != null)
-			{
-				if (routed.CanExecute(parameter, target)) routed.Execute(parameter, target);
-			}
-			else if (command != null && command.CanExecute(parameter))
-			{
-				command.Execute(parameter);
-			}
+			if (routed != null) routed.Execute(parameter, target);
+			else command.Execute(parameter);
 		}
 
 		/// <summary>
@@ -134,19 +188,17 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		public ExecuteRoutedEventArgs(object source) : base(null, source) { }
 	}
 
-	/// <summary>A button that raises <see cref="Click"/> and then executes its command.</summary>
+	/// <summary>
+	/// A button that raises <see cref="Click"/> and then executes its command. With a checkable
+	/// parameter it shows the checked state the command's handler reports.
+	/// </summary>
 	public class Button : ControlBase
 	{
 		/// <summary>Identifies <see cref="Command"/>.</summary>
-		public static readonly DependencyProperty CommandProperty = RibbonControlService.CommandProperty.AddOwner(typeof(Button),
-			new FrameworkPropertyMetadata(null, (d, e) => ((Button)d).onCommandChanged((ICommand)e.OldValue, (ICommand)e.NewValue)));
+		public static readonly DependencyProperty CommandProperty = RibbonControlService.CommandProperty.AddOwner(typeof(Button));
 
 		/// <summary>Identifies <see cref="CommandParameter"/>.</summary>
 		public static readonly DependencyProperty CommandParameterProperty = RibbonControlService.CommandParameterProperty.AddOwner(typeof(Button));
-
-		/// <summary>Kept so the weakly held handler lives as long as the button.</summary>
-		private readonly EventHandler mCanExecuteChanged;
-		private bool mCanExecute = true;
 
 		static Button()
 		{
@@ -155,13 +207,10 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		}
 
 		/// <summary>Creates a button without a command.</summary>
-		public Button()
-		{
-			mCanExecuteChanged = (s, e) => updateCanExecute();
-		}
+		public Button() { }
 
 		/// <summary>Creates a button that executes <paramref name="command"/>.</summary>
-		public Button(ICommand command) : this()
+		public Button(ICommand command)
 		{
 			Command = command;
 		}
@@ -195,10 +244,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 			if (!args.Handled) ExecuteCommand(Command, CommandParameter, CommandTarget ?? this);
 		}
 
-		/// <inheritdoc/>
-		protected override bool IsEnabledCore
+		/// <summary>Asks the command on <see cref="CommandTarget"/> and shows the checked state its handler puts in a checkable parameter.</summary>
+		protected override void OnCanExecuteChanged()
 		{
-			get { return base.IsEnabledCore && mCanExecute; }
+			ICheckableCommandParameter checkable = CommandParameter as ICheckableCommandParameter;
+			if (checkable != null) checkable.Handled = false;
+			UpdateCanExecute(CommandTarget ?? this);
+			if (checkable != null) Background = checkable.Handled && checkable.IsChecked == true ? System.Windows.Media.Brushes.LightSteelBlue : System.Windows.Media.Brushes.Transparent;
 		}
 
 		/// <inheritdoc/>
@@ -230,21 +282,6 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 				performClick();
 				e.Handled = true;
 			}
-		}
-
-		private void onCommandChanged(ICommand oldCommand, ICommand newCommand)
-		{
-			if (oldCommand != null) oldCommand.CanExecuteChanged -= mCanExecuteChanged;
-			if (newCommand != null) newCommand.CanExecuteChanged += mCanExecuteChanged;
-			updateCanExecute();
-		}
-
-		private void updateCanExecute()
-		{
-			ICommand command = Command;
-			RoutedCommand routed = command as RoutedCommand;
-			mCanExecute = command == null || (routed != null ? routed.CanExecute(CommandParameter, CommandTarget ?? this) : command.CanExecute(CommandParameter));
-			CoerceValue(IsEnabledProperty);
 		}
 	}
 
@@ -450,7 +487,10 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 	/// <summary>A ribbon text box.</summary>
 	public class TextBox : System.Windows.Controls.TextBox { }
 
-	/// <summary>A ribbon combo box; choosing an item executes its command with the item as the value to set.</summary>
+	/// <summary>
+	/// A ribbon combo box; choosing an item executes its command with the item as the value to set.
+	/// It is enabled while the command can run and shows the value the command's handler reports.
+	/// </summary>
 	public class ComboBox : System.Windows.Controls.ComboBox
 	{
 		/// <summary>Identifies <see cref="Command"/>.</summary>
@@ -458,6 +498,18 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
 		/// <summary>Identifies <see cref="CommandParameter"/>.</summary>
 		public static readonly DependencyProperty CommandParameterProperty = RibbonControlService.CommandParameterProperty.AddOwner(typeof(ComboBox));
+
+		/// <summary>Kept so the weakly held handler lives as long as the combo box.</summary>
+		private readonly EventHandler mCanExecuteChanged;
+		private bool mCanExecute = true;
+		/// <summary>Set while the box shows the value a handler reported; that selection runs no command.</summary>
+		private bool mShowingValue;
+
+		/// <summary>Creates a combo box that follows the CanExecute of its command.</summary>
+		public ComboBox()
+		{
+			mCanExecuteChanged = (s, e) => updateCanExecute();
+		}
 
 		/// <summary>The command executed when an item is chosen.</summary>
 		public ICommand Command
@@ -473,12 +525,52 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 			set { SetValue(CommandParameterProperty, value); }
 		}
 
+		/// <inheritdoc/>
+		protected override bool IsEnabledCore
+		{
+			get { return base.IsEnabledCore && mCanExecute; }
+		}
+
+		/// <summary>Follows the CanExecuteChanged of a new command.</summary>
+		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged(e);
+			if (e.Property == CommandProperty) ControlBase.FollowCommand(e, mCanExecuteChanged);
+		}
+
 		/// <summary>Executes <see cref="Command"/> with the chosen item.</summary>
 		protected override void OnSelectionChanged(SelectionChangedEventArgs e)
 		{
 			base.OnSelectionChanged(e);
+			if (!mShowingValue) execute();
+		}
+
+		/// <summary>Choosing the item already shown changes no selection; it executes <see cref="Command"/> all the same.</summary>
+		protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			base.OnPreviewMouseLeftButtonUp(e);
+			DependencyObject source = e.OriginalSource as DependencyObject;
+			DependencyObject container = source == null ? null : ContainerFromElement(source);
+			if (container != null && Equals(ItemContainerGenerator.ItemFromContainer(container), SelectedItem)) execute();
+		}
+
+		private void execute()
+		{
 			if (SelectedItem == null) return;
 			ControlBase.ExecuteCommand(Command, CommandParameter, SelectedItem, ValueCommandParameterAction.SetValue, this);
+		}
+
+		/// <summary>Asks the command whether it can run and selects the value its handler reports (none when it is not in the list).</summary>
+		private void updateCanExecute()
+		{
+			IValueCommandParameter parameter = CommandParameter as IValueCommandParameter;
+			if (parameter != null) parameter.SetChosenValue(SelectedItem, ValueCommandParameterAction.Update);
+			mCanExecute = ControlBase.CanExecute(Command, CommandParameter, this);
+			CoerceValue(IsEnabledProperty);
+			if (parameter == null || !parameter.Handled) return;
+			mShowingValue = true;
+			SelectedIndex = Items.IndexOf(parameter.UpdatedValue);
+			mShowingValue = false;
 		}
 	}
 

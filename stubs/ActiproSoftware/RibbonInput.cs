@@ -84,6 +84,12 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 	{
 		/// <summary>Stores <paramref name="value"/> as the value, with <paramref name="action"/>.</summary>
 		void SetChosenValue(object value, ValueCommandParameterAction action);
+
+		/// <summary>Whether the handler has filled in <see cref="UpdatedValue"/>.</summary>
+		bool Handled { get; }
+
+		/// <summary>The value the handler sends back.</summary>
+		object UpdatedValue { get; }
 	}
 
 	/// <summary>A command parameter for commands that can show a checked state.</summary>
@@ -137,6 +143,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 			Action = action;
 			Handled = false;
 		}
+
+		object IValueCommandParameter.UpdatedValue { get { return UpdatedValue; } }
 	}
 
 	/// <summary>A value command parameter carrying an object.</summary>
