@@ -1,6 +1,7 @@
 // Stands in for the Actipro WPF editors (ActiproSoftware.Windows.Controls.Editors and its Parts and
 // Primitives namespaces): the numeric edit box, its part group and part. Only what src/ uses; the
-// boxes hold their value and report its change, the visuals are plain.
+// boxes hold their value and report its change, convert text through their StringValueConverter and
+// refuse typed values outside Minimum..Maximum; the visuals are plain.
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -13,7 +14,20 @@ using ActiproSoftware.Windows.Controls.Editors.Parts.Primitives;
 namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 {
 	/// <summary>Converts values of <typeparamref name="T"/> to and from text.</summary>
-	public interface IStringValueConverter<T> { }
+	public interface IStringValueConverter<T>
+	{
+		/// <summary>Whether <paramref name="text"/> can be converted to a value.</summary>
+		bool CanConvertFromString(string text);
+
+		/// <summary>Whether <paramref name="value"/> can be converted to text.</summary>
+		bool CanConvertToString(T value);
+
+		/// <summary>Converts <paramref name="text"/> to a value.</summary>
+		T ConvertFromString(string text);
+
+		/// <summary>Converts <paramref name="value"/> to text.</summary>
+		string ConvertToString(T value);
+	}
 
 	/// <summary>How spinning behaves at the ends of the range.</summary>
 	public enum SpinBehavior
@@ -111,9 +125,12 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 			get { return new object[] { mText }.GetEnumerator(); }
 		}
 
+		/// <summary>Takes the typed value unless it lies outside <see cref="Minimum"/> to <see cref="Maximum"/>, then shows the value.</summary>
 		private void commitText()
 		{
-			Value = ConvertFromString(mText.Text);
+			T value = ConvertFromString(mText.Text);
+			System.Collections.Generic.Comparer<T> comparer = System.Collections.Generic.Comparer<T>.Default;
+			if (value == null || ((Minimum == null || comparer.Compare(value, Minimum) >= 0) && (Maximum == null || comparer.Compare(value, Maximum) <= 0))) Value = value;
 			mText.Text = ConvertToString(Value);
 		}
 
@@ -124,10 +141,10 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 			set { SetValue(ValueProperty, value); }
 		}
 
-		/// <summary>The smallest value.</summary>
+		/// <summary>The smallest value that may be typed; none when null.</summary>
 		public T Minimum { get; set; }
 
-		/// <summary>The largest value.</summary>
+		/// <summary>The largest value that may be typed; none when null.</summary>
 		public T Maximum { get; set; }
 
 		/// <summary>The spin step.</summary>
@@ -164,17 +181,20 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 			RaiseEvent(e);
 		}
 
-		/// <summary>Parses <paramref name="text"/> into a value.</summary>
+		/// <summary>Parses <paramref name="text"/> into a value, through <see cref="StringValueConverter"/> when there is one.</summary>
 		protected virtual T ConvertFromString(string text)
 		{
+			IStringValueConverter<T> converter = StringValueConverter;
+			if (converter != null) return converter.CanConvertFromString(text) ? converter.ConvertFromString(text) : default(T);
 			T value;
 			return ValueText.TryParse(text, out value) ? value : default(T);
 		}
 
-		/// <summary>Formats <paramref name="value"/> as text.</summary>
+		/// <summary>Formats <paramref name="value"/> as text, through <see cref="StringValueConverter"/> when there is one; no value gives no text.</summary>
 		protected virtual string ConvertToString(T value)
 		{
-			return ValueText.ToText(value);
+			IStringValueConverter<T> converter = StringValueConverter;
+			return value != null && converter != null && converter.CanConvertToString(value) ? converter.ConvertToString(value) : ValueText.ToText(value);
 		}
 
 		/// <summary>Adds the parts the box shows.</summary>
