@@ -99,8 +99,11 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 			remove { RemoveHandler(ValueChangedEvent, value); }
 		}
 
-		/// <summary>The text box the stand-in edits the value in.</summary>
-		private readonly System.Windows.Controls.TextBox mText = new System.Windows.Controls.TextBox { MinWidth = 40 };
+		/// <summary>
+		/// The text box the stand-in edits the value in. It has no menu of its own (null, not unset,
+		/// which would give the default one), so a right-click reaches the box's host.
+		/// </summary>
+		private readonly System.Windows.Controls.TextBox mText = new System.Windows.Controls.TextBox { MinWidth = 40, ContextMenu = null };
 
 		static TypeSpecificEditBoxBase()
 		{

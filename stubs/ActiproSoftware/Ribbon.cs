@@ -1,6 +1,7 @@
 // Stands in for the Actipro WPF ribbon window, ribbon and their services
 // (ActiproSoftware.Windows.Controls.Ribbon and .Ribbon.UI). Only what src/ uses; the visuals are
-// plain, the quick-access toolbar keeps its items and round-trips them through a string.
+// plain, the quick-access toolbar keeps its items (clones, panels with their children) and
+// round-trips them through a string; a double-click on a tab header minimizes or restores.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -259,7 +260,10 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			mTabControl.Items.Clear();
 			foreach (Tab tab in mTabs)
 			{
-				mTabControl.Items.Add(new TabItem { Header = tab.Label, Content = tab });
+				TabItem item = new TabItem { Header = tab.Label, Content = tab };
+				// Double-clicking a tab header minimizes or restores the ribbon, so a minimized ribbon can come back.
+				item.MouseDoubleClick += (s, a) => IsMinimized = !IsMinimized;
+				mTabControl.Items.Add(item);
 			}
 			if (SelectedTab == null || !mTabs.Contains(SelectedTab)) SelectedTab = mTabs.FirstOrDefault();
 		}
@@ -332,8 +336,9 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 
 		/// <summary>
 		/// Copies <paramref name="source"/>: through <see cref="ICloneable"/> when it has it, otherwise a
-		/// new instance of its type with its id, label, tag and command settings. Raises
-		/// <see cref="CloneCreatedEvent"/> on the source.
+		/// new instance of its type with its name, id, label, text, tag and command settings; a stack
+		/// panel gets its orientation and clones of its children. Raises <see cref="CloneCreatedEvent"/>
+		/// on the source.
 		/// </summary>
 		public static object CreateClone(object source)
 		{
@@ -350,6 +355,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 				FrameworkElement from = source as FrameworkElement, to = clone as FrameworkElement;
 				if (from != null && to != null)
 				{
+					to.Name = from.Name;
 					to.Tag = from.Tag;
 					to.Width = from.Width;
 					to.SetValue(RibbonControlService.CommandProperty, from.GetValue(RibbonControlService.CommandProperty));
@@ -360,6 +366,14 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 				{
 					toControl.Id = fromControl.Id;
 					toControl.Label = fromControl.Label;
+				}
+				TextBlock fromText = source as TextBlock, toText = clone as TextBlock;
+				if (fromText != null && toText != null) toText.Text = fromText.Text;
+				StackPanel fromPanel = source as StackPanel, toPanel = clone as StackPanel;
+				if (fromPanel != null && toPanel != null)
+				{
+					toPanel.Orientation = fromPanel.Orientation;
+					foreach (UIElement child in fromPanel.Children) toPanel.Children.Add((UIElement)CreateClone(child));
 				}
 			}
 			UIElement element = source as UIElement;
@@ -378,9 +392,11 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 			return obj != null && obj.GetValue(CloneSourceProperty) != null;
 		}
 
-		/// <summary>Raises <see cref="CloneDisposedEvent"/> on the original of <paramref name="clone"/>.</summary>
+		/// <summary>Raises <see cref="CloneDisposedEvent"/> on the original of <paramref name="clone"/> and of each child of a cloned panel.</summary>
 		internal static void NotifyCloneDisposed(UIElement clone)
 		{
+			Panel panel = clone as Panel;
+			if (panel != null) foreach (UIElement child in panel.Children) NotifyCloneDisposed(child);
 			UIElement source = (UIElement)clone.GetValue(CloneSourceProperty);
 			if (source != null) source.RaiseEvent(new DependencyObjectItemRoutedEventArgs(CloneDisposedEvent, clone));
 		}

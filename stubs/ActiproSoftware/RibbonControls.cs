@@ -574,8 +574,15 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		}
 	}
 
-	/// <summary>A ribbon context menu.</summary>
-	public class ContextMenu : System.Windows.Controls.ContextMenu { }
+	/// <summary>A ribbon context menu; a click on a button in it closes it.</summary>
+	public class ContextMenu : System.Windows.Controls.ContextMenu
+	{
+		/// <summary>Creates a menu that closes after a click.</summary>
+		public ContextMenu()
+		{
+			AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => IsOpen = false), true);
+		}
+	}
 
 	/// <summary>A vertical list of ribbon menu items.</summary>
 	public class Menu : ItemsControl { }
