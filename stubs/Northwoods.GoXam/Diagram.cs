@@ -58,6 +58,8 @@ namespace Northwoods.GoXam
 		private LinkReshapingTool mLinkReshapingTool;
 		private ClickSelectingTool mClickSelectingTool;
 		private IDiagramTool mCurrentTool;
+		private bool mDragInside;
+		private int mDragEvents;
 		/// <summary>Click count of the last left press (2 on a double click).</summary>
 		internal int mClickCount;
 
@@ -314,27 +316,41 @@ namespace Northwoods.GoXam
 			if (tool != null) tool.DoKeyUp(e);
 		}
 
+		// WPF raises DragLeave and DragEnter whenever the element under the pointer changes, the
+		// dragged copies included; the drag enters the diagram once and has left it only when no
+		// DragEnter or DragOver follows its DragLeave.
 		protected override void OnDragEnter(DragEventArgs e)
 		{
 			base.OnDragEnter(e);
+			mDragEvents++;
+			if (mDragInside) return;
+			mDragInside = true;
 			if (mDraggingTool != null) mDraggingTool.DoDragEnter(e);
 		}
 
 		protected override void OnDragLeave(DragEventArgs e)
 		{
 			base.OnDragLeave(e);
-			if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
+			int seen = mDragEvents;
+			Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
+			{
+				if (!mDragInside || mDragEvents != seen) return;
+				mDragInside = false;
+				if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
+			}));
 		}
 
 		protected override void OnDragOver(DragEventArgs e)
 		{
 			base.OnDragOver(e);
+			mDragEvents++;
 			if (mDraggingTool != null) mDraggingTool.dragOver(e);
 		}
 
 		protected override void OnDrop(DragEventArgs e)
 		{
 			base.OnDrop(e);
+			mDragInside = false;
 			if (mDraggingTool != null) mDraggingTool.DoDrop(e);
 		}
 
