@@ -84,6 +84,8 @@ namespace Northwoods.GoXam
 			DragSelectingTool = new DragSelectingTool();
 			TextEditingTool = new TextEditingTool();
 			ClickSelectingTool = new ClickSelectingTool();
+			AddHandler(MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventHandler(mouseLeftButtonDown), true);
+			AddHandler(MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(mouseLeftButtonUp), true);
 		}
 
 		public event SelectionChangedEventHandler SelectionChanged
@@ -273,28 +275,37 @@ namespace Northwoods.GoXam
 			return false;
 		}
 
-		protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+		// Presses and releases that an element inside a part handled (the row buttons of lists,
+		// trees, grids and tabs) reach the tools too; the diagram then leaves the mouse to that
+		// element until a drag starts, so a plain click still goes to it.
+		private void mouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			base.OnMouseLeftButtonDown(e);
+			if (e.Handled && !isInPart(e)) return;
 			FirstMousePointInModel = LastMousePointInModel = toModel(e);
 			mClickCount = e.ClickCount;
 			Focus();
-			CaptureMouse();
-			if (mCurrentTool == DefaultTool) startFirst(mMouseDownTools);
+			if (!e.Handled) CaptureMouse();
+			if (mCurrentTool == DefaultTool && startFirst(mMouseDownTools)) CaptureMouse();
+		}
+
+		private static bool isInPart(System.Windows.RoutedEventArgs e)
+		{
+			Part part = Part.FindAncestor<Part>(e.OriginalSource as DependencyObject);
+			return part != null && part.Layer != null && !part.Layer.IsTemporary;
 		}
 
 		protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
 			LastMousePointInModel = toModel(e);
-			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) startFirst(mMouseMoveTools);
+			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && startFirst(mMouseMoveTools)) CaptureMouse();
 			DiagramTool tool = mCurrentTool as DiagramTool;
 			if (tool != null && tool != DefaultTool) tool.DoMouseMove();
 		}
 
-		protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+		private void mouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			base.OnMouseLeftButtonUp(e);
+			if (e.Handled && !isInPart(e)) return;
 			LastMousePointInModel = toModel(e);
 			ReleaseMouseCapture();
 			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mTextEditingTool, mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
