@@ -290,20 +290,44 @@ namespace Northwoods.GoXam.Model
 			if (EqualityComparer<NodeKey>.Default.Equals(oldkey, newkey)) return;
 			object oldgroup = findNodeByKey(oldkey);
 			ModifyGroupNodeKey(node, newkey);
-			NodeKey nodekey = FindKeyForNode(node);
 			// Member lists of both groups follow unless the hook already updated them.
-			if (oldgroup is NodeType && containsKey(FindMemberNodeKeysForNode((NodeType)oldgroup), nodekey))
+			setMember(oldgroup, node, false);
+			setMember(groupdata, node, true);
+		}
+
+		/// <summary>Replays a change of a node's group key (its GroupNodePath property) through
+		/// ModifyGroupNodeKey, so that the member lists follow. A node that undo or redo takes out
+		/// of the model leaves its group's member list, and one put back rejoins it (a group put
+		/// back keeps only the members that name it): DeleteNode may edit those lists unrecorded.</summary>
+		protected override void ChangeDataValue(ModelChangedEventArgs e, bool undo)
+		{
+			object value = e.GetValue(undo);
+			if (e.Change == ModelChange.Property && e.Data is NodeType && e.PropertyName == GroupNodePath && value is NodeKey)
 			{
-				List<NodeKey> keys = toKeyList(FindMemberNodeKeysForNode((NodeType)oldgroup));
-				keys.Remove(nodekey);
-				ModifyMemberNodeKeys((NodeType)oldgroup, keys);
+				ModifyGroupNodeKey((NodeType)e.Data, (NodeKey)value);
+				return;
 			}
-			if (groupdata is NodeType && !containsKey(FindMemberNodeKeysForNode((NodeType)groupdata), nodekey))
-			{
-				List<NodeKey> keys = toKeyList(FindMemberNodeKeysForNode((NodeType)groupdata));
-				keys.Add(nodekey);
-				ModifyMemberNodeKeys((NodeType)groupdata, keys);
-			}
+			bool leaves = e.Change == (undo ? ModelChange.AddedNode : ModelChange.RemovedNode);
+			bool rejoins = e.Change == (undo ? ModelChange.RemovedNode : ModelChange.AddedNode);
+			if (leaves && e.Data is NodeType) setMember(GroupOfNode(e.Data), (NodeType)e.Data, false);
+			base.ChangeDataValue(e, undo);
+			if (!rejoins || !(e.Data is NodeType)) return;
+			NodeType node = (NodeType)e.Data;
+			setMember(GroupOfNode(node), node, true);
+			List<NodeKey> members = toKeyList(FindMemberNodeKeysForNode(node));
+			List<NodeKey> kept = members.FindAll(k => findNodeByKey(k) is NodeType && EqualityComparer<NodeKey>.Default.Equals(FindGroupKeyForNode((NodeType)findNodeByKey(k)), FindKeyForNode(node)));
+			if (kept.Count != members.Count) ModifyMemberNodeKeys(node, kept);
+		}
+
+		// adds node to (or removes it from) the member list of group through ModifyMemberNodeKeys
+		// when the list does not say so yet
+		private void setMember(object group, NodeType node, bool member)
+		{
+			NodeKey key = FindKeyForNode(node);
+			if (!(group is NodeType) || containsKey(FindMemberNodeKeysForNode((NodeType)group), key) == member) return;
+			List<NodeKey> keys = toKeyList(FindMemberNodeKeysForNode((NodeType)group));
+			if (member) keys.Add(key); else keys.Remove(key);
+			ModifyMemberNodeKeys((NodeType)group, keys);
 		}
 
 		/// <summary>Records a node data property change reported by the data.</summary>
