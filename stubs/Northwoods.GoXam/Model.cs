@@ -618,7 +618,8 @@ namespace Northwoods.GoXam.Model
 		}
 
 		/// <summary>Clones the data (ICloneable), reconnects copied links to copied nodes and adds
-		/// the copies to destmodel when one is given.</summary>
+		/// the copies to destmodel when one is given; there each node copy joins the copy of its
+		/// group, or no group when its group was not copied.</summary>
 		internal override ICopyDictionary CopyData(IEnumerable<object> nodes, IEnumerable<object> links, IDiagramModel destmodel)
 		{
 			CopyDictionary dict = new CopyDictionary();
@@ -631,6 +632,17 @@ namespace Northwoods.GoXam.Model
 				dict.Map[n] = copy;
 				dict.Source.NodeList.Add(n);
 				dict.Result.NodeList.Add(copy);
+			}
+			if (dest != null)
+			{
+				// the keys of the copies are final once they are in the model
+				foreach (object n in dict.Result.NodeList) dest.AddNodeData(n);
+				foreach (object n in dict.Source.NodeList)
+				{
+					object group = GroupOfNode(n), groupcopy;
+					NodeKey key = group != null && dict.Map.TryGetValue(group, out groupcopy) ? FindKeyForNode((NodeType)groupcopy) : default(NodeKey);
+					if (n is NodeType && !EqualityComparer<NodeKey>.Default.Equals(dest.FindGroupKeyForNode((NodeType)dict.Map[n]), key)) dest.ModifyGroupNodeKey((NodeType)dict.Map[n], key);
+				}
 			}
 			foreach (object l in links)
 			{
@@ -647,11 +659,7 @@ namespace Northwoods.GoXam.Model
 				dict.Source.LinkList.Add(l);
 				dict.Result.LinkList.Add(copy);
 			}
-			if (dest != null)
-			{
-				foreach (object n in dict.Result.NodeList) dest.AddNodeData(n);
-				foreach (object l in dict.Result.LinkList) dest.InsertLinkData(l, null);
-			}
+			if (dest != null) foreach (object l in dict.Result.LinkList) dest.InsertLinkData(l, null);
 			return dict;
 		}
 

@@ -123,8 +123,9 @@ namespace Northwoods.GoXam.Tool
 	{
 	}
 
-	/// <summary>Moves the selected parts (group members go along) and drops data dragged in from
-	/// outside as copies; a drop can put the moved nodes into the group under the mouse.</summary>
+	/// <summary>Moves the selected parts (group members go along), or drags copies of them while Ctrl
+	/// is down, and drops data dragged in from outside as copies; a drop can put the moved nodes
+	/// into the group under the mouse.</summary>
 	public class DraggingTool : DiagramTool
 	{
 		private Point mOrigin;
@@ -140,7 +141,7 @@ namespace Northwoods.GoXam.Tool
 			internal Point[] Points;
 		}
 
-		/// <summary>Copies being dragged (data dragged in from outside), or null.</summary>
+		/// <summary>Copies being dragged (of the dragged parts, or of data dragged in from outside), or null.</summary>
 		public Dictionary<Part, Info> CopiedParts { get; private set; }
 
 		/// <summary>Originals being dragged, or null.</summary>
@@ -161,11 +162,12 @@ namespace Northwoods.GoXam.Tool
 			mStart = Diagram.FirstMousePointInModel;
 			StartTransaction("MoveSelection");
 			base.DoActivate();
+			if (IsControlKeyDown()) setCopying(true);
 		}
 
 		public override void DoMouseMove()
 		{
-			if (Active && DraggedParts != null) moveBy(DraggedParts, Diagram.LastMousePointInModel - mStart);
+			if (Active && DraggedParts != null) moveBy(CopiedParts ?? DraggedParts, Diagram.LastMousePointInModel - mStart);
 		}
 
 		public override void DoMouseUp()
@@ -174,7 +176,7 @@ namespace Northwoods.GoXam.Tool
 			{
 				DoMouseMove();
 				if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel);
-				TransactionResult = "Move";
+				TransactionResult = CopiedParts != null ? "CopySelection" : "MoveSelection";
 			}
 			StopTool();
 		}
@@ -183,7 +185,44 @@ namespace Northwoods.GoXam.Tool
 		{
 			StopTransaction();
 			DraggedParts = null;
+			CopiedParts = null;
 			base.DoDeactivate();
+		}
+
+		/// <summary>Ctrl switches the drag to copying.</summary>
+		public override void DoKeyDown(KeyEventArgs e)
+		{
+			base.DoKeyDown(e);
+			if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl) setCopying(true);
+		}
+
+		/// <summary>Releasing Ctrl switches the drag back to moving.</summary>
+		public override void DoKeyUp(KeyEventArgs e)
+		{
+			base.DoKeyUp(e);
+			if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl) setCopying(false);
+		}
+
+		// Copying puts the dragged parts back where they started and drags copies of them; moving
+		// again takes the copies out of the model.
+		private void setCopying(bool copy)
+		{
+			DiagramModel model = Diagram.Model as DiagramModel;
+			if (!Active || DraggedParts == null || model == null || copy == (CopiedParts != null)) return;
+			if (copy)
+			{
+				moveBy(DraggedParts, new Vector());
+				ICopyDictionary copies = Diagram.PartManager.CopyParts(DraggedParts.Keys, model);
+				CopiedParts = collect(copies.Copies.Nodes.Select(n => (Part)Diagram.PartManager.FindNodeForData(n, model))
+					.Concat(copies.Copies.Links.Select(l => Diagram.PartManager.FindLinkForData(l, model))).Where(p => p != null));
+			}
+			else
+			{
+				foreach (Part p in CopiedParts.Keys.OfType<Link>()) model.RemoveLinkData(p.Data);
+				foreach (Part p in CopiedParts.Keys.OfType<Node>()) model.RemoveNodeData(p.Data);
+				CopiedParts = null;
+			}
+			DoMouseMove();
 		}
 
 		/// <summary>Adds copies of the dragged-in data to the model and drags them.</summary>
