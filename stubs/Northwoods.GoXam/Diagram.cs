@@ -584,20 +584,21 @@ namespace Northwoods.GoXam
 			foreach (Part p in parts) if (!mDiagram.SelectedParts.Contains(p)) mDiagram.SelectedParts.Add(p);
 		}
 
-		/// <summary>Deletes the selected parts in one "Delete" transaction.</summary>
+		/// <summary>Deletes the selected parts in one transaction named as the Delete command is.</summary>
 		public void Delete()
 		{
 			if (mDiagram.IsReadOnly || mDiagram.PartManager == null || mDiagram.SelectedParts.Count == 0) return;
 			List<Part> parts = mDiagram.SelectedParts.ToList();
 			UndoManager um = mDiagram.Model != null ? mDiagram.Model.UndoManager : null;
-			if (um != null) um.StartTransaction("Delete");
+			string name = System.Windows.Input.ApplicationCommands.Delete.Text;
+			if (um != null) um.StartTransaction(name);
 			try
 			{
 				mDiagram.PartManager.DeleteParts(parts);
 			}
 			finally
 			{
-				if (um != null) um.CommitTransaction("Delete");
+				if (um != null) um.CommitTransaction(name);
 			}
 		}
 	}
