@@ -390,14 +390,45 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Selects the parts inside a dragged rectangle.</summary>
+	/// <summary>Selects the parts inside a dragged rectangle, shown meanwhile as a BoxTemplate node
+	/// in the "Tool" layer.</summary>
 	public class DragSelectingTool : DiagramTool
 	{
+		private Node mBox;
+
 		public DataTemplate BoxTemplate { get; set; }
 
 		public override bool CanStart()
 		{
 			return base.CanStart() && IsLeftButtonDown() && IsBeyondDragSize() && FindPartAt(Diagram.FirstMousePointInModel, true) == null;
+		}
+
+		public override void DoActivate()
+		{
+			base.DoActivate();
+			NodeLayer layer = Diagram.Panel.FindLayer<NodeLayer>("Tool");
+			if (BoxTemplate == null || layer == null) return;
+			mBox = new Node { ContentTemplate = BoxTemplate };
+			layer.Add(mBox);
+			DoMouseMove();
+		}
+
+		/// <summary>Spans the box from the press to the mouse.</summary>
+		public override void DoMouseMove()
+		{
+			if (mBox == null) return;
+			Rect r = new Rect(Diagram.FirstMousePointInModel, Diagram.LastMousePointInModel);
+			mBox.Location = r.TopLeft;
+			mBox.VisualElement.Width = r.Width;
+			mBox.VisualElement.Height = r.Height;
+		}
+
+		public override void DoDeactivate()
+		{
+			NodeLayer layer = mBox != null ? mBox.Layer as NodeLayer : null;
+			if (layer != null) layer.Remove(mBox);
+			mBox = null;
+			base.DoDeactivate();
 		}
 
 		public override void DoMouseUp()
