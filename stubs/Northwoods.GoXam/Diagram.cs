@@ -233,10 +233,11 @@ namespace Northwoods.GoXam
 
 		public CommandHandler CommandHandler { get; private set; }
 
-		/// <summary>A resource of this diagram (or its ancestors) by key, or null.</summary>
+		/// <summary>A resource of this diagram (or its ancestors) by key, else the stand-in's own
+		/// default of that key (DefaultRotateAdornmentTemplate), or null.</summary>
 		public T FindDefault<T>(string key) where T : class
 		{
-			return TryFindResource(key) as T;
+			return (TryFindResource(key) ?? (key == "DefaultRotateAdornmentTemplate" ? RotatingTool.makeHandleTemplate() : null)) as T;
 		}
 
 		internal void scheduleLayoutCompleted()

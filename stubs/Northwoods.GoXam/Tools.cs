@@ -827,7 +827,8 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Rotates the adorned element around its centre.</summary>
+	/// <summary>Rotates the adorned element around its centre through its Node.RotationAngle, which
+	/// the templates bind to their data's angle.</summary>
 	public class RotatingTool : DiagramTool
 	{
 		public FrameworkElement AdornedElement { get; internal set; }
@@ -840,8 +841,7 @@ namespace Northwoods.GoXam.Tool
 		public override void DoActivate()
 		{
 			AdornedElement = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate"));
-			RotateTransform rt = AdornedElement != null ? AdornedElement.RenderTransform as RotateTransform : null;
-			OriginalAngle = rt != null ? rt.Angle : 0;
+			OriginalAngle = AdornedElement != null ? (double)AdornedElement.GetValue(Node.RotationAngleProperty) : 0;
 			StartTransaction("Rotate");
 			base.DoActivate();
 		}
@@ -883,12 +883,27 @@ namespace Northwoods.GoXam.Tool
 			return a >= 360 ? a - 360 : a;
 		}
 
-		/// <summary>Turns the adorned element to newangle.</summary>
+		/// <summary>Turns the adorned element to newangle (SetCurrentValue keeps the template's
+		/// binding, so the data follows) and moves its handle along.</summary>
 		protected virtual void DoRotate(double newangle)
 		{
 			if (AdornedElement == null) return;
-			AdornedElement.RenderTransformOrigin = new Point(0.5, 0.5);
-			AdornedElement.RenderTransform = new RotateTransform(newangle);
+			AdornedElement.SetCurrentValue(Node.RotationAngleProperty, newangle);
+			UpdateAdornments(AdornedElement as Part ?? Part.FindAncestor<Part>(AdornedElement));
+		}
+
+		/// <summary>The handle template the diagram supplies as DefaultRotateAdornmentTemplate: a
+		/// small circle named RotateHandle.</summary>
+		internal static DataTemplate makeHandleTemplate()
+		{
+			FrameworkElementFactory handle = new FrameworkElementFactory(typeof(System.Windows.Shapes.Ellipse), "RotateHandle");
+			handle.SetValue(WidthProperty, 8.0);
+			handle.SetValue(HeightProperty, 8.0);
+			handle.SetValue(System.Windows.Shapes.Shape.FillProperty, Brushes.White);
+			handle.SetValue(System.Windows.Shapes.Shape.StrokeProperty, Brushes.Black);
+			DataTemplate template = new DataTemplate { VisualTree = handle };
+			template.Seal();
+			return template;
 		}
 	}
 
@@ -944,8 +959,6 @@ namespace Northwoods.GoXam.Tool
 			{
 				Content = mEditor,
 				LocationSpot = Spot.Center,
-				HorizontalContentAlignment = HorizontalAlignment.Stretch,
-				VerticalContentAlignment = VerticalAlignment.Stretch,
 				MinWidth = r.Width,
 				MinHeight = r.Height
 			};
