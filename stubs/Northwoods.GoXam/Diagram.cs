@@ -865,6 +865,8 @@ namespace Northwoods.GoXam
 			foreach (UIElement child in InternalChildren)
 			{
 				Part part = child as Part;
+				Group group = part as Group;
+				if (group != null) group.fitMembers();
 				Point pos = part != null && !(part is Link) ? part.Position : new Point();
 				child.Arrange(new Rect(pos, child.DesiredSize));
 			}
