@@ -58,6 +58,8 @@ namespace Northwoods.GoXam
 		private LinkReshapingTool mLinkReshapingTool;
 		private ClickSelectingTool mClickSelectingTool;
 		private IDiagramTool mCurrentTool;
+		private bool mDragInside;
+		private int mDragEvents;
 		/// <summary>Click count of the last left press (2 on a double click).</summary>
 		internal int mClickCount;
 
@@ -82,6 +84,8 @@ namespace Northwoods.GoXam
 			DragSelectingTool = new DragSelectingTool();
 			TextEditingTool = new TextEditingTool();
 			ClickSelectingTool = new ClickSelectingTool();
+			AddHandler(MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventHandler(mouseLeftButtonDown), true);
+			AddHandler(MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(mouseLeftButtonUp), true);
 		}
 
 		public event SelectionChangedEventHandler SelectionChanged
@@ -229,10 +233,11 @@ namespace Northwoods.GoXam
 
 		public CommandHandler CommandHandler { get; private set; }
 
-		/// <summary>A resource of this diagram (or its ancestors) by key, or null.</summary>
+		/// <summary>A resource of this diagram (or its ancestors) by key, else the stand-in's own
+		/// default of that key (DefaultRotateAdornmentTemplate), or null.</summary>
 		public T FindDefault<T>(string key) where T : class
 		{
-			return TryFindResource(key) as T;
+			return (TryFindResource(key) ?? (key == "DefaultRotateAdornmentTemplate" ? RotatingTool.makeHandleTemplate() : null)) as T;
 		}
 
 		internal void scheduleLayoutCompleted()
@@ -271,28 +276,37 @@ namespace Northwoods.GoXam
 			return false;
 		}
 
-		protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+		// Presses and releases that an element inside a part handled (the row buttons of lists,
+		// trees, grids and tabs) reach the tools too; the diagram then leaves the mouse to that
+		// element until a drag starts, so a plain click still goes to it.
+		private void mouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			base.OnMouseLeftButtonDown(e);
+			if (e.Handled && !isInPart(e)) return;
 			FirstMousePointInModel = LastMousePointInModel = toModel(e);
 			mClickCount = e.ClickCount;
 			Focus();
-			CaptureMouse();
-			if (mCurrentTool == DefaultTool) startFirst(mMouseDownTools);
+			if (!e.Handled) CaptureMouse();
+			if (mCurrentTool == DefaultTool && startFirst(mMouseDownTools)) CaptureMouse();
+		}
+
+		private static bool isInPart(System.Windows.RoutedEventArgs e)
+		{
+			Part part = Part.FindAncestor<Part>(e.OriginalSource as DependencyObject);
+			return part != null && part.Layer != null && !part.Layer.IsTemporary;
 		}
 
 		protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
 			LastMousePointInModel = toModel(e);
-			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) startFirst(mMouseMoveTools);
+			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && startFirst(mMouseMoveTools)) CaptureMouse();
 			DiagramTool tool = mCurrentTool as DiagramTool;
 			if (tool != null && tool != DefaultTool) tool.DoMouseMove();
 		}
 
-		protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+		private void mouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			base.OnMouseLeftButtonUp(e);
+			if (e.Handled && !isInPart(e)) return;
 			LastMousePointInModel = toModel(e);
 			ReleaseMouseCapture();
 			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mTextEditingTool, mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
@@ -314,27 +328,41 @@ namespace Northwoods.GoXam
 			if (tool != null) tool.DoKeyUp(e);
 		}
 
+		// WPF raises DragLeave and DragEnter whenever the element under the pointer changes, the
+		// dragged copies included; the drag enters the diagram once and has left it only when no
+		// DragEnter or DragOver follows its DragLeave.
 		protected override void OnDragEnter(DragEventArgs e)
 		{
 			base.OnDragEnter(e);
+			mDragEvents++;
+			if (mDragInside) return;
+			mDragInside = true;
 			if (mDraggingTool != null) mDraggingTool.DoDragEnter(e);
 		}
 
 		protected override void OnDragLeave(DragEventArgs e)
 		{
 			base.OnDragLeave(e);
-			if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
+			int seen = mDragEvents;
+			Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
+			{
+				if (!mDragInside || mDragEvents != seen) return;
+				mDragInside = false;
+				if (mDraggingTool != null) mDraggingTool.DoDragLeave(e);
+			}));
 		}
 
 		protected override void OnDragOver(DragEventArgs e)
 		{
 			base.OnDragOver(e);
+			mDragEvents++;
 			if (mDraggingTool != null) mDraggingTool.dragOver(e);
 		}
 
 		protected override void OnDrop(DragEventArgs e)
 		{
 			base.OnDrop(e);
+			mDragInside = false;
 			if (mDraggingTool != null) mDraggingTool.DoDrop(e);
 		}
 
@@ -557,20 +585,21 @@ namespace Northwoods.GoXam
 			foreach (Part p in parts) if (!mDiagram.SelectedParts.Contains(p)) mDiagram.SelectedParts.Add(p);
 		}
 
-		/// <summary>Deletes the selected parts in one "Delete" transaction.</summary>
+		/// <summary>Deletes the selected parts in one transaction named as the Delete command is.</summary>
 		public void Delete()
 		{
 			if (mDiagram.IsReadOnly || mDiagram.PartManager == null || mDiagram.SelectedParts.Count == 0) return;
 			List<Part> parts = mDiagram.SelectedParts.ToList();
 			UndoManager um = mDiagram.Model != null ? mDiagram.Model.UndoManager : null;
-			if (um != null) um.StartTransaction("Delete");
+			string name = System.Windows.Input.ApplicationCommands.Delete.Text;
+			if (um != null) um.StartTransaction(name);
 			try
 			{
 				mDiagram.PartManager.DeleteParts(parts);
 			}
 			finally
 			{
-				if (um != null) um.CommitTransaction("Delete");
+				if (um != null) um.CommitTransaction(name);
 			}
 		}
 	}
@@ -836,6 +865,8 @@ namespace Northwoods.GoXam
 			foreach (UIElement child in InternalChildren)
 			{
 				Part part = child as Part;
+				Group group = part as Group;
+				if (group != null) group.fitMembers();
 				Point pos = part != null && !(part is Link) ? part.Position : new Point();
 				child.Arrange(new Rect(pos, child.DesiredSize));
 			}

@@ -290,20 +290,44 @@ namespace Northwoods.GoXam.Model
 			if (EqualityComparer<NodeKey>.Default.Equals(oldkey, newkey)) return;
 			object oldgroup = findNodeByKey(oldkey);
 			ModifyGroupNodeKey(node, newkey);
-			NodeKey nodekey = FindKeyForNode(node);
 			// Member lists of both groups follow unless the hook already updated them.
-			if (oldgroup is NodeType && containsKey(FindMemberNodeKeysForNode((NodeType)oldgroup), nodekey))
+			setMember(oldgroup, node, false);
+			setMember(groupdata, node, true);
+		}
+
+		/// <summary>Replays a change of a node's group key (its GroupNodePath property) through
+		/// ModifyGroupNodeKey, so that the member lists follow. A node that undo or redo takes out
+		/// of the model leaves its group's member list, and one put back rejoins it (a group put
+		/// back keeps only the members that name it): DeleteNode may edit those lists unrecorded.</summary>
+		protected override void ChangeDataValue(ModelChangedEventArgs e, bool undo)
+		{
+			object value = e.GetValue(undo);
+			if (e.Change == ModelChange.Property && e.Data is NodeType && e.PropertyName == GroupNodePath && value is NodeKey)
 			{
-				List<NodeKey> keys = toKeyList(FindMemberNodeKeysForNode((NodeType)oldgroup));
-				keys.Remove(nodekey);
-				ModifyMemberNodeKeys((NodeType)oldgroup, keys);
+				ModifyGroupNodeKey((NodeType)e.Data, (NodeKey)value);
+				return;
 			}
-			if (groupdata is NodeType && !containsKey(FindMemberNodeKeysForNode((NodeType)groupdata), nodekey))
-			{
-				List<NodeKey> keys = toKeyList(FindMemberNodeKeysForNode((NodeType)groupdata));
-				keys.Add(nodekey);
-				ModifyMemberNodeKeys((NodeType)groupdata, keys);
-			}
+			bool leaves = e.Change == (undo ? ModelChange.AddedNode : ModelChange.RemovedNode);
+			bool rejoins = e.Change == (undo ? ModelChange.RemovedNode : ModelChange.AddedNode);
+			if (leaves && e.Data is NodeType) setMember(GroupOfNode(e.Data), (NodeType)e.Data, false);
+			base.ChangeDataValue(e, undo);
+			if (!rejoins || !(e.Data is NodeType)) return;
+			NodeType node = (NodeType)e.Data;
+			setMember(GroupOfNode(node), node, true);
+			List<NodeKey> members = toKeyList(FindMemberNodeKeysForNode(node));
+			List<NodeKey> kept = members.FindAll(k => findNodeByKey(k) is NodeType && EqualityComparer<NodeKey>.Default.Equals(FindGroupKeyForNode((NodeType)findNodeByKey(k)), FindKeyForNode(node)));
+			if (kept.Count != members.Count) ModifyMemberNodeKeys(node, kept);
+		}
+
+		// adds node to (or removes it from) the member list of group through ModifyMemberNodeKeys
+		// when the list does not say so yet
+		private void setMember(object group, NodeType node, bool member)
+		{
+			NodeKey key = FindKeyForNode(node);
+			if (!(group is NodeType) || containsKey(FindMemberNodeKeysForNode((NodeType)group), key) == member) return;
+			List<NodeKey> keys = toKeyList(FindMemberNodeKeysForNode((NodeType)group));
+			if (member) keys.Add(key); else keys.Remove(key);
+			ModifyMemberNodeKeys((NodeType)group, keys);
 		}
 
 		/// <summary>Records a node data property change reported by the data.</summary>
@@ -594,7 +618,8 @@ namespace Northwoods.GoXam.Model
 		}
 
 		/// <summary>Clones the data (ICloneable), reconnects copied links to copied nodes and adds
-		/// the copies to destmodel when one is given.</summary>
+		/// the copies to destmodel when one is given; there each node copy joins the copy of its
+		/// group, or no group when its group was not copied.</summary>
 		internal override ICopyDictionary CopyData(IEnumerable<object> nodes, IEnumerable<object> links, IDiagramModel destmodel)
 		{
 			CopyDictionary dict = new CopyDictionary();
@@ -607,6 +632,17 @@ namespace Northwoods.GoXam.Model
 				dict.Map[n] = copy;
 				dict.Source.NodeList.Add(n);
 				dict.Result.NodeList.Add(copy);
+			}
+			if (dest != null)
+			{
+				// the keys of the copies are final once they are in the model
+				foreach (object n in dict.Result.NodeList) dest.AddNodeData(n);
+				foreach (object n in dict.Source.NodeList)
+				{
+					object group = GroupOfNode(n), groupcopy;
+					NodeKey key = group != null && dict.Map.TryGetValue(group, out groupcopy) ? FindKeyForNode((NodeType)groupcopy) : default(NodeKey);
+					if (n is NodeType && !EqualityComparer<NodeKey>.Default.Equals(dest.FindGroupKeyForNode((NodeType)dict.Map[n]), key)) dest.ModifyGroupNodeKey((NodeType)dict.Map[n], key);
+				}
 			}
 			foreach (object l in links)
 			{
@@ -623,11 +659,7 @@ namespace Northwoods.GoXam.Model
 				dict.Source.LinkList.Add(l);
 				dict.Result.LinkList.Add(copy);
 			}
-			if (dest != null)
-			{
-				foreach (object n in dict.Result.NodeList) dest.AddNodeData(n);
-				foreach (object l in dict.Result.LinkList) dest.InsertLinkData(l, null);
-			}
+			if (dest != null) foreach (object l in dict.Result.LinkList) dest.InsertLinkData(l, null);
 			return dict;
 		}
 

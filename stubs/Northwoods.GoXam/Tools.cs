@@ -123,8 +123,9 @@ namespace Northwoods.GoXam.Tool
 	{
 	}
 
-	/// <summary>Moves the selected parts (group members go along) and drops data dragged in from
-	/// outside as copies; a drop can put the moved nodes into the group under the mouse.</summary>
+	/// <summary>Moves the selected parts (group members go along), or drags copies of them while Ctrl
+	/// is down, and drops data dragged in from outside as copies; a drop can put the moved nodes
+	/// into the group under the mouse.</summary>
 	public class DraggingTool : DiagramTool
 	{
 		private Point mOrigin;
@@ -140,7 +141,7 @@ namespace Northwoods.GoXam.Tool
 			internal Point[] Points;
 		}
 
-		/// <summary>Copies being dragged (data dragged in from outside), or null.</summary>
+		/// <summary>Copies being dragged (of the dragged parts, or of data dragged in from outside), or null.</summary>
 		public Dictionary<Part, Info> CopiedParts { get; private set; }
 
 		/// <summary>Originals being dragged, or null.</summary>
@@ -161,11 +162,12 @@ namespace Northwoods.GoXam.Tool
 			mStart = Diagram.FirstMousePointInModel;
 			StartTransaction("MoveSelection");
 			base.DoActivate();
+			if (IsControlKeyDown()) setCopying(true);
 		}
 
 		public override void DoMouseMove()
 		{
-			if (Active && DraggedParts != null) moveBy(DraggedParts, Diagram.LastMousePointInModel - mStart);
+			if (Active && DraggedParts != null) moveBy(CopiedParts ?? DraggedParts, Diagram.LastMousePointInModel - mStart);
 		}
 
 		public override void DoMouseUp()
@@ -174,7 +176,7 @@ namespace Northwoods.GoXam.Tool
 			{
 				DoMouseMove();
 				if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel);
-				TransactionResult = "Move";
+				TransactionResult = CopiedParts != null ? "CopySelection" : "MoveSelection";
 			}
 			StopTool();
 		}
@@ -183,7 +185,44 @@ namespace Northwoods.GoXam.Tool
 		{
 			StopTransaction();
 			DraggedParts = null;
+			CopiedParts = null;
 			base.DoDeactivate();
+		}
+
+		/// <summary>Ctrl switches the drag to copying.</summary>
+		public override void DoKeyDown(KeyEventArgs e)
+		{
+			base.DoKeyDown(e);
+			if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl) setCopying(true);
+		}
+
+		/// <summary>Releasing Ctrl switches the drag back to moving.</summary>
+		public override void DoKeyUp(KeyEventArgs e)
+		{
+			base.DoKeyUp(e);
+			if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl) setCopying(false);
+		}
+
+		// Copying puts the dragged parts back where they started and drags copies of them; moving
+		// again takes the copies out of the model.
+		private void setCopying(bool copy)
+		{
+			DiagramModel model = Diagram.Model as DiagramModel;
+			if (!Active || DraggedParts == null || model == null || copy == (CopiedParts != null)) return;
+			if (copy)
+			{
+				moveBy(DraggedParts, new Vector());
+				ICopyDictionary copies = Diagram.PartManager.CopyParts(DraggedParts.Keys, model);
+				CopiedParts = collect(copies.Copies.Nodes.Select(n => (Part)Diagram.PartManager.FindNodeForData(n, model))
+					.Concat(copies.Copies.Links.Select(l => Diagram.PartManager.FindLinkForData(l, model))).Where(p => p != null));
+			}
+			else
+			{
+				foreach (Part p in CopiedParts.Keys.OfType<Link>()) model.RemoveLinkData(p.Data);
+				foreach (Part p in CopiedParts.Keys.OfType<Node>()) model.RemoveNodeData(p.Data);
+				CopiedParts = null;
+			}
+			DoMouseMove();
 		}
 
 		/// <summary>Adds copies of the dragged-in data to the model and drags them.</summary>
@@ -351,14 +390,45 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Selects the parts inside a dragged rectangle.</summary>
+	/// <summary>Selects the parts inside a dragged rectangle, shown meanwhile as a BoxTemplate node
+	/// in the "Tool" layer.</summary>
 	public class DragSelectingTool : DiagramTool
 	{
+		private Node mBox;
+
 		public DataTemplate BoxTemplate { get; set; }
 
 		public override bool CanStart()
 		{
 			return base.CanStart() && IsLeftButtonDown() && IsBeyondDragSize() && FindPartAt(Diagram.FirstMousePointInModel, true) == null;
+		}
+
+		public override void DoActivate()
+		{
+			base.DoActivate();
+			NodeLayer layer = Diagram.Panel.FindLayer<NodeLayer>("Tool");
+			if (BoxTemplate == null || layer == null) return;
+			mBox = new Node { ContentTemplate = BoxTemplate };
+			layer.Add(mBox);
+			DoMouseMove();
+		}
+
+		/// <summary>Spans the box from the press to the mouse.</summary>
+		public override void DoMouseMove()
+		{
+			if (mBox == null) return;
+			Rect r = new Rect(Diagram.FirstMousePointInModel, Diagram.LastMousePointInModel);
+			mBox.Location = r.TopLeft;
+			mBox.VisualElement.Width = r.Width;
+			mBox.VisualElement.Height = r.Height;
+		}
+
+		public override void DoDeactivate()
+		{
+			NodeLayer layer = mBox != null ? mBox.Layer as NodeLayer : null;
+			if (layer != null) layer.Remove(mBox);
+			mBox = null;
+			base.DoDeactivate();
 		}
 
 		public override void DoMouseUp()
@@ -757,7 +827,8 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Rotates the adorned element around its centre.</summary>
+	/// <summary>Rotates the adorned element around its centre through its Node.RotationAngle, which
+	/// the templates bind to their data's angle.</summary>
 	public class RotatingTool : DiagramTool
 	{
 		public FrameworkElement AdornedElement { get; internal set; }
@@ -770,8 +841,7 @@ namespace Northwoods.GoXam.Tool
 		public override void DoActivate()
 		{
 			AdornedElement = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, "Rotate"));
-			RotateTransform rt = AdornedElement != null ? AdornedElement.RenderTransform as RotateTransform : null;
-			OriginalAngle = rt != null ? rt.Angle : 0;
+			OriginalAngle = AdornedElement != null ? (double)AdornedElement.GetValue(Node.RotationAngleProperty) : 0;
 			StartTransaction("Rotate");
 			base.DoActivate();
 		}
@@ -813,12 +883,27 @@ namespace Northwoods.GoXam.Tool
 			return a >= 360 ? a - 360 : a;
 		}
 
-		/// <summary>Turns the adorned element to newangle.</summary>
+		/// <summary>Turns the adorned element to newangle (SetCurrentValue keeps the template's
+		/// binding, so the data follows) and moves its handle along.</summary>
 		protected virtual void DoRotate(double newangle)
 		{
 			if (AdornedElement == null) return;
-			AdornedElement.RenderTransformOrigin = new Point(0.5, 0.5);
-			AdornedElement.RenderTransform = new RotateTransform(newangle);
+			AdornedElement.SetCurrentValue(Node.RotationAngleProperty, newangle);
+			UpdateAdornments(AdornedElement as Part ?? Part.FindAncestor<Part>(AdornedElement));
+		}
+
+		/// <summary>The handle template the diagram supplies as DefaultRotateAdornmentTemplate: a
+		/// small circle named RotateHandle.</summary>
+		internal static DataTemplate makeHandleTemplate()
+		{
+			FrameworkElementFactory handle = new FrameworkElementFactory(typeof(System.Windows.Shapes.Ellipse), "RotateHandle");
+			handle.SetValue(WidthProperty, 8.0);
+			handle.SetValue(HeightProperty, 8.0);
+			handle.SetValue(System.Windows.Shapes.Shape.FillProperty, Brushes.White);
+			handle.SetValue(System.Windows.Shapes.Shape.StrokeProperty, Brushes.Black);
+			DataTemplate template = new DataTemplate { VisualTree = handle };
+			template.Seal();
+			return template;
 		}
 	}
 
@@ -874,8 +959,6 @@ namespace Northwoods.GoXam.Tool
 			{
 				Content = mEditor,
 				LocationSpot = Spot.Center,
-				HorizontalContentAlignment = HorizontalAlignment.Stretch,
-				VerticalContentAlignment = VerticalAlignment.Stretch,
 				MinWidth = r.Width,
 				MinHeight = r.Height
 			};
