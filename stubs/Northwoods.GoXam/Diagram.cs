@@ -242,7 +242,8 @@ namespace Northwoods.GoXam
 			Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
 			{
 				mLayoutPending = false;
-				foreach (Link link in Links.ToList()) link.Route.InvalidateRoute();
+				// routes with points keep them; a link still without any gets its first route here
+				foreach (Link link in Links.ToList()) if (link.Route.PointsCount < 2) link.Route.InvalidateRoute();
 				EventHandler<DiagramEventArgs> handler = LayoutCompleted;
 				if (handler != null) handler(this, new DiagramEventArgs());
 			}));
@@ -376,6 +377,8 @@ namespace Northwoods.GoXam
 			{
 				if (mResizingTool != null) mResizingTool.UpdateAdornments(p);
 				if (mRotatingTool != null) mRotatingTool.UpdateAdornments(p);
+				if (mLinkReshapingTool != null) mLinkReshapingTool.UpdateAdornments(p);
+				if (mRelinkingTool != null) mRelinkingTool.UpdateAdornments(p);
 			}
 			RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removed, added));
 		}
@@ -679,15 +682,8 @@ namespace Northwoods.GoXam
 		{
 			Link link = part as Link;
 			if (link == null) return part.Bounds.Contains(p);
-			IList<Point> pts = link.Route.Points;
-			for (int i = 0; i + 1 < pts.Count; i++)
-			{
-				Vector seg = pts[i + 1] - pts[i];
-				double len2 = seg.LengthSquared;
-				double t = len2 > 0 ? Math.Max(0, Math.Min(1, Vector.Multiply(p - pts[i], seg) / len2)) : 0;
-				if ((p - (pts[i] + seg * t)).Length <= 3) return true;
-			}
-			return false;
+			// within 3 of the path as drawn (curves and rounded corners included)
+			return link.Route.geometry().StrokeContains(new Pen(Brushes.Black, 6), p);
 		}
 
 		/// <summary>Renders the non-temporary layers of the model area at viewportPosition, zoomed by scale.</summary>

@@ -578,11 +578,12 @@ namespace Northwoods.GoXam.Model
 			return InsertLink((NodeType)fromdata, toPortKey(fromport), (NodeType)todata, toPortKey(toport));
 		}
 
-		/// <summary>Connects the from (or to) end of linkdata to port of nodedata through the Modify hooks.</summary>
+		/// <summary>Connects the from (or to) end of linkdata to port of nodedata (null: to no node)
+		/// through the Modify hooks.</summary>
 		internal override void relinkData(object linkdata, bool from, object nodedata, string port)
 		{
-			if (!(linkdata is LinkType) || !(nodedata is NodeType)) return;
-			NodeKey key = FindKeyForNode((NodeType)nodedata);
+			if (!(linkdata is LinkType) || (nodedata != null && !(nodedata is NodeType))) return;
+			NodeKey key = nodedata != null ? FindKeyForNode((NodeType)nodedata) : default(NodeKey);
 			if (from) ModifyLinkFromPort((LinkType)linkdata, key, toPortKey(port));
 			else ModifyLinkToPort((LinkType)linkdata, key, toPortKey(port));
 		}

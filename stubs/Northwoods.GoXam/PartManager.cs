@@ -73,6 +73,8 @@ namespace Northwoods.GoXam
 			LinkLayer layer = mDiagram.Panel.FindLayer<LinkLayer>(link.LayerName) ?? mDiagram.Panel.FindLayer<LinkLayer>(string.Empty);
 			if (layer != null) layer.Add(link);
 			OnLinkAdded(link);
+			// a link without points, or one connected to no node, is routed in the adding transaction
+			if (link.Route.PointsCount < 2 || (link.endNode(true) == null && link.endNode(false) == null)) link.Route.invalidateLater();
 			mDiagram.scheduleLayoutCompleted();
 			return link;
 		}
@@ -170,10 +172,6 @@ namespace Northwoods.GoXam
 				case ModelChange.AddedLink: AddLinkForData(e.Data, mDiagram.Model); break;
 				case ModelChange.RemovedNode: removeNode(e.Data); break;
 				case ModelChange.RemovedLink: removeLink(e.Data); break;
-				default:
-					Link link = FindLinkForData(e.Data, mDiagram.Model);
-					if (link != null && link.Layer != null) link.Route.InvalidateRoute();
-					break;
 			}
 		}
 

@@ -108,6 +108,28 @@ namespace Northwoods.GoXam.Tool
 			return ad != null ? ad.AdornedElement : null;
 		}
 
+		/// <summary>Shows 6x6 squares at points as the link's adornment of category (none when the
+		/// link is not selected or there are no points).</summary>
+		internal static void showHandles(Part part, string category, IEnumerable<Point> points)
+		{
+			Link link = part as Link;
+			List<Point> pts = link != null && link.IsSelected && link.CanSelect() ? points.ToList() : new List<Point>();
+			if (pts.Count == 0)
+			{
+				part.SetAdornment(category, null);
+				return;
+			}
+			GeometryGroup squares = new GeometryGroup();
+			foreach (Point p in pts) squares.Children.Add(new RectangleGeometry(new Rect(p.X - 3, p.Y - 3, 6, 6)));
+			Adornment ad = part.GetAdornment(category);
+			if (ad == null)
+			{
+				ad = new Adornment();
+				part.SetAdornment(category, ad);
+			}
+			ad.Content = new System.Windows.Shapes.Path { Data = squares, Fill = Brushes.White, Stroke = Brushes.Black, StrokeThickness = 1 };
+		}
+
 		internal Point snapToGrid(Point p)
 		{
 			if (Diagram == null || !(bool)Diagram.GetValue(Diagram.GridSnapEnabledProperty)) return p;
@@ -324,7 +346,11 @@ namespace Northwoods.GoXam.Tool
 				Node n = pair.Key as Node;
 				Link l = pair.Key as Link;
 				if (n != null) n.Location = pair.Value.Location + d;
-				else if (l != null) l.Route.Points = pair.Value.Points.Select(pt => pt + d).ToArray();
+				else if (l != null)
+				{
+					l.Route.Points = pair.Value.Points.Select(pt => pt + d).ToArray();
+					Diagram.PartManager.routeChanged(l);
+				}
 			}
 		}
 	}
@@ -394,11 +420,36 @@ namespace Northwoods.GoXam.Tool
 			base.DoActivate();
 		}
 
+		/// <summary>Gives a selected link a handle on each inner point of its route.</summary>
+		public override void UpdateAdornments(Part part)
+		{
+			Link link = part as Link;
+			IList<Point> pts = link != null ? link.Route.Points : new Point[0];
+			showHandles(part, "ReshapeLink", pts.Skip(1).Take(pts.Count - 2));
+		}
+
+		/// <summary>Moves the point to the mouse; on an orthogonal route its neighbours move along
+		/// and a point next to an end keeps its line with that end, so the segments stay square.</summary>
 		public override void DoMouseMove()
 		{
 			if (!Active || mLink == null) return;
 			Point[] pts = (Point[])mOriginal.Clone();
-			pts[mIndex] = snapToGrid(Diagram.LastMousePointInModel);
+			Point p = snapToGrid(Diagram.LastMousePointInModel);
+			if (mLink.Route.Routing == LinkRouting.Orthogonal)
+			{
+				int[] around = { mIndex - 1, mIndex + 1 };
+				// a neighbouring end stays: the point keeps its line with it
+				foreach (int j in around.Where(j => j == 0 || j == pts.Length - 1))
+				{
+					p = pts[j].X == pts[mIndex].X ? new Point(pts[j].X, p.Y) : new Point(p.X, pts[j].Y);
+				}
+				// an inner neighbour moves along, keeping its line with the point
+				foreach (int j in around.Where(j => j > 0 && j < pts.Length - 1))
+				{
+					pts[j] = pts[j].X == pts[mIndex].X ? new Point(p.X, pts[j].Y) : new Point(pts[j].X, p.Y);
+				}
+			}
+			pts[mIndex] = p;
 			mLink.Route.Points = pts;
 		}
 
@@ -606,7 +657,9 @@ namespace Northwoods.GoXam.Tool
 			TemporaryLink.Route.Points = pts;
 		}
 
-		/// <summary>Reconnects the end when the port differs; the temporary link then takes the new route.</summary>
+		/// <summary>Reconnects the end when the port differs; dropped away from any port, the end is
+		/// disconnected and stays at the mouse. The route is written to the data in the transaction
+		/// and the temporary link takes it.</summary>
 		public override void DoMouseUp()
 		{
 			Node target = Active && TargetPort != null ? Part.FindAncestor<Node>(TargetPort) : null;
@@ -620,10 +673,20 @@ namespace Northwoods.GoXam.Tool
 				if (old != target.Data || !Equals(oldPort, port))
 				{
 					model.relinkData(linkdata, mFromEnd, target.Data, port);
-					OriginalLink.Route.InvalidateRoute();
-					TemporaryLink.Route.Points = OriginalLink.Route.Points;
 					TransactionResult = "Relink";
 				}
+			}
+			else if (Active && TemporaryLink != null && model != null && linkdata != null && IsBeyondDragSize())
+			{
+				model.relinkData(linkdata, mFromEnd, null, null);
+				OriginalLink.Route.Points = TemporaryLink.Route.Points;
+				TransactionResult = "Relink";
+			}
+			if (TransactionResult != null)
+			{
+				OriginalLink.Route.InvalidateRoute();
+				Diagram.PartManager.routeChanged(OriginalLink);
+				TemporaryLink.Route.Points = OriginalLink.Route.Points;
 			}
 			StopTool();
 		}
@@ -639,6 +702,14 @@ namespace Northwoods.GoXam.Tool
 			TargetPort = null;
 			mFixedNode = null;
 			base.DoDeactivate();
+		}
+
+		/// <summary>Gives a selected link a handle on each end of its route.</summary>
+		public override void UpdateAdornments(Part part)
+		{
+			Link link = part as Link;
+			IList<Point> pts = link != null && link.Data != null ? link.Route.Points : new Point[0];
+			showHandles(part, "Relink", pts.Where((p, i) => i == 0 || i == pts.Count - 1));
 		}
 
 		// a selected link whose first or last route point is at the press

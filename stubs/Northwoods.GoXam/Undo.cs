@@ -17,6 +17,7 @@ namespace Northwoods.GoXam.Model
 	public class UndoManager
 	{
 		private readonly List<IUndoableEdit> mCompoundEdits = new List<IUndoableEdit>();
+		private readonly List<System.Action> mBeforeCommit = new List<System.Action>();
 		private int mTransactionLevel;
 		private bool mIsUndoingRedoing;
 
@@ -77,6 +78,13 @@ namespace Northwoods.GoXam.Model
 			{
 				return false;
 			}
+			// the actions run while the transaction is still open, so their changes are recorded in it
+			while (mTransactionLevel == 1 && mBeforeCommit.Count > 0)
+			{
+				System.Action action = mBeforeCommit[0];
+				mBeforeCommit.RemoveAt(0);
+				action();
+			}
 			mTransactionLevel--;
 			if (mTransactionLevel > 0)
 			{
@@ -115,6 +123,7 @@ namespace Northwoods.GoXam.Model
 			{
 				return true;
 			}
+			mBeforeCommit.Clear();
 			CompoundEdit edit = CurrentEdit;
 			CurrentEdit = null;
 			if (edit != null)
@@ -169,6 +178,15 @@ namespace Northwoods.GoXam.Model
 			UndoEditIndex = -1;
 			CurrentEdit = null;
 			mTransactionLevel = 0;
+			mBeforeCommit.Clear();
+		}
+
+		/// <summary>Runs action just before the outermost open transaction commits (once, however
+		/// often it is asked for), or now when no transaction is open; a rollback drops it.</summary>
+		internal void beforeCommit(System.Action action)
+		{
+			if (mTransactionLevel == 0) action();
+			else if (!mBeforeCommit.Contains(action)) mBeforeCommit.Add(action);
 		}
 
 		/// <summary>Records a model change in the current compound edit; changes outside a
