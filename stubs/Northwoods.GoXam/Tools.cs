@@ -192,15 +192,23 @@ namespace Northwoods.GoXam.Tool
 			if (Active && DraggedParts != null) moveBy(CopiedParts ?? DraggedParts, Diagram.LastMousePointInModel - mStart);
 		}
 
+		/// <summary>Drops the dragged parts; copies end selected in place of their originals (the
+		/// copies of the dragged links and the copied nodes outside a copied group).</summary>
 		public override void DoMouseUp()
 		{
+			List<Part> copies = null;
 			if (Active)
 			{
 				DoMouseMove();
 				if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel);
 				TransactionResult = CopiedParts != null ? "CopySelection" : "MoveSelection";
+				DiagramModel model = Diagram.Model as DiagramModel;
+				if (CopiedParts != null && model != null) copies = CopiedParts.Keys.Where(p => !(p is Node) || !CopiedParts.Keys.Any(g => g.Data != null && g.Data == model.GroupOfNode(p.Data))).ToList();
 			}
 			StopTool();
+			if (copies == null) return;
+			Diagram.SelectedParts.Clear();
+			foreach (Part p in copies) Diagram.SelectedParts.Add(p);
 		}
 
 		public override void DoDeactivate()
