@@ -24,13 +24,14 @@ namespace Ralbevio.LannoRex.Sketch.UI.Converters
 		}
 
 		/// <summary>
-		/// values: the border colour and the border style (a missing style draws solid).
+		/// values: the border colour, or a solid brush of it (the grey one of a desaturated item),
+		/// and the border style (a missing style draws solid).
 		/// </summary>
 		public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (values == null || values.Length < 2 || !(values[0] is Color))
+			if (values == null || values.Length < 2 || !(values[0] is Color || values[0] is SolidColorBrush))
 				return null;
-			Brush brush = new SolidColorBrush((Color)values[0]);
+			Brush brush = values[0] as SolidColorBrush ?? new SolidColorBrush((Color)values[0]);
 			double length = dashLength(values[1]);
 			if (length > 0)
 			{
