@@ -379,11 +379,12 @@ namespace Northwoods.GoXam.Tool
 			return pts.Count == 0 ? new Point() : new Point(pts.Min(p => p.X), pts.Min(p => p.Y));
 		}
 
-		// moves the parts by d from their start positions (snapped by the first node)
+		// moves the parts by d from their start positions (snapped by the first node); no offset
+		// puts them back where they started, as copying does with the originals
 		private void moveBy(Dictionary<Part, Info> parts, Vector d)
 		{
 			Node first = parts.Keys.OfType<Node>().FirstOrDefault();
-			if (first != null)
+			if (first != null && d != new Vector())
 			{
 				Point loc = parts[first].Location + d;
 				d += SnapTo(first, loc, null, parts) - loc;
