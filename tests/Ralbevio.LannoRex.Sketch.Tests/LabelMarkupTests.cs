@@ -20,6 +20,7 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			Assert.Null( DiagramTextHelper.GetMultitextPart( tabs, 3 ) );
 
 			Assert.Equal( new[] { "", "Item" }, DiagramTextHelper.SplitMultitext( "\r\nItem" ).ToArray() );
+			Assert.Equal( new[] { "a", "b" }, DiagramTextHelper.SplitMultitext( "a\n\nb" ).ToArray() );
 			Assert.Equal( new[] { "" }, DiagramTextHelper.SplitMultitext( "" ).ToArray() );
 			Assert.Equal( 1, DiagramTextHelper.CountMultitextParts( null ) );
 		}
