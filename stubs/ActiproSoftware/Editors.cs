@@ -49,7 +49,7 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 				value = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromString(null, CultureInfo.CurrentCulture, text.Trim());
 				return true;
 			}
-			catch (Exception ex) when (ex is FormatException || ex is NotSupportedException || ex.InnerException is FormatException)
+			catch (Exception ex) when (ex is FormatException || ex is NotSupportedException || ex.InnerException is FormatException || ex.InnerException is OverflowException)
 			{
 				return false;
 			}
@@ -128,10 +128,15 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 			get { return new object[] { mText }.GetEnumerator(); }
 		}
 
-		/// <summary>Takes the typed value unless it lies outside <see cref="Minimum"/> to <see cref="Maximum"/>, then shows the value.</summary>
+		/// <summary>
+		/// Takes the typed value unless it lies outside <see cref="Minimum"/> to <see cref="Maximum"/>, then shows the value;
+		/// a number too large to convert is taken as unreadable text.
+		/// </summary>
 		private void commitText()
 		{
-			T value = ConvertFromString(mText.Text);
+			T value;
+			try { value = ConvertFromString(mText.Text); }
+			catch (OverflowException) { value = default(T); }
 			System.Collections.Generic.Comparer<T> comparer = System.Collections.Generic.Comparer<T>.Default;
 			if (value == null || ((Minimum == null || comparer.Compare(value, Minimum) >= 0) && (Maximum == null || comparer.Compare(value, Maximum) <= 0))) Value = value;
 			mText.Text = ConvertToString(Value);

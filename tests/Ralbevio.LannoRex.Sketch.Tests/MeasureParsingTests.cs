@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using Ralbevio.LannoRex.Sketch.UI;
 using Xunit;
@@ -34,6 +35,16 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			Assert.Null( unit );
 			Assert.Equal( 3.25m, value );
 			Assert.False( MeasureHelper.TryParseMeasurement( "wide", CultureInfo.InvariantCulture, out unit, out value ) );
+		}
+
+		[Fact]
+		public void MarginTooLargeForTwipsOverflowsAndAnEmptyOneIsNoValue()
+		{
+			StringTwipsToInchesConverter converter = new StringTwipsToInchesConverter();
+
+			// The edit box takes the overflow, like the empty field's null, as no value.
+			Assert.Throws<OverflowException>( () => converter.ConvertFromString( "99999999999999999999999999" ) );
+			Assert.Null( converter.ConvertFromString( "" ) );
 		}
 	}
 }
