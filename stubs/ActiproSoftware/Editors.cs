@@ -130,10 +130,11 @@ namespace ActiproSoftware.Windows.Controls.Editors.Primitives
 
 		/// <summary>
 		/// Takes the typed value unless it lies outside <see cref="Minimum"/> to <see cref="Maximum"/>, then shows the value;
-		/// a number too large to convert is taken as unreadable text.
+		/// text left as shown commits nothing, and a number too large to convert is taken as unreadable text.
 		/// </summary>
 		private void commitText()
 		{
+			if (mText.Text == (ConvertToString(Value) ?? "")) return;
 			T value;
 			try { value = ConvertFromString(mText.Text); }
 			catch (OverflowException) { value = default(T); }

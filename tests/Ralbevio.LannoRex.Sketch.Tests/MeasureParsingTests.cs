@@ -38,10 +38,12 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 		}
 
 		[Fact]
-		public void MarginTooLargeForTwipsOverflowsAndAnEmptyOneIsNoValue()
+		public void ShownMarginReadsBackRoundedTooLargeOverflowsAndEmptyIsNoValue()
 		{
 			StringTwipsToInchesConverter converter = new StringTwipsToInchesConverter();
 
+			// 1000 twips show as 0.69", which reads back as 993.6 twips, so a box commits no text left as shown.
+			Assert.Equal( 993.6, converter.ConvertFromString( converter.ConvertToString( 1000 ) ) );
 			// The edit box takes the overflow, like the empty field's null, as no value.
 			Assert.Throws<OverflowException>( () => converter.ConvertFromString( "99999999999999999999999999" ) );
 			Assert.Null( converter.ConvertFromString( "" ) );
