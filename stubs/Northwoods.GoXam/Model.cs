@@ -290,7 +290,9 @@ namespace Northwoods.GoXam.Model
 			if (EqualityComparer<NodeKey>.Default.Equals(oldkey, newkey)) return;
 			object oldgroup = findNodeByKey(oldkey);
 			ModifyGroupNodeKey(node, newkey);
-			// Member lists of both groups follow unless the hook already updated them.
+			// A hook that leaves the key unchanged refused the move; else the member lists of both
+			// groups follow unless the hook already updated them.
+			if (EqualityComparer<NodeKey>.Default.Equals(FindGroupKeyForNode(node), oldkey)) return;
 			setMember(oldgroup, node, false);
 			setMember(groupdata, node, true);
 		}
