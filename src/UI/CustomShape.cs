@@ -157,7 +157,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 {
                     case ObjectModel.Shape.Note: createNote(context, width, height); break;
                     case ObjectModel.Shape.Actor: createActor(context, width, height, shapeContentAlignment); break;
-                    case ObjectModel.Shape.Preparation: createPreparation(context); break;
+                    case ObjectModel.Shape.Preparation: createPreparation(context, width, height); break;
                     case ObjectModel.Shape.Square: createSquare(context, width, height); break;
                     case ObjectModel.Shape.Circle: createCircle(context, width, height); break;
                     case ObjectModel.Shape.Document: createDocument(context, width, height); break;
@@ -381,21 +381,22 @@ namespace Ralbevio.LannoRex.Sketch.UI
         }
 
         /// <summary>
-        /// Draws a hexagon in a unit box from 0 to 1 whatever the node's size. Its top and bottom
-        /// edges are inset by 0.15 and its points are at (0,0.5) and (1,0.5).
+        /// Draws a hexagon filling the width-by-height box. Its top and bottom edges are inset by
+        /// 15% of the width and its points are at the middle of the left and right sides; for
+        /// 200x100 the top runs from (30,0) to (170,0) and the points are (0,50) and (200,50).
         /// </summary>
-        private static void createPreparation(StreamGeometryContext context)
+        private static void createPreparation(StreamGeometryContext context, double width, double height)
         {
             double left = 0;
-            double angle = PreparationAnglePercent;
-            double right = 1 - angle;
+            double angle = PreparationAnglePercent * width;
+            double right = width - angle;
             double top = 0;
-            double mid = 0.5;
-            double bottom = 1;
+            double mid = height / 2;
+            double bottom = height;
 
             context.BeginFigure(new Point(angle, top), isFilled: true, isClosed: true);
             context.LineTo(new Point(right, top), isStroked: true, isSmoothJoin: true);
-            context.LineTo(new Point(1, mid), isStroked: true, isSmoothJoin: true);
+            context.LineTo(new Point(width, mid), isStroked: true, isSmoothJoin: true);
             context.LineTo(new Point(right, bottom), isStroked: true, isSmoothJoin: true);
             context.LineTo(new Point(angle, bottom), isStroked: true, isSmoothJoin: true);
             context.LineTo(new Point(left, mid), isStroked: true, isSmoothJoin: true);
