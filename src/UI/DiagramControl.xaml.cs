@@ -4850,11 +4850,28 @@ namespace Ralbevio.LannoRex.Sketch.UI
             /// from this item's own location, and the item's offset from that corner is added back,
             /// so off-grid items keep their spacing. Example: selection left 100, item at 113 and
             /// pt 127 give 114; if the base snaps that to 110, the result is 123.
+            /// While snaplines run, the selection moves by the manager's offset to the nearest
+            /// guide, with the guides narrowed to the group under the pointer; as in resizing,
+            /// Ctrl leaves it unsnapped and Alt (IsSuppressingSnaplines) gives a zero offset.
             /// </summary>
             protected override Point SnapTo(Node moving, Point pt, Node snapper,
                                             Dictionary<Part, DraggingTool.Info> draggedparts)
             {
                 var diagramItem = moving.Data as DiagramItem;
+
+                if (mSnaplineManager.IsSnapping && diagramItem != null && !IsControlKeyDown())
+                {
+                    Part group = Diagram.Panel.FindPartAt<Part>(Diagram.LastMousePointInModel,
+                        part => part is Group && !draggedparts.ContainsKey(part), SearchLayers.Nodes);
+                    // The offset is taken from the item's current location, as the resizing tool
+                    // takes it from the current bounds.
+                    var snapOffset = mSnaplineManager.UpdateAndGetSnapOffset(
+                        new Point(pt.X - diagramItem.Location.X, pt.Y - diagramItem.Location.Y), new Point(),
+                        SupportedSnaplines.All, true, (group != null) ? group.Data as DiagramItem : null);
+                    mSnaplineManager.ResetOffset();
+
+                    return new Point(pt.X + snapOffset.X, pt.Y + snapOffset.Y);
+                }
 
                 if (mGridSnapSource != null && diagramItem != null)
                 {

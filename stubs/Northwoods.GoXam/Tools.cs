@@ -273,12 +273,12 @@ namespace Northwoods.GoXam.Tool
 			dragOver(e);
 		}
 
-		/// <summary>Moves the copies to the mouse point.</summary>
+		/// <summary>Moves the copies to the mouse point (the diagram's last mouse point).</summary>
 		internal void dragOver(DragEventArgs e)
 		{
 			if (CopiedParts == null) return;
 			e.Effects = DragDropEffects.Copy;
-			moveBy(CopiedParts, toModel(e) - mOrigin);
+			moveBy(CopiedParts, (Diagram.LastMousePointInModel = toModel(e)) - mOrigin);
 		}
 
 		/// <summary>Takes the copies out again (the drop transaction is rolled back).</summary>
