@@ -211,6 +211,9 @@ namespace Northwoods.GoXam
 			foreach (object data in model.LinkDatas) AddLinkForData(data, model);
 		}
 
+		// The node's links are re-routed now (a drag or resize draws them as it goes) and again just
+		// before the open transaction commits, so a later change in it (a nudge shifting the line
+		// with its end items) leaves the ends on their ports.
 		internal void nodeMoved(Node node)
 		{
 			if (node == null || node.Data == null || mDiagram == null) return;
@@ -218,7 +221,11 @@ namespace Northwoods.GoXam
 			if (model == null) return;
 			foreach (Link link in mLinks.Values.ToList())
 			{
-				if (link.Layer != null && (model.FromNodeOfLink(link.Data) == node.Data || model.ToNodeOfLink(link.Data) == node.Data)) link.Route.InvalidateRoute();
+				if (link.Layer != null && (model.FromNodeOfLink(link.Data) == node.Data || model.ToNodeOfLink(link.Data) == node.Data))
+				{
+					link.Route.InvalidateRoute();
+					link.Route.invalidateLater();
+				}
 			}
 		}
 
