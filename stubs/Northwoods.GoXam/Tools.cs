@@ -87,11 +87,19 @@ namespace Northwoods.GoXam.Tool
 		protected bool IsShiftKeyDown() { return (Keyboard.Modifiers & ModifierKeys.Shift) != 0; }
 		protected bool IsControlKeyDown() { return (Keyboard.Modifiers & ModifierKeys.Control) != 0; }
 
-		/// <summary>The topmost node or link at p (only selectable ones when asked).</summary>
+		/// <summary>The topmost node or link at p (only selectable ones when asked); a group lies
+		/// behind its members, so where one of them is, the member is found.</summary>
 		protected virtual Part FindPartAt(Point p, bool selectable)
 		{
 			if (Diagram == null) return null;
-			return Diagram.Panel.FindPartAt<Part>(p, part => !selectable || part.CanSelect(), SearchLayers.Nodes | SearchLayers.Links);
+			return Diagram.Panel.FindPartAt<Part>(p, part => (!selectable || part.CanSelect()) && !isBehindMember(part, p), SearchLayers.Nodes | SearchLayers.Links);
+		}
+
+		// a group is not hit where one of its members lies
+		internal static bool isBehindMember(Part part, Point p)
+		{
+			Group group = part as Group;
+			return group != null && group.hasMemberAt(p);
 		}
 
 		/// <summary>The adornment of the given category at p, or null.</summary>
@@ -634,12 +642,13 @@ namespace Northwoods.GoXam.Tool
 			return best;
 		}
 
-		/// <summary>The port element (an element with a PortId) at the first mouse point, or null.</summary>
+		/// <summary>The port element (an element with a PortId) at the first mouse point, or null; a
+		/// group lies behind its members.</summary>
 		protected FrameworkElement FindLinkablePort()
 		{
 			if (Diagram == null) return null;
 			Point p = Diagram.FirstMousePointInModel;
-			Node node = Diagram.Panel.FindPartAt<Node>(p, n => true, SearchLayers.Nodes);
+			Node node = Diagram.Panel.FindPartAt<Node>(p, n => !isBehindMember(n, p), SearchLayers.Nodes);
 			if (node == null) return null;
 			return node.FindDescendant(e => e.GetValue(Node.PortIdProperty) != null && node.GetElementBounds(e).Contains(p));
 		}
