@@ -86,6 +86,7 @@ namespace Northwoods.GoXam
 			ClickSelectingTool = new ClickSelectingTool();
 			AddHandler(MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventHandler(mouseLeftButtonDown), true);
 			AddHandler(MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(mouseLeftButtonUp), true);
+			AddHandler(MouseMoveEvent, new System.Windows.Input.MouseEventHandler(mouseMove), true);
 		}
 
 		public event SelectionChangedEventHandler SelectionChanged
@@ -277,9 +278,9 @@ namespace Northwoods.GoXam
 			return false;
 		}
 
-		// Presses and releases that an element inside a part handled (the row buttons of lists,
-		// trees, grids and tabs) reach the tools too; the diagram then leaves the mouse to that
-		// element until a drag starts, so a plain click still goes to it.
+		// Presses, moves and releases that an element inside a part handled (the row buttons of
+		// lists, trees, grids and tabs) reach the tools too; the diagram then leaves the mouse to
+		// that element until a drag starts, so a plain click still goes to it.
 		private void mouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			if (e.Handled && !isInPart(e)) return;
@@ -296,9 +297,9 @@ namespace Northwoods.GoXam
 			return part != null && part.Layer != null && !part.Layer.IsTemporary;
 		}
 
-		protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+		private void mouseMove(object sender, System.Windows.Input.MouseEventArgs e)
 		{
-			base.OnMouseMove(e);
+			if (e.Handled && !isInPart(e)) return;
 			LastMousePointInModel = toModel(e);
 			if (mCurrentTool == DefaultTool && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && startFirst(mMouseMoveTools)) CaptureMouse();
 			DiagramTool tool = mCurrentTool as DiagramTool;
