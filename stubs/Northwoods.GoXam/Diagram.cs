@@ -280,7 +280,8 @@ namespace Northwoods.GoXam
 
 		// Presses, moves and releases that an element inside a part handled (the row buttons of
 		// lists, trees, grids and tabs) reach the tools too; the diagram then leaves the mouse to
-		// that element until a drag starts, so a plain click still goes to it.
+		// that element until a drag starts, so a plain click still goes to it; such a click
+		// starts no text editing (a double click does).
 		private void mouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			if (e.Handled && !isInPart(e)) return;
@@ -311,7 +312,8 @@ namespace Northwoods.GoXam
 			if (e.Handled && !isInPart(e)) return;
 			LastMousePointInModel = toModel(e);
 			ReleaseMouseCapture();
-			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { mTextEditingTool, mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
+			IDiagramTool textTool = e.Handled && mClickCount < 2 ? null : mTextEditingTool;
+			if (mCurrentTool == DefaultTool && !startFirst(new IDiagramTool[] { textTool, mClickSelectingTool, mClickCreatingTool }.Where(t => t != null))) return;
 			DiagramTool tool = mCurrentTool as DiagramTool;
 			if (tool != null) tool.DoMouseUp();
 		}
