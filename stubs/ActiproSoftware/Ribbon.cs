@@ -1,9 +1,12 @@
 // Stands in for the Actipro WPF ribbon window, ribbon and their services
 // (ActiproSoftware.Windows.Controls.Ribbon and .Ribbon.UI). Only what src/ uses; the visuals are
-// plain, the quick-access toolbar keeps its items (clones, panels with their children) and
-// round-trips them through a string; a double-click on a tab header minimizes or restores.
+// plain, the quick-access toolbar keeps its items (clones, panels with their children and popup
+// content, lists with their items) and round-trips them through a string; buttons and combo boxes
+// on a tab or on the toolbar offer the add/remove, toolbar location and minimize menu on a right
+// click; a double-click on a tab header minimizes or restores.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
@@ -14,6 +17,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Xml;
 using System.Xml.Linq;
+using ActiproSoftware.Products.Ribbon;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives;
 using ActiproSoftware.Windows.Controls.Ribbon.Input;
@@ -108,6 +112,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 				(s, e) => QuickAccessToolBarLocation = QuickAccessToolBarLocation == QuickAccessToolBarLocation.Top ? QuickAccessToolBarLocation.Bottom : QuickAccessToolBarLocation.Top));
 			CommandBindings.Add(new CommandBinding(RibbonCommands.AddToQuickAccessToolBar, (s, e) =>
 			{
+				keepId(e.Parameter);
 				UIElement clone = CloneService.CreateClone(e.Parameter) as UIElement;
 				if (clone != null) mQatItems.Add(clone);
 			}));
@@ -213,9 +218,10 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			foreach (XElement e in root.Elements("Item"))
 			{
 				string id = (string)e.Attribute("Id");
-				UIElement source = mQatCommonItems.FirstOrDefault(i => itemId(i) == id) ?? findInTabs(id);
+				UIElement source = mQatCommonItems.FirstOrDefault(i => itemId(i) == id) ?? tabItems().FirstOrDefault(p => p.Value == id).Key;
 				if (source != null)
 				{
+					keepId(source);
 					UIElement clone = CloneService.CreateClone(source) as UIElement;
 					if (clone != null) mQatItems.Add(clone);
 				}
@@ -230,27 +236,64 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			return element == null || string.IsNullOrEmpty(element.Name) ? null : element.Name;
 		}
 
-		private UIElement findInTabs(string id)
+		/// <summary>
+		/// The elements of the tabs in order, each with its id; one without an id goes by "Item" and its
+		/// place among them, which the same tabs give it again after a restart.
+		/// </summary>
+		private IEnumerable<KeyValuePair<UIElement, string>> tabItems()
 		{
-			foreach (Tab tab in mTabs)
-			{
-				UIElement found = findIn(tab, id);
-				if (found != null) return found;
-			}
-			return null;
+			return mTabs.SelectMany(t => descendants(t)).Select((d, i) => new KeyValuePair<UIElement, string>(d, itemId(d) ?? "Item" + i));
 		}
 
-		private static UIElement findIn(DependencyObject parent, string id)
+		private static IEnumerable<UIElement> descendants(DependencyObject parent)
 		{
-			foreach (object child in LogicalTreeHelper.GetChildren(parent))
+			foreach (DependencyObject d in LogicalTreeHelper.GetChildren(parent).OfType<DependencyObject>())
 			{
-				DependencyObject d = child as DependencyObject;
-				if (d == null) continue;
-				if (d is UIElement && itemId(d) == id) return (UIElement)d;
-				UIElement found = findIn(d, id);
-				if (found != null) return found;
+				if (d is UIElement) yield return (UIElement)d;
+				foreach (UIElement child in descendants(d)) yield return child;
 			}
-			return null;
+		}
+
+		/// <summary>Gives a tab element without an id the one it goes by among the tabs, so that its clone keeps it.</summary>
+		private void keepId(object item)
+		{
+			if (itemId(item) != null) return;
+			string id = tabItems().FirstOrDefault(p => p.Key == item).Value;
+			ControlBase control = item as ControlBase;
+			if (control != null) control.Id = id;
+			else if (item is FrameworkElement) ((FrameworkElement)item).Name = id;
+		}
+
+		/// <summary>
+		/// Gives <paramref name="control"/>, when it is on the quick-access toolbar or on a tab, the menu
+		/// the program's edit-box panels build for themselves: remove from (on the toolbar) or add to the
+		/// toolbar, toolbar location, minimize. Each button sends its command to the control, with the
+		/// control as the parameter.
+		/// </summary>
+		internal static void SetQuickAccessToolBarMenu(FrameworkElement control)
+		{
+			DependencyObject d = control;
+			while (d != null && !(d is Ribbon)) d = LogicalTreeHelper.GetParent(d) ?? (d is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(d) : null);
+			Ribbon ribbon = (Ribbon)d;
+			if (ribbon == null) return;
+			bool onQat = ribbon.mQatItems.Contains(control);
+			if (!onQat && !ribbon.tabItems().Any(p => p.Key == control)) return;
+			Controls.Menu menu = new Controls.Menu();
+			menu.Items.Add(qatMenuButton(onQat ? RibbonCommands.RemoveFromQuickAccessToolBar : RibbonCommands.AddToQuickAccessToolBar, control,
+				onQat ? SRName.RibbonRemoveFromQuickAccessToolBarLabel : SRName.RibbonAddToQuickAccessToolBarLabel));
+			menu.Items.Add(new Controls.Separator());
+			menu.Items.Add(qatMenuButton(RibbonCommands.ToggleQuickAccessToolBarLocation, control,
+				ribbon.QuickAccessToolBarLocation == QuickAccessToolBarLocation.Bottom ? SRName.RibbonShowAboveRibbonLabel : SRName.RibbonShowBelowRibbonLabel));
+			menu.Items.Add(new Controls.Separator());
+			menu.Items.Add(qatMenuButton(RibbonCommands.ToggleMinimization, control, SRName.RibbonMinimizeRibbonLabel));
+			Controls.ContextMenu contextMenu = new Controls.ContextMenu { PlacementTarget = control };
+			contextMenu.Items.Add(menu);
+			control.ContextMenu = contextMenu;
+		}
+
+		private static Controls.Button qatMenuButton(ICommand command, FrameworkElement control, SRName label)
+		{
+			return new Controls.Button(command) { CommandParameter = control, CommandTarget = control, Label = SR.GetString(label) };
 		}
 
 		private void onTabsChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -336,9 +379,10 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 
 		/// <summary>
 		/// Copies <paramref name="source"/>: through <see cref="ICloneable"/> when it has it, otherwise a
-		/// new instance of its type with its name, id, label, text, tag and command settings; a stack
-		/// panel gets its orientation and clones of its children. Raises <see cref="CloneCreatedEvent"/>
-		/// on the source.
+		/// new instance of its type with its name, id, label, text, tag, grid column and command
+		/// settings; a list gets its items (or their source) and how they are shown, a popup button a
+		/// clone of its popup content, a panel clones of its children (a stack panel its orientation, a
+		/// grid its columns). Raises <see cref="CloneCreatedEvent"/> on the source.
 		/// </summary>
 		public static object CreateClone(object source)
 		{
@@ -352,12 +396,21 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 			else
 			{
 				clone = Activator.CreateInstance(source.GetType());
+				ItemsControl fromItems = source as ItemsControl, toItems = clone as ItemsControl;
+				if (fromItems != null && toItems != null)
+				{
+					toItems.DisplayMemberPath = fromItems.DisplayMemberPath;
+					toItems.ItemTemplate = fromItems.ItemTemplate;
+					if (fromItems.ItemsSource != null) toItems.ItemsSource = fromItems.ItemsSource;
+					else foreach (object item in fromItems.Items) toItems.Items.Add(item is UIElement ? CreateClone(item) : item);
+				}
 				FrameworkElement from = source as FrameworkElement, to = clone as FrameworkElement;
 				if (from != null && to != null)
 				{
 					to.Name = from.Name;
 					to.Tag = from.Tag;
 					to.Width = from.Width;
+					Grid.SetColumn(to, Grid.GetColumn(from));
 					to.SetValue(RibbonControlService.CommandProperty, from.GetValue(RibbonControlService.CommandProperty));
 					to.SetValue(RibbonControlService.CommandParameterProperty, from.GetValue(RibbonControlService.CommandParameterProperty));
 				}
@@ -369,10 +422,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.UI
 				}
 				TextBlock fromText = source as TextBlock, toText = clone as TextBlock;
 				if (fromText != null && toText != null) toText.Text = fromText.Text;
-				StackPanel fromPanel = source as StackPanel, toPanel = clone as StackPanel;
+				PopupButton fromPopup = source as PopupButton, toPopup = clone as PopupButton;
+				if (fromPopup != null && toPopup != null) toPopup.PopupContent = fromPopup.PopupContent is UIElement ? CreateClone(fromPopup.PopupContent) : fromPopup.PopupContent;
+				Panel fromPanel = source as Panel, toPanel = clone as Panel;
 				if (fromPanel != null && toPanel != null)
 				{
-					toPanel.Orientation = fromPanel.Orientation;
+					if (toPanel is StackPanel) ((StackPanel)toPanel).Orientation = ((StackPanel)fromPanel).Orientation;
+					if (toPanel is Grid) foreach (ColumnDefinition column in ((Grid)fromPanel).ColumnDefinitions) ((Grid)toPanel).ColumnDefinitions.Add(new ColumnDefinition { Width = column.Width });
 					foreach (UIElement child in fromPanel.Children) toPanel.Children.Add((UIElement)CreateClone(child));
 				}
 			}

@@ -2,7 +2,8 @@
 // and .Controls.Primitives). Only what src/ uses: buttons raise Click and execute their command,
 // popup and split buttons open their popup content, galleries show their items and execute their
 // command with the chosen one. Controls are enabled while their command can run; buttons show the
-// checked state and combo boxes the value the command's handler reports. The visuals are plain.
+// checked state and combo boxes the value the command's handler reports. Buttons and combo boxes
+// offer the ribbon's quick-access toolbar menu on a right click. The visuals are plain.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -60,6 +61,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives
 		{
 			base.OnPropertyChanged(e);
 			if (e.Property == RibbonControlService.CommandProperty) FollowCommand(e, mCanExecuteChanged);
+		}
+
+		/// <summary>Offers the ribbon's quick-access toolbar menu.</summary>
+		protected override void OnContextMenuOpening(ContextMenuEventArgs e)
+		{
+			base.OnContextMenuOpening(e);
+			global::ActiproSoftware.Windows.Controls.Ribbon.Ribbon.SetQuickAccessToolBarMenu(this);
 		}
 
 		/// <summary>Called when the command may have changed whether it can run; asks it again.</summary>
@@ -536,6 +544,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		{
 			base.OnPropertyChanged(e);
 			if (e.Property == CommandProperty) ControlBase.FollowCommand(e, mCanExecuteChanged);
+		}
+
+		/// <summary>Offers the ribbon's quick-access toolbar menu.</summary>
+		protected override void OnContextMenuOpening(ContextMenuEventArgs e)
+		{
+			base.OnContextMenuOpening(e);
+			global::ActiproSoftware.Windows.Controls.Ribbon.Ribbon.SetQuickAccessToolBarMenu(this);
 		}
 
 		/// <summary>Executes <see cref="Command"/> with the chosen item.</summary>
