@@ -303,7 +303,7 @@ namespace Northwoods.GoXam.Tool
 		{
 			if (CopiedParts == null) return;
 			dragOver(e);
-			if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel = toModel(e));
+			if (DropOntoEnabled) DropOnto(Diagram.LastMousePointInModel);
 			TransactionResult = "Drop";
 			StopTransaction();
 			CopiedParts = null;
