@@ -690,7 +690,8 @@ namespace Northwoods.GoXam
 			return null;
 		}
 
-		/// <summary>The topmost part of type T at model point p in the searched layers that pred accepts.</summary>
+		/// <summary>The topmost part of type T at model point p in the searched layers that pred accepts;
+		/// a layer's parts are looked at in the order it draws them (its visual children), topmost first.</summary>
 		public T FindPartAt<T>(Point p, Predicate<T> pred, SearchLayers layers) where T : Part
 		{
 			ensureLayers();
@@ -701,9 +702,9 @@ namespace Northwoods.GoXam
 				bool searched = layer.IsTemporary ? (layers & SearchLayers.Temporary) != 0
 					: (layer is NodeLayer ? (layers & SearchLayers.Nodes) != 0 : (layers & SearchLayers.Links) != 0);
 				if (!searched) continue;
-				for (int j = layer.Children.Count - 1; j >= 0; j--)
+				for (int j = VisualTreeHelper.GetChildrenCount(layer) - 1; j >= 0; j--)
 				{
-					T part = layer.Children[j] as T;
+					T part = VisualTreeHelper.GetChild(layer, j) as T;
 					if (part != null && part.Visibility == Visibility.Visible && hits(part, p) && (pred == null || pred(part))) return part;
 				}
 			}
