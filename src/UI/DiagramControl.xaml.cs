@@ -4851,15 +4851,15 @@ namespace Ralbevio.LannoRex.Sketch.UI
             /// so off-grid items keep their spacing. Example: selection left 100, item at 113 and
             /// pt 127 give 114; if the base snaps that to 110, the result is 123.
             /// While snaplines run, the selection moves by the manager's offset to the nearest
-            /// guide, with the guides narrowed to the group under the pointer; as in resizing,
-            /// Ctrl leaves it unsnapped and Alt (IsSuppressingSnaplines) gives a zero offset.
+            /// guide, with the guides narrowed to the group under the pointer; copies (Ctrl) snap
+            /// too, and Alt (IsSuppressingSnaplines) gives a zero offset.
             /// </summary>
             protected override Point SnapTo(Node moving, Point pt, Node snapper,
                                             Dictionary<Part, DraggingTool.Info> draggedparts)
             {
                 var diagramItem = moving.Data as DiagramItem;
 
-                if (mSnaplineManager.IsSnapping && diagramItem != null && !IsControlKeyDown())
+                if (mSnaplineManager.IsSnapping && diagramItem != null)
                 {
                     Part group = Diagram.Panel.FindPartAt<Part>(Diagram.LastMousePointInModel,
                         part => part is Group && !draggedparts.ContainsKey(part), SearchLayers.Nodes);
