@@ -12,6 +12,7 @@ namespace Northwoods.GoXam
 	{
 		private readonly Dictionary<object, Node> mNodes = new Dictionary<object, Node>(ReferenceComparer.Instance);
 		private readonly Dictionary<object, Link> mLinks = new Dictionary<object, Link>(ReferenceComparer.Instance);
+		private readonly HashSet<Node> mResized = new HashSet<Node>();
 		internal Diagram mDiagram;
 
 		public Diagram Diagram { get { return mDiagram; } }
@@ -52,6 +53,7 @@ namespace Northwoods.GoXam
 			mNodes[nodedata] = node;
 			NodeLayer layer = mDiagram.Panel.FindLayer<NodeLayer>(node.LayerName) ?? mDiagram.Panel.FindLayer<NodeLayer>(string.Empty);
 			if (layer != null) layer.Add(node);
+			node.followSize();
 			OnNodeAdded(node);
 			mDiagram.scheduleLayoutCompleted();
 			return node;
@@ -226,6 +228,28 @@ namespace Northwoods.GoXam
 					link.Route.InvalidateRoute();
 					link.Route.invalidateLater();
 				}
+			}
+		}
+
+		// A node's links are routed afresh when its element's size changed (a keyboard resize, a
+		// size typed in): just before the open transaction commits, after a layout gives the ports
+		// their new size, or now when none is open. Undo and redo replay the links' points themselves.
+		internal void nodeResized(Node node)
+		{
+			UndoManager um = mDiagram != null && mDiagram.Model != null ? mDiagram.Model.UndoManager : null;
+			if (um != null && um.IsUndoingRedoing) return;
+			mResized.Add(node);
+			if (um != null) um.beforeCommit(routeResized); else routeResized();
+		}
+
+		private void routeResized()
+		{
+			List<Node> nodes = mResized.ToList();
+			mResized.Clear();
+			foreach (Node node in nodes)
+			{
+				node.UpdateLayout();
+				nodeMoved(node);
 			}
 		}
 
