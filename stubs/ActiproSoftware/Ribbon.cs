@@ -267,7 +267,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		/// <summary>
 		/// Gives <paramref name="control"/>, when it is on the quick-access toolbar or on a tab, the menu
 		/// the program's edit-box panels build for themselves: remove from (on the toolbar) or add to the
-		/// toolbar, toolbar location, minimize. Each button sends its command to the control, with the
+		/// toolbar, toolbar location, minimize; it opens on a greyed control too. Each button sends its command to the control, with the
 		/// control as the parameter.
 		/// </summary>
 		internal static void SetQuickAccessToolBarMenu(FrameworkElement control)
@@ -289,6 +289,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			Controls.ContextMenu contextMenu = new Controls.ContextMenu { PlacementTarget = control };
 			contextMenu.Items.Add(menu);
 			control.ContextMenu = contextMenu;
+			// greyed controls (Undo with nothing to undo, Paste) offer it too
+			ContextMenuService.SetShowOnDisabled(control, true);
 		}
 
 		private static Controls.Button qatMenuButton(ICommand command, FrameworkElement control, SRName label)
