@@ -267,8 +267,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		/// <summary>
 		/// Gives <paramref name="control"/>, when it is on the quick-access toolbar or on a tab, the menu
 		/// the program's edit-box panels build for themselves: remove from (on the toolbar) or add to the
-		/// toolbar, toolbar location, minimize; it opens on a greyed control too. Each button sends its command to the control, with the
-		/// control as the parameter.
+		/// toolbar, toolbar location, minimize; it opens on a greyed control too. Each button sends its
+		/// command to the control, with the control as the parameter.
 		/// </summary>
 		internal static void SetQuickAccessToolBarMenu(FrameworkElement control)
 		{
