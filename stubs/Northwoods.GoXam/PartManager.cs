@@ -215,17 +215,19 @@ namespace Northwoods.GoXam
 
 		// The node's links are re-routed now (a drag or resize draws them as it goes) and again just
 		// before the open transaction commits, so a later change in it (a nudge shifting the line
-		// with its end items) leaves the ends on their ports.
+		// with its end items) leaves the ends on their ports. During undo and redo the replayed
+		// points carry the route, so the links are only redrawn.
 		internal void nodeMoved(Node node)
 		{
 			if (node == null || node.Data == null || mDiagram == null) return;
 			DiagramModel model = mDiagram.Model as DiagramModel;
 			if (model == null) return;
+			bool replaying = model.UndoManager != null && model.UndoManager.IsUndoingRedoing;
 			foreach (Link link in mLinks.Values.ToList())
 			{
 				if (link.Layer != null && (model.FromNodeOfLink(link.Data) == node.Data || model.ToNodeOfLink(link.Data) == node.Data))
 				{
-					link.Route.InvalidateRoute();
+					if (!replaying) link.Route.InvalidateRoute();
 					link.Route.invalidateLater();
 				}
 			}
