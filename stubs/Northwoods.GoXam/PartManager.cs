@@ -234,8 +234,10 @@ namespace Northwoods.GoXam
 		}
 
 		// A node's links are routed afresh when its element's size changed (a keyboard resize, a
-		// size typed in): just before the open transaction commits, after a layout gives the ports
-		// their new size, or now when none is open. Undo and redo replay the links' points themselves.
+		// size typed in) or layout gave it another one (an auto-sized element whose content grew or
+		// shrank): just before the open transaction commits, after a layout gives the ports their
+		// new size, or now when none is open. A change made by undo or redo itself is skipped, as
+		// the links' points are replayed.
 		internal void nodeResized(Node node)
 		{
 			UndoManager um = mDiagram != null && mDiagram.Model != null ? mDiagram.Model.UndoManager : null;
