@@ -6,6 +6,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using Northwoods.GoXam;
 using Northwoods.GoXam.Tool;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
@@ -44,8 +45,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			/// <summary>
 			/// Finds the label element of a line at the mouse-down point: a visible child of a
 			/// line's link panel, other than the line's shape, whose bounds contain the point. Labels
-			/// may sit away from the route, so every line's labels are tested, topmost layer first.
-			/// Null when there is none.
+			/// may sit away from the route, so every line's labels are tested, topmost layer and line
+			/// first. Null when there is none.
 			/// </summary>
 			private FrameworkElement findLabel()
 			{
@@ -59,9 +60,10 @@ namespace Ralbevio.LannoRex.Sketch.UI
 					LinkLayer layer = layers[i] as LinkLayer;
 					if (layer == null || layer.IsTemporary || layer.Visibility != Visibility.Visible)
 						continue;
-					foreach (Link link in layer.Links)
+					for (int j = VisualTreeHelper.GetChildrenCount(layer) - 1; j >= 0; j--)
 					{
-						if (!(link.Data is DiagramLine) || link.Visibility != Visibility.Visible)
+						Link link = VisualTreeHelper.GetChild(layer, j) as Link;
+						if (link == null || !(link.Data is DiagramLine) || link.Visibility != Visibility.Visible)
 							continue;
 						FrameworkElement label = findLabelIn(link, p);
 						if (label != null)
