@@ -1,9 +1,10 @@
 // Stands in for the Actipro WPF ribbon window, ribbon and their services
 // (ActiproSoftware.Windows.Controls.Ribbon and .Ribbon.UI). Only what src/ uses; the visuals are
 // plain, the quick-access toolbar keeps its items (clones, panels with their children and popup
-// content, lists with their items) and round-trips them through a string; buttons and combo boxes
-// on a tab or on the toolbar offer the add/remove, toolbar location and minimize menu on a right
-// click; a double-click on a tab header minimizes or restores.
+// content, lists with their items) and round-trips them through a string, and its customize button
+// adds or removes the common items; buttons and combo boxes on a tab or on the toolbar offer the
+// add/remove, toolbar location and minimize menu on a right click (no add for one already on the
+// toolbar); a double-click on a tab header minimizes or restores.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -71,7 +72,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 
 		/// <summary>Identifies <see cref="QuickAccessToolBarLocation"/>.</summary>
 		public static readonly DependencyProperty QuickAccessToolBarLocationProperty = DependencyProperty.Register("QuickAccessToolBarLocation", typeof(QuickAccessToolBarLocation), typeof(Ribbon),
-			new FrameworkPropertyMetadata(QuickAccessToolBarLocation.Top, (d, e) => DockPanel.SetDock(((Ribbon)d).mQat, (QuickAccessToolBarLocation)e.NewValue == QuickAccessToolBarLocation.Top ? Dock.Top : Dock.Bottom)));
+			new FrameworkPropertyMetadata(QuickAccessToolBarLocation.Top, (d, e) => DockPanel.SetDock(((Ribbon)d).mQatBar, (QuickAccessToolBarLocation)e.NewValue == QuickAccessToolBarLocation.Top ? Dock.Top : Dock.Bottom)));
 
 		/// <summary>Identifies <see cref="SelectedTabChanged"/>.</summary>
 		public static readonly RoutedEvent SelectedTabChangedEvent = EventManager.RegisterRoutedEvent("SelectedTabChanged", RoutingStrategy.Bubble,
@@ -84,6 +85,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		private readonly DockPanel mRoot = new DockPanel();
 		private readonly PopupButton mMenuButton = new PopupButton { Label = "File" };
 		private readonly QuickAccessToolBar mQat = new QuickAccessToolBar();
+		private readonly PopupButton mQatCustomizeButton = new PopupButton { Label = string.Empty, ToolTip = "Customize Quick Access Toolbar" };
+		private readonly StackPanel mQatBar = new StackPanel { Orientation = Orientation.Horizontal };
 		private readonly TabControl mTabControl = new TabControl();
 
 		static Ribbon()
@@ -95,9 +98,12 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		public Ribbon()
 		{
 			mQat.ItemsSource = mQatItems;
-			DockPanel.SetDock(mQat, Dock.Top);
+			mQatBar.Children.Add(mQat);
+			mQatBar.Children.Add(mQatCustomizeButton);
+			mQatCustomizeButton.PopupOpening += (s, e) => mQatCustomizeButton.PopupContent = commonItemsMenu();
+			DockPanel.SetDock(mQatBar, Dock.Top);
 			DockPanel.SetDock(mMenuButton, Dock.Left);
-			mRoot.Children.Add(mQat);
+			mRoot.Children.Add(mQatBar);
 			mRoot.Children.Add(mMenuButton);
 			mRoot.Children.Add(mTabControl);
 			AddLogicalChild(mRoot);
@@ -115,7 +121,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 				keepId(e.Parameter);
 				UIElement clone = CloneService.CreateClone(e.Parameter) as UIElement;
 				if (clone != null) mQatItems.Add(clone);
-			}));
+			}, (s, e) => e.CanExecute = qatItemLike(e.Parameter) == null));
 			CommandBindings.Add(new CommandBinding(RibbonCommands.RemoveFromQuickAccessToolBar, (s, e) => mQatItems.Remove(e.Parameter as UIElement)));
 		}
 
@@ -226,6 +232,37 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 					if (clone != null) mQatItems.Add(clone);
 				}
 			}
+		}
+
+		/// <summary>The toolbar item with the id of <paramref name="item"/> (a clone of it), or null.</summary>
+		private UIElement qatItemLike(object item)
+		{
+			string id = itemId(item);
+			return id == null ? null : mQatItems.FirstOrDefault(i => itemId(i) == id);
+		}
+
+		/// <summary>
+		/// The menu of the toolbar's customize button: a button for each common item, marked while the
+		/// item is on the toolbar, that removes it from the toolbar or adds a clone of it.
+		/// </summary>
+		private Controls.Menu commonItemsMenu()
+		{
+			Controls.Menu menu = new Controls.Menu();
+			foreach (UIElement item in mQatCommonItems)
+			{
+				UIElement onQat = qatItemLike(item);
+				ControlBase control = item as ControlBase;
+				Controls.Button button = new Controls.Button
+				{
+					CommandTarget = this,
+					CommandParameter = onQat ?? item,
+					Command = onQat != null ? RibbonCommands.RemoveFromQuickAccessToolBar : RibbonCommands.AddToQuickAccessToolBar,
+					Label = (onQat != null ? "\u2713 " : "    ") + (control != null ? control.Label : itemId(item)),
+				};
+				button.Click += (s, e) => mQatCustomizeButton.IsPopupOpen = false;
+				menu.Items.Add(button);
+			}
+			return menu;
 		}
 
 		private static string itemId(object item)
