@@ -304,7 +304,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		/// <summary>
 		/// Gives <paramref name="control"/>, when it is on the quick-access toolbar or on a tab, the menu
 		/// the program's edit-box panels build for themselves: remove from (on the toolbar) or add to the
-		/// toolbar, toolbar location, minimize; it opens on a greyed control too. Each button sends its
+		/// toolbar (left out when a clone of it is there), toolbar location, minimize; it opens on a
+		/// greyed control too. Each button sends its
 		/// command to the control, with the control as the parameter.
 		/// </summary>
 		internal static void SetQuickAccessToolBarMenu(FrameworkElement control)
@@ -316,9 +317,13 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 			bool onQat = ribbon.mQatItems.Contains(control);
 			if (!onQat && !ribbon.tabItems().Any(p => p.Key == control)) return;
 			Controls.Menu menu = new Controls.Menu();
-			menu.Items.Add(qatMenuButton(onQat ? RibbonCommands.RemoveFromQuickAccessToolBar : RibbonCommands.AddToQuickAccessToolBar, control,
-				onQat ? SRName.RibbonRemoveFromQuickAccessToolBarLabel : SRName.RibbonAddToQuickAccessToolBarLabel));
-			menu.Items.Add(new Controls.Separator());
+			// no add for a tab control already on the toolbar
+			if (onQat || ribbon.qatItemLike(control) == null)
+			{
+				menu.Items.Add(qatMenuButton(onQat ? RibbonCommands.RemoveFromQuickAccessToolBar : RibbonCommands.AddToQuickAccessToolBar, control,
+					onQat ? SRName.RibbonRemoveFromQuickAccessToolBarLabel : SRName.RibbonAddToQuickAccessToolBarLabel));
+				menu.Items.Add(new Controls.Separator());
+			}
 			menu.Items.Add(qatMenuButton(RibbonCommands.ToggleQuickAccessToolBarLocation, control,
 				ribbon.QuickAccessToolBarLocation == QuickAccessToolBarLocation.Bottom ? SRName.RibbonShowAboveRibbonLabel : SRName.RibbonShowBelowRibbonLabel));
 			menu.Items.Add(new Controls.Separator());
