@@ -246,15 +246,14 @@ namespace Northwoods.GoXam
 			if (um != null) um.beforeCommit(routeResized); else routeResized();
 		}
 
+		// The layout comes first, so the nodes whose SizeChanged it raises are routed once, with these.
 		private void routeResized()
 		{
+			if (mResized.Count == 0 || mDiagram == null) return;
+			mDiagram.UpdateLayout();
 			List<Node> nodes = mResized.ToList();
 			mResized.Clear();
-			foreach (Node node in nodes)
-			{
-				node.UpdateLayout();
-				nodeMoved(node);
-			}
+			foreach (Node node in nodes) nodeMoved(node);
 		}
 
 		internal void routeChanged(Link link)
