@@ -305,8 +305,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 		/// Gives <paramref name="control"/>, when it is on the quick-access toolbar or on a tab, the menu
 		/// the program's edit-box panels build for themselves: remove from (on the toolbar) or add to the
 		/// toolbar (left out when a clone of it is there), toolbar location, minimize; it opens on a
-		/// greyed control too. Each button sends its
-		/// command to the control, with the control as the parameter.
+		/// greyed control too. Each button sends its command to the control, with the control as the
+		/// parameter.
 		/// </summary>
 		internal static void SetQuickAccessToolBarMenu(FrameworkElement control)
 		{
