@@ -827,12 +827,12 @@ namespace Northwoods.GoXam.Tool
 
 		public override bool CanStart() { return base.CanStart() && !Diagram.IsReadOnly && IsLeftButtonDown() && FindToolHandleAt(Diagram.FirstMousePointInModel, HandleCategory) != null; }
 
-		/// <summary>Gives the selected node a resize handle and takes it from other parts.</summary>
+		/// <summary>Gives the selected node that can resize a resize handle and takes it from other parts.</summary>
 		public override void UpdateAdornments(Part part)
 		{
 			if (part == null) return;
 			Node node = part as Node;
-			if (node == null || node is Adornment || !node.IsSelected || !node.CanSelect())
+			if (node == null || node is Adornment || !node.IsSelected || !node.CanResize())
 			{
 				part.SetAdornment(HandleCategory, null);
 				return;
