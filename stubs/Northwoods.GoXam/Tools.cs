@@ -973,12 +973,15 @@ namespace Northwoods.GoXam.Tool
 		}
 
 		/// <summary>Turns the adorned element to newangle (SetCurrentValue keeps the template's
-		/// binding, so the data follows) and moves its handle along.</summary>
+		/// binding, so the data follows) and, as a resize does, lays the turn out, moves its handle
+		/// along and routes the node's links to its turned ports.</summary>
 		protected virtual void DoRotate(double newangle)
 		{
 			if (AdornedElement == null) return;
 			AdornedElement.SetCurrentValue(Node.RotationAngleProperty, newangle);
+			AdornedElement.UpdateLayout();
 			UpdateAdornments(AdornedElement as Part ?? Part.FindAncestor<Part>(AdornedElement));
+			Diagram.PartManager.nodeMoved(AdornedElement as Node ?? Part.FindAncestor<Node>(AdornedElement));
 		}
 
 		/// <summary>The handle template the diagram supplies as DefaultRotateAdornmentTemplate: a
