@@ -1123,6 +1123,8 @@ namespace Northwoods.GoXam.Tool
 				{
 					StartTransaction("TextEdit");
 					pi.SetValue(source, text, null);
+					// an auto-sized element grows or shrinks with its text in this step, its links with it
+					Diagram.UpdateLayout();
 					TransactionResult = "TextEdit";
 					StopTransaction();
 				}
