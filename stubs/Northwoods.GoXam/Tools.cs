@@ -980,8 +980,9 @@ namespace Northwoods.GoXam.Tool
 			if (AdornedElement == null) return;
 			AdornedElement.SetCurrentValue(Node.RotationAngleProperty, newangle);
 			AdornedElement.UpdateLayout();
-			UpdateAdornments(AdornedElement as Part ?? Part.FindAncestor<Part>(AdornedElement));
-			Diagram.PartManager.nodeMoved(AdornedElement as Node ?? Part.FindAncestor<Node>(AdornedElement));
+			Node node = AdornedElement as Node ?? Part.FindAncestor<Node>(AdornedElement);
+			UpdateAdornments(node);
+			Diagram.PartManager.nodeMoved(node);
 		}
 
 		/// <summary>The handle template the diagram supplies as DefaultRotateAdornmentTemplate: a
