@@ -3,8 +3,8 @@
  * the user is not in control of that size. The constructor binds the panel's own ActualWidth and
  * ActualHeight, and the data's AutoSize, to private dependency properties, so their change
  * callbacks fire. While an item is user-sizable and not auto-sized, the callbacks only remember
- * the last size. When AutoSize turns off, that remembered size is written back to the item. Any
- * other AutoSize change refreshes the resize adornment later on the dispatcher.
+ * the last size. When AutoSize turns off, that remembered size is written back to the item. Every
+ * AutoSize change refreshes the resize adornment later on the dispatcher.
  */
 using System.Windows;
 using Ralbevio.LannoRex.Sketch.ObjectModel;
@@ -90,14 +90,13 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				var item = bind.Data as DiagramItem;
 				IAutoSizeItem autoSizable = item as IAutoSizeItem;
 
-				// Both remembered sizes are needed; NaN means no manual size has been seen yet,
-				// and then the adornment is refreshed instead.
+				// Both remembered sizes are needed; NaN means no manual size has been seen yet.
 				if (movedOffAutoSizing && item != null && autoSizable != null && !double.IsNaN(panel.mKnownWidth) && !double.IsNaN(panel.mKnownHeight))
 				{
 					item.Width = panel.mKnownWidth;
 					item.Height = panel.mKnownHeight;
 				}
-				else if (item != null)
+				if (item != null)
 				{
 					// automatic bounds have changed, either thanks to moving on or off automatic control,
 					//  so there is a need to update automatic handle locations
