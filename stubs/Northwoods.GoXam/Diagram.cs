@@ -404,14 +404,17 @@ namespace Northwoods.GoXam
 			}
 			foreach (Part p in removed) if (!mSelectedParts.Contains(p)) p.IsSelected = false;
 			foreach (Part p in added) p.IsSelected = true;
-			foreach (Part p in removed.Concat(added).Cast<Part>().ToList())
-			{
-				if (mResizingTool != null) mResizingTool.UpdateAdornments(p);
-				if (mRotatingTool != null) mRotatingTool.UpdateAdornments(p);
-				if (mLinkReshapingTool != null) mLinkReshapingTool.UpdateAdornments(p);
-				if (mRelinkingTool != null) mRelinkingTool.UpdateAdornments(p);
-			}
+			foreach (Part p in removed.Concat(added).Cast<Part>().ToList()) updateAdornments(p);
 			RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removed, added));
+		}
+
+		/// <summary>Has each tool give the part its handles, place them, or take them away.</summary>
+		internal void updateAdornments(Part p)
+		{
+			if (mResizingTool != null) mResizingTool.UpdateAdornments(p);
+			if (mRotatingTool != null) mRotatingTool.UpdateAdornments(p);
+			if (mLinkReshapingTool != null) mLinkReshapingTool.UpdateAdornments(p);
+			if (mRelinkingTool != null) mRelinkingTool.UpdateAdornments(p);
 		}
 
 		internal void invalidateGrid()
