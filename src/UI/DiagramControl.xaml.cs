@@ -4080,12 +4080,17 @@ namespace Ralbevio.LannoRex.Sketch.UI
             /// Snapping happens in item-angle terms: the base angle plus the offset is snapped,
             /// then the offset is removed again, and DoRotate adds it back. Example: base −88 plus
             /// offset 135 gives 47; 47 mod 45 = 2 &lt; 5 snaps it to 45, which returns −90, so
-            /// DoRotate applies 45.
+            /// DoRotate applies 45. A negative sum is taken as its angle from 0 to 360 before the
+            /// snap, since the remainder keeps its sign, and a snap up to 360 gives 0.
             /// </summary>
             protected override double ComputeRotate(Point newPoint)
             {
                 double retVal = base.ComputeRotate(newPoint);
                 double angle = retVal + mAngleOffset;
+                if (angle < 0)
+                {
+                    angle += 360;
+                }
                 
                 if (angle % SnapMultiple < SnapEpsilon)
                 {
@@ -4094,6 +4099,10 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 else if (angle % SnapMultiple > (SnapMultiple - SnapEpsilon))
                 {
                     angle = ((int)(angle / SnapMultiple) + 1) * SnapMultiple;
+                }
+                if (angle >= 360)
+                {
+                    angle -= 360;
                 }
                 
                 return angle - mAngleOffset;

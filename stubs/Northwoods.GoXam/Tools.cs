@@ -956,20 +956,19 @@ namespace Northwoods.GoXam.Tool
 			base.DoDeactivate();
 		}
 
-		/// <summary>Angle (degrees, 0..360) from the element's centre to newPoint, snapped to
+		/// <summary>Angle (degrees, -180..180) from newPoint towards the element's centre, snapped to
 		/// SnapAngleMultiple when within SnapAngleEpsilon.</summary>
 		protected virtual double ComputeRotate(Point newPoint)
 		{
 			Part part = AdornedElement != null ? Part.FindAncestor<Part>(AdornedElement) ?? AdornedElement as Part : null;
 			Point c = part != null ? part.GetElementPoint(AdornedElement, Spot.Center) : new Point();
-			double a = Math.Atan2(newPoint.Y - c.Y, newPoint.X - c.X) * 180 / Math.PI;
-			if (a < 0) a += 360;
+			double a = Math.Atan2(c.Y - newPoint.Y, c.X - newPoint.X) * 180 / Math.PI;
 			if (SnapAngleMultiple > 0 && SnapAngleEpsilon > 0)
 			{
 				double snapped = Math.Round(a / SnapAngleMultiple) * SnapAngleMultiple;
 				if (Math.Abs(a - snapped) < SnapAngleEpsilon) a = snapped;
 			}
-			return a >= 360 ? a - 360 : a;
+			return a;
 		}
 
 		/// <summary>Turns the adorned element to newangle (SetCurrentValue keeps the template's
