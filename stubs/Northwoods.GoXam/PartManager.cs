@@ -236,12 +236,11 @@ namespace Northwoods.GoXam
 		// A node's links are routed afresh when its element's size changed (a keyboard resize, a
 		// size typed in) or layout gave it another one (an auto-sized element whose content grew or
 		// shrank): just before the open transaction commits, after a layout gives the ports their
-		// new size, or now when none is open. A change made by undo or redo itself is skipped, as
-		// the links' points are replayed.
+		// new size, once an undo or redo is over (a layout during it, as a replayed turn makes,
+		// sizes an element whose step holds no route), or now.
 		internal void nodeResized(Node node)
 		{
 			UndoManager um = mDiagram != null && mDiagram.Model != null ? mDiagram.Model.UndoManager : null;
-			if (um != null && um.IsUndoingRedoing) return;
 			mResized.Add(node);
 			if (um != null) um.beforeCommit(routeResized); else routeResized();
 		}

@@ -79,12 +79,7 @@ namespace Northwoods.GoXam.Model
 				return false;
 			}
 			// the actions run while the transaction is still open, so their changes are recorded in it
-			while (mTransactionLevel == 1 && mBeforeCommit.Count > 0)
-			{
-				System.Action action = mBeforeCommit[0];
-				mBeforeCommit.RemoveAt(0);
-				action();
-			}
+			if (mTransactionLevel == 1) runBeforeCommit();
 			mTransactionLevel--;
 			if (mTransactionLevel > 0)
 			{
@@ -182,11 +177,22 @@ namespace Northwoods.GoXam.Model
 		}
 
 		/// <summary>Runs action just before the outermost open transaction commits (once, however
-		/// often it is asked for), or now when no transaction is open; a rollback drops it.</summary>
+		/// often it is asked for), once the replay is over while undo or redo replays, or now; a
+		/// rollback drops what its transaction asked for.</summary>
 		internal void beforeCommit(System.Action action)
 		{
-			if (mTransactionLevel == 0) action();
+			if (mTransactionLevel == 0 && !mIsUndoingRedoing) action();
 			else if (!mBeforeCommit.Contains(action)) mBeforeCommit.Add(action);
+		}
+
+		private void runBeforeCommit()
+		{
+			while (mBeforeCommit.Count > 0)
+			{
+				System.Action action = mBeforeCommit[0];
+				mBeforeCommit.RemoveAt(0);
+				action();
+			}
 		}
 
 		/// <summary>Records a model change in the current compound edit; changes outside a
@@ -219,6 +225,7 @@ namespace Northwoods.GoXam.Model
 			{
 				mIsUndoingRedoing = old;
 			}
+			if (!old) runBeforeCommit();
 		}
 
 		/// <summary>The edits of one transaction, undone in reverse and redone in order.</summary>
