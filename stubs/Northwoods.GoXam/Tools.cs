@@ -817,10 +817,12 @@ namespace Northwoods.GoXam.Tool
 		}
 	}
 
-	/// <summary>Resizes a selected node by its "Resize" handle at the bottom-right corner.</summary>
+	/// <summary>Resizes a selected node by its "Resize" handle, moving the sides at the handle's spot
+	/// (the bottom-right corner unless the node's ResizeAdornmentTemplate puts it elsewhere).</summary>
 	public class ResizingTool : DiagramTool
 	{
 		private const string HandleCategory = "Resize";
+		private Spot mHandleSpot = Spot.BottomRight;
 
 		public Node AdornedNode { get; internal set; }
 		public Rect OriginalBounds { get; internal set; }
@@ -840,9 +842,10 @@ namespace Northwoods.GoXam.Tool
 			Adornment ad = part.GetAdornment(HandleCategory);
 			if (ad == null)
 			{
-				ad = part.MakeAdornment(part.SelectionElement, null);
-				ad.Content = new System.Windows.Shapes.Rectangle { Width = 6, Height = 6, Fill = Brushes.White, Stroke = Brushes.Black, StrokeThickness = 1 };
-				ad.LocationSpot = Spot.BottomRight;
+				DataTemplate template = Part.GetResizeAdornmentTemplate(node.VisualElement);
+				ad = part.MakeAdornment(part.SelectionElement, template);
+				if (template == null) ad.Content = new System.Windows.Shapes.Rectangle { Width = 6, Height = 6, Fill = Brushes.White, Stroke = Brushes.Black, StrokeThickness = 1 };
+				ad.LocationSpot = template != null ? SpotPanel.GetSpot(ad.VisualElement) : Spot.BottomRight;
 				part.SetAdornment(HandleCategory, ad);
 			}
 			ad.InvalidateArrange();
@@ -852,18 +855,20 @@ namespace Northwoods.GoXam.Tool
 
 		public override void DoActivate()
 		{
-			FrameworkElement elt = FindAdornedElement(FindToolHandleAt(Diagram.FirstMousePointInModel, HandleCategory));
+			Adornment handle = FindToolHandleAt(Diagram.FirstMousePointInModel, HandleCategory) as Adornment;
+			mHandleSpot = handle != null ? handle.LocationSpot : Spot.BottomRight;
+			FrameworkElement elt = FindAdornedElement(handle);
 			AdornedNode = elt != null ? elt as Node ?? Part.FindAncestor<Node>(elt) : null;
 			OriginalBounds = AdornedNode != null ? AdornedNode.Bounds : Rect.Empty;
 			StartTransaction("Resize");
 			base.DoActivate();
 		}
 
-		/// <summary>Sizes the node to ComputeResize for the mouse point.</summary>
+		/// <summary>Sizes the node to ComputeResize for the mouse point and the grabbed handle's spot.</summary>
 		public override void DoMouseMove()
 		{
 			if (!Active || AdornedNode == null) return;
-			Rect r = ComputeResize(Diagram.LastMousePointInModel, Spot.BottomRight, new Size(1, 1), new Size(double.PositiveInfinity, double.PositiveInfinity), true);
+			Rect r = ComputeResize(Diagram.LastMousePointInModel, mHandleSpot, new Size(1, 1), new Size(double.PositiveInfinity, double.PositiveInfinity), true);
 			if (r.IsEmpty) return;
 			FrameworkElement ve = AdornedNode.VisualElement;
 			AdornedNode.Location = r.TopLeft;
