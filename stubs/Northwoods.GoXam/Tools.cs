@@ -846,6 +846,7 @@ namespace Northwoods.GoXam.Tool
 				ad = part.MakeAdornment(part.SelectionElement, template);
 				if (template == null) ad.Content = new System.Windows.Shapes.Rectangle { Width = 6, Height = 6, Fill = Brushes.White, Stroke = Brushes.Black, StrokeThickness = 1 };
 				ad.LocationSpot = template != null ? SpotPanel.GetSpot(ad.VisualElement) : Spot.BottomRight;
+				ad.mSpotOnOwnBox = true;
 				part.SetAdornment(HandleCategory, ad);
 			}
 			ad.InvalidateArrange();
