@@ -124,6 +124,7 @@ namespace Ralbevio.LannoRex.Sketch
 		{
 			base.OnClosed(e);
 			ImageLibrary.ImageInitializationProgress -= ImageLibrary_ImageInitializationProgress;
+			ImageLibrary.ImageInitializationFinished -= this.ImageLibrary_ImageInitializationFinished;
 		}
 
 		#endregion
