@@ -47,7 +47,7 @@ namespace Ralbevio.LannoRex.Sketch
 				throw new InvalidOperationException("Password must be provided or set.");
 			}
 
-			byte[] bytes = new ASCIIEncoding().GetBytes(plaintext);
+			byte[] bytes = Encoding.UTF8.GetBytes(plaintext);
 			using (RijndaelManaged rijndael = new RijndaelManaged())
 			{
 				ICryptoTransform transform = rijndael.CreateEncryptor(this.mKey, this.mVector);
@@ -115,7 +115,7 @@ namespace Ralbevio.LannoRex.Sketch
 					{
 						byte[] data = new byte[bytes.Length];
 						int length = decryptStream.Read(data, 0, data.Length);
-						return new ASCIIEncoding().GetString(data, 0, length);
+						return Encoding.UTF8.GetString(data, 0, length);
 					}
 				}
 			}

@@ -25,5 +25,16 @@ namespace Ralbevio.LannoRex.Sketch.Tests
 			}
 			Assert.NotEqual( plain, wrong );
 		}
+
+		/// <summary>
+		/// The network options store the proxy password through the same class.
+		/// </summary>
+		[Fact]
+		public void ProxyPasswordBeyondAsciiReadsBackUnchanged()
+		{
+			string password = "Kennwört-€";
+
+			Assert.Equal( password, new SymmetricEncryption( "proxy key" ).Decrypt( new SymmetricEncryption( "proxy key" ).Encrypt( password ) ) );
+		}
 	}
 }
