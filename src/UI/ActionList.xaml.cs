@@ -92,8 +92,11 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			ActionListBox owner = (ActionListBox)d;
 			for (int index = owner.Items.Count - 1; index >= 0; index--)
 			{
-				ActionListBoxItem item = (ActionListBoxItem)owner.ItemContainerGenerator.ContainerFromIndex(index);
-				item.updateIsNotAboveMouseOverIndex(owner);
+				ActionListBoxItem item = owner.ItemContainerGenerator.ContainerFromIndex(index) as ActionListBoxItem;
+				if (item != null)
+				{
+					item.updateIsNotAboveMouseOverIndex(owner);
+				}
 			}
 		}
 
