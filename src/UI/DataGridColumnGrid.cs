@@ -171,8 +171,12 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				// columns become 125 and 175. A negative spare is clamped to zero, so columns are
 				// never shrunk.
 				double widthToAdd = Math.Max(0, availableWidth - totalColumnWidth) / satisfiedCount;
+				bool[] columnUsed = new bool[columnWidths.Length];
+				for (int i = 0; i < childInfo.Length; i++)
+					columnUsed[childInfo[i].ColumnIndex] = true;
 				for (int i = 0; i < columnWidths.Length; i++)
-					columnWidths[i] += widthToAdd;
+					if (columnUsed[i])
+						columnWidths[i] += widthToAdd;
 
 				Rect[] childRects = new Rect[childInfo.Length];
 				{
