@@ -455,14 +455,14 @@ namespace Ralbevio.LannoRex.Sketch.UI
         /// Returns the foot of the perpendicular from point onto the line through lineStart at
         /// lineAngle degrees. It uses the slope form y = m·x + b with x = (m·py + px − m·b)/(m² +
         /// 1). Example: start (0,0), angle 45 gives m = 1 and b = 0; point (2,0) gives x = 1, so
-        /// the result is (1,1). Angles of exactly 90 or 180 take the else branch, which returns
-        /// (lineStart.X, point.Y).
+        /// the result is (1,1). A vertical line, at 90 degrees plus a multiple of 180 (such as −90,
+        /// 90 or 270), has no slope and takes the else branch, which returns (lineStart.X, point.Y).
         /// </summary>
         private static Point projectPointToLine(Point lineStart, double lineAngle, Point point)
         {
             Point retVal;
 
-            if (lineAngle != 90 && lineAngle != 180)
+            if (Math.Abs(lineAngle % 180) != 90)
             {
                 double mSlope = Math.Tan(lineAngle / 180 * Math.PI);
                 double mB = lineStart.Y - (mSlope * lineStart.X);
@@ -653,14 +653,14 @@ namespace Ralbevio.LannoRex.Sketch.UI
             this.Loaded += this_Loaded;
             this.Layout = null;
             // Each binding uses the control itself as source with a path under DiagramInfo, so
-            // replacing DiagramInfo re-evaluates all three. Only this Background binding sets
-            // NotifyOnTargetUpdated, so TargetUpdated, and with it this_TargetUpdated, fires when
-            // this binding pushes a new value.
+            // replacing DiagramInfo re-evaluates all three. The Background and GridSnapCellSize
+            // bindings set NotifyOnTargetUpdated, so TargetUpdated, and with it this_TargetUpdated,
+            // fires when either binding pushes a new value.
             this.SetBinding(BackgroundProperty, new Binding(DiagramInfoProperty.Name + ".BackgroundColor") { Source = this, Converter=this.FindResource("ColorToBrushConverter") as System.Windows.Data.IValueConverter, NotifyOnTargetUpdated = true });
             // Grid snapping is on only while DiagramInfo.SnapMode equals SnapToGrid: the equality
             // converter compares the bound value with the converter parameter.
             this.SetBinding(GridSnapEnabledProperty, new Binding(DiagramInfoProperty.Name + ".SnapMode") { Source = this, Converter=new EqualityToBooleanConverter(), ConverterParameter=DiagramSnapMode.SnapToGrid });
-            this.SetBinding(GridSnapCellSizeProperty, new Binding(DiagramInfoProperty.Name + ".GridSize") { Source = this, Converter=(System.Windows.Data.IValueConverter)this.FindResource("GridSizeConverter") });
+            this.SetBinding(GridSnapCellSizeProperty, new Binding(DiagramInfoProperty.Name + ".GridSize") { Source = this, Converter=(System.Windows.Data.IValueConverter)this.FindResource("GridSizeConverter"), NotifyOnTargetUpdated = true });
             // The grid lines show while DiagramInfo.ShowGrid is set, in cells of DiagramInfo.GridSize.
             this.SetBinding(GridVisibleProperty, new Binding(DiagramInfoProperty.Name + ".ShowGrid") { Source = this });
             BindingOperations.SetBinding(GridPattern, GridPattern.CellSizeProperty, new Binding(DiagramInfoProperty.Name + ".GridSize") { Source = this, Converter=(System.Windows.Data.IValueConverter)this.FindResource("GridSizeConverter") });
@@ -1829,8 +1829,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
         }
 
         /// <summary>
-        /// Fires for bindings that notify on target updates, which in this control is the
-        /// Background binding.
+        /// Fires for bindings that notify on target updates, which in this control are the
+        /// Background and GridSnapCellSize bindings.
         /// </summary>
         private void this_TargetUpdated(object sender, DataTransferEventArgs e)
         {
