@@ -447,15 +447,16 @@ namespace Ralbevio.LannoRex.Sketch.UI {
     }
 
     /// <summary>
-    /// A redraw is queued only when the active status flips. For example, with Diagram A and
-    /// ActiveDiagram moving from B to C, both wasActive and isActive are false and nothing happens.
-    /// If ActiveDiagram moves from B to A, the status flips and a redraw is queued.
+    /// A redraw is queued when the active status flips or Diagram itself changes. For example,
+    /// with Diagram A and ActiveDiagram moving from B to C, both wasActive and isActive are false
+    /// and nothing happens. If ActiveDiagram moves from B to A, the status flips and a redraw is
+    /// queued.
     /// </summary>
     private void handleDiagramChanged ( DiagramInfo oldDiagram , DiagramInfo newDiagram ,
                                         DiagramInfo oldActiveDiagram , DiagramInfo newActiveDiagram ) {
       var wasActive = oldDiagram == oldActiveDiagram;
       var isActive = newDiagram == newActiveDiagram;
-      if ( wasActive != isActive ) {
+      if ( wasActive != isActive || oldDiagram != newDiagram ) {
         invalidateImage ();
       }
     }
