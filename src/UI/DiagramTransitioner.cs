@@ -127,7 +127,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			Target.UpdateLayout();
 			// Sizes are rounded up to whole units, so 200.3 by 150.0 becomes 201 by 150.
 			Size rounded = new Size((int)Math.Ceiling(Target.ActualWidth), (int)Math.Ceiling(Target.ActualHeight));
-			RenderTargetBitmap bmp = new RenderTargetBitmap((int)rounded.Width, (int)rounded.Height, dpiX, dpiY, PixelFormats.Pbgra32);
+			RenderTargetBitmap bmp = new RenderTargetBitmap((int)Math.Ceiling(rounded.Width * dpiX / 96), (int)Math.Ceiling(rounded.Height * dpiY / 96), dpiX, dpiY, PixelFormats.Pbgra32);
 			DrawingVisual dv = new DrawingVisual();
 			// Painting Target through a VisualBrush into a rectangle at the origin fills the
 			// bitmap with Target wherever it sits in its parent.
