@@ -580,19 +580,19 @@ namespace Ralbevio.LannoRex.Sketch.UI {
 					if (Clipboard.ContainsImage()) {
 						// The image is read through the Windows Forms clipboard and then
 						// re-encoded below for WPF.
-						System.Drawing.Image clipboardImage = System.Windows.Forms.Clipboard.GetImage();
-
-						if (clipboardImage != null) {
-							// convert System.Drawing.Image to BitmapSource
-							using (MemoryStream bmpStream = new MemoryStream()) {
-								// The image is saved as PNG into memory and decoded with the WPF
-								// decoder. BitmapCacheOption.OnLoad makes the decoder read the
-								// whole stream right away, so the frame stays usable after the
-								// using block disposes the stream.
-								clipboardImage.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Png);
-								bmpStream.Seek(0, SeekOrigin.Begin);
-								PngBitmapDecoder decoder = new PngBitmapDecoder(bmpStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
-								return decoder.Frames[0]; // use the first frame
+						using (System.Drawing.Image clipboardImage = System.Windows.Forms.Clipboard.GetImage()) {
+							if (clipboardImage != null) {
+								// convert System.Drawing.Image to BitmapSource
+								using (MemoryStream bmpStream = new MemoryStream()) {
+									// The image is saved as PNG into memory and decoded with the WPF
+									// decoder. BitmapCacheOption.OnLoad makes the decoder read the
+									// whole stream right away, so the frame stays usable after the
+									// using block disposes the stream.
+									clipboardImage.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Png);
+									bmpStream.Seek(0, SeekOrigin.Begin);
+									PngBitmapDecoder decoder = new PngBitmapDecoder(bmpStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+									return decoder.Frames[0]; // use the first frame
+								}
 							}
 						}
 					}
