@@ -868,6 +868,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
                     // transaction committed.
                     checkableParameter.IsChecked = isDesaturated;
                     checkableParameter.Handled = true;
+
+                    return true;
                 }
             }
 
