@@ -686,6 +686,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
             // Detaches from the static CommandExecuted event. A static event keeps references to
             // its handlers, so leaving this one attached would keep the closed window reachable.
             CommandUtility.CommandExecuted -= new EventHandler<CommandEventArgs>(CommandUtility_CommandExecuted);
+            Ralbevio.LannoRex.Sketch.Properties.Settings.Default.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(Settings_PropertyChanged);
             // Detaches the palette from its item collection before clearing that collection, then
             // releases the hidden palette diagram's content.
             PaletteItemCollection items = palette.ItemsSource as PaletteItemCollection;
@@ -943,7 +944,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
             catch (Exception) { }
             
 
-            if (mUpdater != null)
+            if (mUpdater != null && !e.Cancel)
             {
                 mUpdater.Dispose();
             }
