@@ -298,7 +298,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			if( e == null )
 				throw new ArgumentNullException( "e" );
 
-			base.OnMouseDown( e );
+			base.OnPreviewMouseDown( e );
 
 			if( e.ChangedButton == MouseButton.Left )
 			{
