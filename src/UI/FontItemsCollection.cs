@@ -188,6 +188,12 @@ namespace Ralbevio.LannoRex.Sketch.UI
 			int toRemove = this.mRecentTypefaces.Count - this.mMaxRecentFonts;
 			if (toRemove > 0)
 			{
+				// With a limit of zero no recent font remains, so the separator is removed as well.
+				if (this.mMaxRecentFonts == 0)
+				{
+					this.ClearRecentFonts();
+					return;
+				}
 				NamedTypeface[] oldItems = new NamedTypeface[toRemove];
 				this.mRecentTypefaces.CopyTo(this.mMaxRecentFonts, oldItems, 0, toRemove);
 				this.mRecentTypefaces.RemoveRange(this.mMaxRecentFonts, toRemove);
