@@ -60,6 +60,16 @@ namespace Ralbevio.LannoRex.Sketch.UI
 		/// </summary>
 		public void SetContents(IEnumerable<ImageSource> items)
 		{
+			// The visible positions refer to the old list, so the view is emptied before the list
+			// is replaced.
+			if (mIndexes.Count > 0)
+			{
+				mIndexes = new List<int>();
+				OnPropertyChanged("Count");
+				OnPropertyChanged("Item[]");
+				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+			}
+
 			mRawList.Clear();
 			mFilter = null;
 
