@@ -117,7 +117,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				if ( valuePosition > 0 ){
 					string displayPrefix = displayFormat.Substring( 0, valuePosition ).Trim();
 					if ( !string.IsNullOrEmpty( displayPrefix ) ){
-						sb.Append( displayPrefix );
+						sb.Append( Regex.Escape( displayPrefix ) );
 						sb.Append( "\\s*" );
 					}
 				}
@@ -131,7 +131,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				if ( valuePosition < displayFormat.Length - 3 ){
 					string displaySuffix = displayFormat.Substring( valuePosition + 3 );
 					if ( !string.IsNullOrEmpty( displaySuffix ) ){
-						sb.Append( displaySuffix );
+						sb.Append( Regex.Escape( displaySuffix ) );
 						sb.Append( "\\s*" );
 					}
 				}
