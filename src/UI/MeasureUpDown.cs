@@ -237,6 +237,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				this.mUserEdit = true;
 
 				base.UpButton();
+
+				this.mUserEdit = false;
 			}
 
 			/// <summary>
@@ -263,6 +265,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				this.mUserEdit = true;
 
 				base.DownButton();
+
+				this.mUserEdit = false;
 			}
 
 			/// <summary>
@@ -301,7 +305,6 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
 					switch (this.DisplayUnits)
 					{
-						case MeasureUnit.Twips:
 						case MeasureUnit.Points:
 						case MeasureUnit.Inches:
 							this.Text = MeasureHelper.ToString(value, this.DisplayUnits, this.DecimalPlaces);
@@ -351,7 +354,11 @@ namespace Ralbevio.LannoRex.Sketch.UI
 				{
 					this.mUserEdit = true;
 
-					return this.parseEditText();
+					bool parsed = this.parseEditText();
+
+					this.mUserEdit = false;
+
+					return parsed;
 				}
 				else
 					return true;
