@@ -440,7 +440,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 //rethrow on the main thread
                 //so that the unhandled
                 //exception handler pops the error
-                Application.Current.Dispatcher.Invoke((Action)delegate()
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
                 {
                     rethrowException(new TargetInvocationException(e));
                 });
