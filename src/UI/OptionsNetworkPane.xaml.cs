@@ -49,10 +49,13 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
 		public void SaveSettings()
 		{
-			// While the updater is busy, nothing is written and the temporary copy stays
-			// subscribed.
+			// While the updater is busy, nothing is written, but the temporary copy is still
+			// unsubscribed from the updater.
 			if (Updater.GetUpdater().IsBusy == true)
+			{
+				mTempNetworkSettings.Unload();
 				return;
+			}
 
 			applySettings();
 
