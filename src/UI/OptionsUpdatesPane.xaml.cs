@@ -65,6 +65,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
             detailsPane.Visibility = System.Windows.Visibility.Collapsed;
             btnDownload.Visibility = System.Windows.Visibility.Collapsed;
             btnApplyUpdate.Visibility = System.Windows.Visibility.Collapsed;
+            lblError.Visibility = System.Windows.Visibility.Collapsed;
 
             lblCurrentVersion.Text = mUpdater.Version.ToString();
 
@@ -120,7 +121,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 lblPublishDate.Text = mUpdater.CurrentUpdate.PostedDate.ToShortDateString();
             }
 
-            if ( String.IsNullOrEmpty( mUpdater.CurrentUpdate.HistoricalSummaryHtml ) )
+            if ( mUpdater.CurrentUpdate == null || String.IsNullOrEmpty( mUpdater.CurrentUpdate.HistoricalSummaryHtml ) )
             {
                 frmSummaryText.Source = new Uri( WriteContentToHtmlFile.Write( Properties.Resources.Update_NoUpdateSummary ) );
             }
@@ -179,9 +180,9 @@ namespace Ralbevio.LannoRex.Sketch.UI
             // Only the file behind the frame's current Source is removed. Its existence is checked
             // first so that an already missing file causes no exception.
             if ( frmSummaryText.Source != null &&
-                System.IO.File.Exists( frmSummaryText.Source.AbsolutePath ) )
+                System.IO.File.Exists( frmSummaryText.Source.LocalPath ) )
             {
-                System.IO.File.Delete( frmSummaryText.Source.AbsolutePath );
+                System.IO.File.Delete( frmSummaryText.Source.LocalPath );
             }
         }
 
