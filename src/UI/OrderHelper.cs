@@ -180,8 +180,8 @@ namespace Ralbevio.LannoRex.Sketch.UI
       if (item.ParentId == 0)
       {
         // For a top-level item, the other items with ParentGroupId 0 are scanned for the one
-        // furthest in front. If there is no other top-level item, frontIndex stays -1 and is
-        // returned as is.
+        // furthest in front. If no such block lies ahead of the item, including when there is no
+        // other top-level item, the item's own index is returned.
         DiagramItem frontItem = null;
         int frontIndex = -1;
 
@@ -198,6 +198,11 @@ namespace Ralbevio.LannoRex.Sketch.UI
               frontIndex = diagram.Items.IndexOf(frontItem);
             }
           }
+        }
+
+        if (frontIndex < diagram.Items.IndexOf(item.Item))
+        {
+          return diagram.Items.IndexOf(item.Item);
         }
 
         return frontIndex;
