@@ -17,7 +17,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
     internal class OrderedLinkLayer : LinkLayer
     {
         private int[] mIndexMap;
-        private bool mIndexMapInvalid;
+        private bool mIndexMapInvalid = true;
 
         internal void InvalidateOrder()
         {
