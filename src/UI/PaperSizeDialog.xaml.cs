@@ -105,7 +105,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
 			try
 			{
-				System.Printing.PrintQueue printQueue = System.Printing.LocalPrintServer.GetDefaultPrintQueue();
+				using ( System.Printing.PrintQueue printQueue = System.Printing.LocalPrintServer.GetDefaultPrintQueue() )
 				foreach ( System.Printing.PageMediaSize pageMediaSize in printQueue.GetPrintCapabilities().PageMediaSizeCapability )
 				{
 					// Media sizes come in 1/96-inch units. They are rounded to hundredths of an
