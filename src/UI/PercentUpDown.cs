@@ -145,6 +145,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
                 this.mUserEdit = true;
                 base.UpButton();
+                this.mUserEdit = false;
             }
 
             /// <summary>
@@ -171,6 +172,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
                 this.mUserEdit = true;
                 base.DownButton();
+                this.mUserEdit = false;
             }
 
             /// <summary>
@@ -235,7 +237,9 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 if (UserEdit)
                 {
                     this.mUserEdit = true;
-                    return parseEditText();
+                    bool parsed = parseEditText();
+                    this.mUserEdit = false;
+                    return parsed;
                 }
                 else
                     return true;
