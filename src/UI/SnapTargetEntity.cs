@@ -676,12 +676,12 @@ namespace Ralbevio.LannoRex.Sketch.UI
     {
       // Only the stored thickness changes here; the line positions pick it up on the next
       // Recalculate.
-      mOuterMarginThickness = DiagramControl.GetOuterSnaplineMargin(mNode);
+      mOuterMarginThickness = DiagramControl.GetOuterSnaplineMargin(mNode.VisualElement);
     }
 
     private void visual_InnerMarginChanged(Object sender, EventArgs e)
     {
-      mInnerMarginThickness = DiagramControl.GetInnerSnaplineMargin(mNode);
+      mInnerMarginThickness = DiagramControl.GetInnerSnaplineMargin(mNode.VisualElement);
     }
   }
 }
