@@ -118,7 +118,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 		/// </summary>
 		public static Type GetTypeForObject(object item)
 		{
-			if (item.GetType() == typeof(DiagramShape))
+			if (item != null && item.GetType() == typeof(DiagramShape))
 			{
 				DiagramShape d = (DiagramShape)item;
 				ensureShapeTypes();
@@ -128,7 +128,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 					return key;
 				}
 			}
-			else if (item.GetType() == typeof(DiagramImage))
+			else if (item != null && item.GetType() == typeof(DiagramImage))
 			{
 				DiagramImage di = (DiagramImage)item;
 				// With no image set there is nothing to look up, so the image cache is not even
