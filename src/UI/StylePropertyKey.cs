@@ -55,7 +55,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
 		public override string ToString()
 		{
-			return "({" + mType.FullName + "}, " + mName + ")";
+			return "(" + mType.FullName + ", " + mName + ")";
 		}
 
 		public static bool operator ==(StylePropertyKey x, StylePropertyKey y)
