@@ -115,6 +115,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
 
                     pnlReady.Visibility = Visibility.Hidden;
+                    pnlError.Visibility = Visibility.Hidden;
                     pnlDownloading.Visibility = Visibility.Visible;
 
                     lblKBytesDownloaded.Text = mUpdater.KBytesDownloaded.ToString(CultureInfo.CurrentCulture);
@@ -133,6 +134,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
                 case UpdateStatus.ReadyToApply:
                     pnlDownloading.Visibility = Visibility.Hidden;
+                    pnlError.Visibility = Visibility.Hidden;
                     pnlReady.Visibility = Visibility.Visible;
                     break;
 
