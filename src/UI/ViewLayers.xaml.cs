@@ -93,7 +93,7 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 doc.MergeDown(idx);
             else if (ctlLayers.SelectedIndex > 0)
             {
-                --idx;
+                idx -= 2;
 
                 doc.MergeDown(ctlLayers.SelectedIndex);
                 doc.EditedObject.Layer = doc.View.Layers[idx];
