@@ -34,8 +34,10 @@ namespace Ralbevio.LannoRex.Sketch.UI
 
             // GetTempFileName returns a full path, so Path.Combine keeps it unchanged and a name
             // like tmpA1.tmp becomes tmpA1.tmp.htm.
-            string targetFile = Path.Combine(Path.GetTempPath(), String.Format(CultureInfo.InvariantCulture, "{0}.htm", Path.GetTempFileName()));
+            string tempFile = Path.GetTempFileName();
+            string targetFile = Path.Combine(Path.GetTempPath(), String.Format(CultureInfo.InvariantCulture, "{0}.htm", tempFile));
             File.WriteAllText(targetFile, content);
+            File.Delete(tempFile);
 
             return targetFile;
         }
