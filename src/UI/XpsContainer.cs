@@ -179,6 +179,12 @@ namespace Ralbevio.LannoRex.Sketch.UI
                     this.mPackageUri = null;
                 }
 
+                if (this.mDocument != null)
+                {
+                    this.mDocument.Close();
+                    this.mDocument = null;
+                }
+
                 if (this.mPackage != null)
                 {
                     this.mPackage.Close();
