@@ -130,8 +130,6 @@ namespace Ralbevio.LannoRex.Sketch.UI
                 frmSummaryText.Source = new Uri( WriteContentToHtmlFile.Write( mUpdater.CurrentUpdate.HistoricalSummaryHtml ) );
             }
             frmSummaryText.Visibility = System.Windows.Visibility.Visible;
-            // An update state replaces any earlier error, so the error text is hidden here.
-            lblError.Visibility = System.Windows.Visibility.Collapsed;
         }
 
         #endregion
