@@ -206,12 +206,18 @@ namespace Ralbevio.LannoRex.Sketch.UI
         /// </summary>
         private void setProxyUri()
         {
-            // A null address, or text that Uri.TryCreate rejects, leaves the previous ProxyAddress
-            // in place instead of clearing it.
-            Uri uri;
-            if (Uri.TryCreate(Properties.Settings.Default.Proxy_Address, UriKind.RelativeOrAbsolute, out uri))
+            // A bare host, with or without a port, is read as an http address, as WebProxy reads
+            // one, and a blank address clears the proxy. A null address, or text that
+            // Uri.TryCreate rejects, leaves the previous ProxyAddress in place.
+            string address = Properties.Settings.Default.Proxy_Address;
+            if (!string.IsNullOrEmpty(address) && address.IndexOf("://", StringComparison.Ordinal) < 0)
             {
-                mUpdateController.ProxyAddress = uri;
+                address = "http://" + address;
+            }
+            Uri uri;
+            if (Uri.TryCreate(address, UriKind.RelativeOrAbsolute, out uri))
+            {
+                mUpdateController.ProxyAddress = uri.IsAbsoluteUri ? uri : null;
             }
         }
 
@@ -263,8 +269,14 @@ namespace Ralbevio.LannoRex.Sketch.UI
             }
 
             WebProxy proxy = new WebProxy();
+            // A bare host is read as an http address, as in setProxyUri; a blank one leaves no proxy.
+            string address = Properties.Settings.Default.Proxy_Address;
+            if (!string.IsNullOrEmpty(address) && address.IndexOf("://", StringComparison.Ordinal) < 0)
+            {
+                address = "http://" + address;
+            }
             Uri uri;
-            if (Uri.TryCreate(Properties.Settings.Default.Proxy_Address, UriKind.RelativeOrAbsolute, out uri))
+            if (Uri.TryCreate(address, UriKind.Absolute, out uri))
             {
                 proxy.Address = uri;
             }
