@@ -206,19 +206,27 @@ namespace Ralbevio.LannoRex.Sketch.UI
         /// </summary>
         private void setProxyUri()
         {
-            // A bare host, with or without a port, is read as an http address, as WebProxy reads
-            // one, and a blank address clears the proxy. A null address, or text that
-            // Uri.TryCreate rejects, leaves the previous ProxyAddress in place.
+            // A blank address clears the proxy. A null address, or text that Uri.TryCreate
+            // rejects, leaves the previous ProxyAddress in place.
+            Uri uri;
+            if (Uri.TryCreate(getProxyAddress(), UriKind.RelativeOrAbsolute, out uri))
+            {
+                mUpdateController.ProxyAddress = uri.IsAbsoluteUri ? uri : null;
+            }
+        }
+
+        /// <summary>
+        /// Reads the proxy address setting; a bare host, with or without a port, gets "http://" in
+        /// front, as WebProxy reads one.
+        /// </summary>
+        private static string getProxyAddress()
+        {
             string address = Properties.Settings.Default.Proxy_Address;
             if (!string.IsNullOrEmpty(address) && address.IndexOf("://", StringComparison.Ordinal) < 0)
             {
                 address = "http://" + address;
             }
-            Uri uri;
-            if (Uri.TryCreate(address, UriKind.RelativeOrAbsolute, out uri))
-            {
-                mUpdateController.ProxyAddress = uri.IsAbsoluteUri ? uri : null;
-            }
+            return address;
         }
 
         /// <summary>
@@ -269,14 +277,9 @@ namespace Ralbevio.LannoRex.Sketch.UI
             }
 
             WebProxy proxy = new WebProxy();
-            // A bare host is read as an http address, as in setProxyUri; a blank one leaves no proxy.
-            string address = Properties.Settings.Default.Proxy_Address;
-            if (!string.IsNullOrEmpty(address) && address.IndexOf("://", StringComparison.Ordinal) < 0)
-            {
-                address = "http://" + address;
-            }
+            // A blank address leaves no proxy.
             Uri uri;
-            if (Uri.TryCreate(address, UriKind.Absolute, out uri))
+            if (Uri.TryCreate(getProxyAddress(), UriKind.Absolute, out uri))
             {
                 proxy.Address = uri;
             }
